@@ -1,0 +1,55 @@
+using System;
+
+namespace DalnoDex.Core.Annotations
+{
+    /// <summary>
+    /// These are marker attributes for static analysis tooling; they change no runtime behaviour.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface)]
+    public sealed class ImplicitNotNullAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public sealed class InvokerParameterNameAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class LocalizationRequiredAttribute : Attribute
+    {
+        /// <summary>
+        /// Without an argument, localization is marked as required.
+        /// </summary>
+        public LocalizationRequiredAttribute() : this(true)
+        {
+        }
+
+        public LocalizationRequiredAttribute(bool required)
+        {
+            Required = required;
+        }
+
+        public bool Required { get; private set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface)]
+    public sealed class CannotApplyEqualityOperatorAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// BaseTypeRequired on itself limits its use to attribute classes.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true), BaseTypeRequired(typeof(Attribute))]
+    public sealed class BaseTypeRequiredAttribute : Attribute
+    {
+        public BaseTypeRequiredAttribute([NotNull] Type baseType)
+        {
+            BaseType = baseType;
+        }
+
+        [NotNull]
+        public Type BaseType { get; private set; }
+    }
+}

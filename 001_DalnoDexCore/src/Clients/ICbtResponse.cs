@@ -1,0 +1,7 @@
+namespace DalnoDex.Core.Clients
+{
+    public interface ICbtResponse
+    {        
+        string Status { get; }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace DalnoDex.Core.Domains.Timer
+{
+    /// <summary>
+    /// Runs a busy loop on a pool thread and raises Elapsed each time Interval milliseconds have
+    /// passed.
+    /// </summary>
+    public class StopWatchTimer
+    {
+        private bool _running;
+        private Task _task;
+        private CancellationTokenSource _cancellationToken;
+        private Stopwatch _stopwatch;
+
+        public double Interval { get; set; }
+
+        public event EventHandler Elapsed;
+
+        public StopWatchTimer()
+        {
+            _stopwatch = new Stopwatch();
+            _running = false;
+        }
+
+        public void Start()
+        {
+            if (_task != null)
+            {
+                if (_task.Status == TaskStatus.Running || _task.Status == TaskStatus.WaitingToRun)
+                {
+                    // A task that is already running keeps looping until _running goes false,
+                    // because the loop never checks this token.
+                    _cancellationToken.Cancel();
+                }
+            }
+            _running = true;
+            _cancellationToken = new CancellationTokenSource();
+            // The token only stops a task that has not started yet.
+            _task = Task.Run(OnTick, _cancellationToken.Token);
+
+        }
+
+        public void Stop()
+        {
+            _running = false;
+        }
+
+        private void OnTick()
+        {
+            _stopwatch.Restart();
+            // Stop clears this flag, and that is the only thing that ends the loop.
+            while (_running)
+            {
+                if (_stopwatch.ElapsedMilliseconds >= Interval)
+                {
+                    OnElapsed();
+                    // Restarting after the handler returns puts the handler's own run time between
+                    // ticks.
+                    _stopwatch.Restart();
+                }
+            }
+        }
+
+        private void OnElapsed()
+        {
+            Elapsed?.Invoke(this, EventArgs.Empty);
+        }
+
+
+    }
+}

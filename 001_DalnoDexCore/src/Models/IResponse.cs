@@ -1,0 +1,7 @@
+namespace DalnoDex.Core.Models
+{
+    public interface IResponse
+    {
+        int Status { get; }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using DalnoDex.Core.Models.Menu;
+namespace DalnoDex.Core.Models {
+    public class User : IUser {
+        public string Username { get; set; }
+        public string LoginId { get; private set; }
+        public string SessionId { get; private set; }
+        public string UserId { get; private set; }
+        public List<ExaminationItem> ExaminationList { get; set; }
+        /// <summary>
+        /// The ids and ExaminationList stay null with this constructor.
+        /// </summary>
+        public User() {
+        }
+        /// <summary>
+        /// The only place the ids are set, because their setters are private.
+        /// </summary>
+        public User(string loginId, string sessionId, string userId) {
+            UserId = userId;
+            LoginId = loginId;
+            SessionId = sessionId;
+            ExaminationList = new List<ExaminationItem>();
+        }
+    }
+}

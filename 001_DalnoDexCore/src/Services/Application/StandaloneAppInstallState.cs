@@ -1,0 +1,9 @@
+namespace DalnoDex.Core.Services.Application
+{
+    public enum StandaloneAppInstallState
+    {
+        NotInstalled,
+        VersionMismatch,
+        UpToDate
+    }
+}

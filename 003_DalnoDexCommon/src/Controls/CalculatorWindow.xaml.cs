@@ -1,0 +1,78 @@
+using DalnoDex.Common.Services;
+using System;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Forms;
+using System.Windows.Interop;
+
+namespace DalnoDex.Common.Controls
+{
+    /// <summary>
+    /// CalculatorWindow.xaml の相互作用ロジック
+    /// </summary>
+    public partial class CalculatorWindow : Window
+    {
+        private double _width;
+        private double _height;
+
+        [DllImport("user32.dll")]
+        private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
+
+        [DllImport("user32.dll")]
+        private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
+
+        private const int GWL_STYLE = -16;
+        private const int WS_SYSMENU = 0x80000;
+
+        public CalculatorWindow()
+        {
+            this.InitializeComponent();
+        }
+
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+
+            // The handle exists only from here on. Clearing WS_SYSMENU removes the title-bar
+            // system menu and its close button.
+            var hwnd = new WindowInteropHelper(this).Handle;
+            var value = GetWindowLong(hwnd, GWL_STYLE);
+            value = value & (~WS_SYSMENU);
+            SetWindowLong(hwnd, GWL_STYLE, value);
+
+            ColorInverseService.Update();
+
+            // The first-shown size is the scaling base, so scales do not compound.
+            _width = ActualWidth;
+            _height = ActualHeight;
+            CalculatorScaleService.Current.PropertyChanged += (sender, args) =>
+            {
+                Width = _width * CalculatorScaleService.Current.Scale;
+                Height = _height * CalculatorScaleService.Current.Scale;
+                SetLocation();
+            };
+
+            LocationChanged += (s, _e) =>
+            {
+                SetLocation();
+            };
+        }
+
+        /// <summary>
+        /// Keeps the window inside the working area of its screen; right and bottom win when the
+        /// window is larger than that area.
+        /// </summary>
+        private void SetLocation()
+        {
+            var screen = Screen.FromHandle(new WindowInteropHelper(this).Handle);
+            if (Left < screen.WorkingArea.Left)
+                Left = screen.WorkingArea.Left;
+            if (Top < screen.WorkingArea.Top)
+                Top = screen.WorkingArea.Top;
+            if (Left + Width > screen.WorkingArea.Right)
+                Left = screen.WorkingArea.Right - Width;
+            if (Top + Height > screen.WorkingArea.Bottom)
+                Top = screen.WorkingArea.Bottom - Height;
+        }
+    }
+}

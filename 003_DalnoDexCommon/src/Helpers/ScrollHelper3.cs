@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using DalnoDex.Core.Utils;
+
+namespace DalnoDex.Common.Helpers
+{
+    public class ScrollHelper3
+    {
+        public static readonly DependencyProperty IsManagedProperty = DependencyProperty.RegisterAttached(
+            @"IsManaged",
+            typeof(bool),
+            typeof(ScrollHelper3),
+            new PropertyMetadata(false, ScrollHelperChanged));
+
+        /// <summary>
+        /// This flag must be true before IsManaged is set. A ScrollViewer that is attached while it
+        /// is false is never tracked, and it stays that way.
+        /// </summary>
+        public static bool IsEnabled { get; set; }
+
+        /// <summary>
+        /// Every change to the property adds the viewer again, even when the value is set to false.
+        /// Call Init() between screens to empty the list.
+        /// </summary>
+        private static List<ScrollViewer> _instanceList = new List<ScrollViewer>();
+
+        public static void Init()
+        {
+            _instanceList.Clear();
+        }
+
+        private static void ScrollHelperChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (!IsEnabled)
+            {
+                return;
+            }
+
+            if (!(sender is ScrollViewer scroll))
+            {
+                return;
+            }
+
+            // 渡されたインスタンスを保持しておくことにより、他からGetScrollableが叩かれても大丈夫なようにしておきます
+            _instanceList.Add(scroll);
+
+            // Removing the handler first means setting the property again never attaches it twice.
+            scroll.ScrollChanged -= ViewerOnScrollChanged;
+
+            if ((e.NewValue != null) && (bool)e.NewValue)
+            {
+                scroll.ScrollChanged += ViewerOnScrollChanged;
+            }
+        }
+
+        public static bool GetIsManaged(ScrollViewer scroll)
+        {
+            if (scroll == null)
+            {
+                throw new System.ArgumentNullException();
+            }
+
+            return (bool)scroll.GetValue(IsManagedProperty);
+        }
+
+        public static void SetIsManaged(ScrollViewer scroll, bool alwaysScrollToEnd)
+        {
+            if (scroll == null)
+            {
+                throw new System.ArgumentNullException();
+            }
+
+            scroll.SetValue(IsManagedProperty, alwaysScrollToEnd);
+        }
+
+        private static void ViewerOnScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            var scroll = sender as ScrollViewer;
+            if (scroll == null)
+            {
+                return;
+            }
+
+            // Each pass of the loop tests the sender, not the instance. The result is the sender's
+            // own vertical state, and an empty list gives true.
+            var value = true;
+            foreach (var instance in _instanceList)
+            {
+                value &= scroll.VerticalOffset < scroll.ScrollableHeight;
+            }
+            GetScrollable = value;
+            Logger.Info($"ScrollHelper3: {scroll.VerticalOffset} / {scroll.ScrollableHeight} / {scroll.ViewportHeight} : {GetScrollable}");
+        }
+
+        /// <summary>表示済みを記憶</summary>
+        public static bool GetScrollable { get; private set; }
+
+        /// <summary>
+        /// Each viewer returns to the left edge and then moves down one viewport height, capped at
+        /// the bottom. For example, with offset 200, viewport 400 and scrollable height 500, the
+        /// new offset is 500.
+        /// </summary>
+        public static void Scroll()
+        {
+            foreach (var instance in _instanceList)
+            {
+                instance.ScrollToHorizontalOffset(0);
+                var offset = System.Math.Min(instance.VerticalOffset + instance.ViewportHeight, instance.ScrollableHeight);
+                instance.ScrollToVerticalOffset(offset);
+                Logger.Info($"ScrollHelper3: SetOffset to {offset}");
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DalnoDex.Common.Models
+{
+    /// <summary>
+    /// モーダル版ガイドウインドウ初期化用パラメータクラス
+    /// </summary>
+    public class GuideZoomModalContext : GuideZoomContext
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Application = System.Windows.Application;
+using MessageBox = System.Windows.MessageBox;
+using UserControl = System.Windows.Controls.UserControl;
+
+namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
+{
+    /// <summary>
+    /// NewLoginView.xaml の相互作用ロジック
+    /// </summary>
+    public partial class NewLoginView : UserControl
+    {
+        public NewLoginView()
+        {
+            InitializeComponent();
+        }
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Places the keyboard cursor in the user ID box as soon as the login screen appears.
+            Keyboard.Focus(userId);
+        }
+    }
+}

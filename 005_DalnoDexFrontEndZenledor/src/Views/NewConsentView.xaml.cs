@@ -1,0 +1,40 @@
+using DalnoDex.Common.VerticalTypeset.Controls;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using DalnoDex.FrontEnd.Zenledor.Properties;
+
+namespace DalnoDex.FrontEnd.Zenledor.Views
+{
+    /// <summary>
+    /// NewConsentView.xaml の相互作用ロジック
+    /// </summary>
+    public partial class NewConsentView : UserControl
+    {
+        public NewConsentView()
+        {
+            InitializeComponent();
+            // The terms text is built in code after InitializeComponent, since ScrollViewer only
+            // exists once the XAML has loaded.
+            LoadConsent();
+        }
+
+        private void LoadConsent()
+        {
+            string memo = Properties.Resources.漢検受検規約;
+            // CharacterMax caps each line at 50 characters; the empty SolidColorBrush gives a
+            // transparent background so the page shows through.
+            var peg = new HorizontalTextBlock()
+            {
+                Text = memo,
+                Padding = new Thickness(10),
+                Focusable = false,
+                Background = new SolidColorBrush(),
+                FontSize = 15,
+                CharacterMax = 50,
+                Margin = new Thickness(0, 10, 0, 10),
+            };
+            ScrollViewer.Content = peg;
+        }
+    }
+}
