@@ -163,6 +163,14 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             return result;
         }
 
+        /// <summary>
+        /// A slot button raises ClickIndex with its StatementItem as the original source.
+        /// </summary>
+        private void StatementButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            RaiseEvent(new RoutedEventArgs(ClickIndexEvent, ((FrameworkElement) sender).DataContext));
+        }
+
         private void BackButton_OnClick(object sender, RoutedEventArgs e)
         {
             Visibility = Visibility.Collapsed;

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Interactivity;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
@@ -21,7 +20,7 @@ using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.UserResponse;
 using DalnoDex.Core.Utils;
 using FontAwesome.WPF;
-using Microsoft.CSharp.RuntimeBinder;
+using Microsoft.Xaml.Behaviors;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Image = System.Windows.Controls.Image;
 using Label = System.Windows.Controls.Label;
@@ -952,7 +951,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 }
                 else
                 {
-                    throw new CbtException(CbtExceptionType.NotFoundAnswerType, "存在しないAnswerTypeを指定しています。");
+                    throw new CbtException(CbtExceptionType.InvalidAnswerType, "存在しないAnswerTypeを指定しています。");
                 }
             }
             return answersPanel;
@@ -970,7 +969,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             // the lowest Order ends up rightmost, where vertical reading starts.
             foreach (var s in statements.OrderBy(x => x.Order).Reverse())
             {
-                if (s.Type == (int) Statement.StatementType.String)
+                if (s.Type == StatementType.Text)
                 {
                     // テキスト
                     if (!String.IsNullOrWhiteSpace(s.Value))
@@ -990,7 +989,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                         statementPanel.Children.Add(textBlock);
                     }
                 }
-                else if (s.Type == (int) Statement.StatementType.Image)
+                else if (s.Type == StatementType.Image)
                 {
                     // 通常の画像
                     var img = CreateImage(s.Value);

@@ -65,6 +65,14 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             }
         }
 
+        /// <summary>
+        /// A question button raises ClickIndex with its IndexItem as the original source.
+        /// </summary>
+        private void ProgressButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            RaiseEvent(new RoutedEventArgs(ClickIndexEvent, ((FrameworkElement)sender).DataContext));
+        }
+
         private static void OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = d as VerticalProgressControl;

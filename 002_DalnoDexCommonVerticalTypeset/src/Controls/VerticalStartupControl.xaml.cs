@@ -49,7 +49,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             {
                 // Type 1 is text and type 2 is an image; any other type is skipped, and blank text
                 // adds nothing.
-                if (statement.Type == 1)
+                if (statement.Type == StatementType.Text)
                 {
                     if (!string.IsNullOrWhiteSpace(statement.Value))
                     {
@@ -64,7 +64,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                         panel.Children.Add(textBlock);
                     }
                 }
-                else if (statement.Type == 2)
+                else if (statement.Type == StatementType.Image)
                 {
                     var img = CreateImage(statement.Value);
                     panel.Children.Add(img);

@@ -69,7 +69,7 @@ namespace DalnoDex.Common.VerticalTypeset.ViewModels
             // The exam is marked busy and paused before the blocking message box opens.
             IsBusy.Value = true;
             Logic.Pause();
-            MessageBoxUtil.Show(ExaminationDialogTypeExt.ErrorMessage(CbtExceptionType.TabletError), "An Error", MessageBoxButton.OK, MessageBoxUtilStatus.Error);
+            MessageBoxUtil.Show(ExaminationDialogTypeExt.ErrorMessage(CbtExceptionType.DisconnectTabletError), "An Error", MessageBoxButton.OK, MessageBoxUtilStatus.Error);
             HandleErrorEvent();
         }
     }

@@ -1,4 +1,8 @@
+using System.Windows;
 using System.Windows.Controls;
+using DalnoDex.Common.Models;
+using DalnoDex.Common.VerticalTypeset.Controls;
+using DalnoDex.Common.VerticalTypeset.ViewModels;
 
 namespace DalnoDex.Common.VerticalTypeset.Views
 {
@@ -8,11 +12,42 @@ namespace DalnoDex.Common.VerticalTypeset.Views
     public partial class VerticalExamView : UserControl
     {
         /// <summary>
-        /// Only builds the XAML tree; the named footers and dialog are filled from other code.
+        /// Builds the XAML tree; a tablet unplugged on the page reaches the view model as a tablet error.
         /// </summary>
         public VerticalExamView()
         {
             InitializeComponent();
+
+            PageControl.AddHandler(TabletBox.ErrorEvent, new RoutedEventHandler((sender, args) => ViewModel?.TabletError()));
+        }
+
+        private VerticalExamViewModel ViewModel => DataContext as VerticalExamViewModel;
+
+        private void VerticalExamView_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.Initialize();
+        }
+
+        private void PageControl_OnCompleted(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.PageCompleted();
+        }
+
+        private void IndexControl_OnClickIndex(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.ClickIndex((StatementItem) e.OriginalSource);
+            ViewModel.VisibilityIndex.Value = Visibility.Collapsed;
+        }
+
+        private void ProgressControl_OnClickIndex(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.ClickProgress((IndexItem) e.OriginalSource);
+        }
+
+        private void ToggleIndexButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            var vm = ViewModel;
+            vm.VisibilityIndex.Value = vm.VisibilityIndex.Value == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
         }
     }
 }
