@@ -4,8 +4,8 @@ using System.Threading;
 using System.Windows;
 using Livet;
 using DalnoDex.Common.Scenarios;
+using DalnoDex.Common.Services;
 using DalnoDex.Common.Utils;
-using DalnoDex.Common.VerticalTypeset.Controls;
 using DalnoDex.Common.VerticalTypeset.Utils;
 using DalnoDex.Core.Services.Application;
 using DalnoDex.Core.Services.Environment;
@@ -47,7 +47,7 @@ namespace DalnoDex.FrontEnd.Zenledor
             // 未処理例外の補足設定
             //-----------------------------------------------------------------------------------------
             CbtUnhandledExceptionHandler unhandledExceptionHandler =
-                new CbtUnhandledExceptionHandler(AppName, Properties.Resources.App_UnhandledExceptionMessage, Properties.Resources.Common_Error);
+                new CbtUnhandledExceptionHandler(AppName, DalnoDex.FrontEnd.Zenledor.Properties.Resources.App_UnhandledExceptionMessage, DalnoDex.FrontEnd.Zenledor.Properties.Resources.Common_Error);
 
             // Registered before any window or scenario is built, so failures during the rest of
             // startup are still caught and reported.
@@ -58,6 +58,7 @@ namespace DalnoDex.FrontEnd.Zenledor
             // 環境依存情報初期化
             //-----------------------------------------------------------------------------------------
             IEnvironmentService environment = new WindowsEnvironmentService(AppName, AppName);
+            VideoService.Current.EnvironmentService = environment;
 
 
             // ログの設定
@@ -87,7 +88,7 @@ namespace DalnoDex.FrontEnd.Zenledor
 
 
             // ログ出力
-            Logger.LogEvent = (message) =>
+            Logger.LogEvent += (message) =>
             {
                 // The logger may fire from any point after this is set; the null check keeps a log
                 // call harmless if the view model lookup failed.
@@ -151,7 +152,7 @@ namespace DalnoDex.FrontEnd.Zenledor
             // 多重起動ならば処理終了
             if (hasHandle == false)
             {
-                System.Windows.MessageBox.Show(Properties.Resources.App_DuplicateStartup);
+                System.Windows.MessageBox.Show(DalnoDex.FrontEnd.Zenledor.Properties.Resources.App_DuplicateStartup);
                 // Shutdown still raises OnExit; returning here skips base.OnStartup so the Startup
                 // handler never builds the main window.
                 Shutdown();

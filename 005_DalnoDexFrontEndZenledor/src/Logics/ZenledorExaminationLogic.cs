@@ -2,12 +2,14 @@ using DalnoDex.Core.Domains.Dialog;
 using DalnoDex.Core.Domains.Logic;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Examination;
+using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Models.UserData;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Services.Users;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 
 namespace DalnoDex.FrontEnd.Zenledor.Logics
 {
@@ -16,8 +18,8 @@ namespace DalnoDex.FrontEnd.Zenledor.Logics
         /// <summary>
         /// 初期化
         /// </summary>
-        public ZenledorExaminationLogic(Setting setting, UserData userData, IEnvironmentService environmentService, List<Question> questions, IUserService userService)
-            : base(setting, userData, environmentService, userService)
+        public ZenledorExaminationLogic(Setting setting, UserData userData, IEnvironmentService environmentService, List<Question> questions, IUserService userService, ExaminationListItem examinationListItem)
+            : base(setting, userData, environmentService, userService, examinationListItem)
         {
             Questions = questions;
 
@@ -91,9 +93,9 @@ namespace DalnoDex.FrontEnd.Zenledor.Logics
             {
                 // With the back button always shown, the timer keeps running so the candidate can
                 // still go back from the dialog.
-                if (Setting.Display.VisilityBackButton == DisplayVisibility.Always)
+                if (Setting.Display.VisilityBackButton == Visibility.Visible)
                 {
-                    Dialog = ExaminationDialogType.FielnshWithoutQuestion;
+                    Dialog = ExaminationDialogType.MoveNextFinish;
                 }
                 else
                 {
@@ -103,14 +105,14 @@ namespace DalnoDex.FrontEnd.Zenledor.Logics
                     {
                         Timer.Stop();
                     }
-                    Dialog = ExaminationDialogType.Fielnsh;                   
+                    Dialog = ExaminationDialogType.MoveNextFinish;                   
                 }
 
             }
             else
             {
                 // With notification turned off, the exam ends directly and no dialog is shown.
-                Finish(FinishType.Teacher);
+                Finish(FinishType.MoveNext);
             }
         }
 

@@ -22,6 +22,7 @@ using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Kiosk;
 using DalnoDex.Core.Utils.TimeSync;
 using DalnoDex.FrontEnd.Zenledor.Logics;
+using DalnoDex.FrontEnd.Zenledor.Services;
 using DalnoDex.FrontEnd.Zenledor.ViewModels;
 using DalnoDex.Common.VerticalTypeset.Services;
 using DalnoDex.Common.VerticalTypeset.Models;
@@ -97,7 +98,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
             DalnoDex.Core.Models.ServerSettings.Load(EnvironmentService.GetServerSettingPath(), 8080);
             DalnoDex.Core.Models.ServerSettings.Default.Save();
 
-            DalnoDex.Common.VerticalTypeset.Utils.ImeUtil.UseOldIme();
+            DalnoDex.Common.Utils.ImeUtil.UseOldIme();
             
             DalnoDex.Core.Utils.Kiosk.KeyUtil.DisableAccessibilityHotKeys();
 
@@ -117,6 +118,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
             // Master mode talks to the master URL. Otherwise the client's own base URL is used.
             BaseUrl = ClientSettings.Default.MasterMode ? ClientSettings.Default.MasterBaseUrl : ClientSettings.Default.BaseUrl();
+            EnvironmentService.BaseUrl = BaseUrl;
 
             GlobalDiscoveryService.Setup(BaseUrl, MacAddress);
             DalnoDex.Common.Utils.AppManager.Current.StartWatcher();
@@ -310,7 +312,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
             await Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => {
                 Core.Utils.Logger.Info($"SetInputMethod={userSetting.InputMethodType}", nameof(MainLoop));
                 
-                InputKanaBehavior.ForceRoman = userSetting.InputMethodType == DalnoDex.Common.Utils.InputMethodType.RomanMode;
+                InputKanaBehavior.ForceRoman = userSetting.InputMethodType == DalnoDex.Common.Utils.InputMethodType.Roma;
             }));
 
             while (true)
@@ -343,7 +345,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
                 // A finished exam whose score report is OK only shows its result. All other items
                 // are taken or resumed.
-                if (examinationItem.TakeExamStatus >= ExaminationItemStatus.FinishToTakeExam && examinationItem.ScoreReport == ScoreReportType.OK)
+                if (examinationItem.TakeExamStatus >= ExaminationItemStatus.Finished && examinationItem.ScoreReport == ScoreReportType.Enable)
                 {
                     await ShowResult(MacAddress, user, ClientSettings.Default.MasterMode ? ClientSettings.Default.BaseUrl() : ClientSettings.Default.MasterBaseUrl, examinationItem, "YOUR_SUMMARY_COMMON_KEY");
                 }
@@ -474,7 +476,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
                     // While ShowFinish returns false, the result screen is shown and then the
                     // finish screen again.
-                    while (!await ShowFinish(user, setting, userAggregateService, examinationItem.ScoreReport == ScoreReportType.OK))
+                    while (!await ShowFinish(user, setting, userAggregateService, examinationItem.ScoreReport == ScoreReportType.Enable))
                     {
                         await ShowResult(MacAddress, user, ClientSettings.Default.MasterMode ? ClientSettings.Default.BaseUrl() : ClientSettings.Default.MasterBaseUrl, examinationItem, "YOUR_SUMMARY_COMMON_KEY");
                     }
@@ -653,7 +655,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
             user.Username = menuResponse.Name;
 
-            var vm = new MenuViewModel(user, false);
+            var vm = new ViewModels.MenuViewModel(user, false);
             vm.List1.Value = menuResponse.ExaminationList;
             vm.StartExaminationEvent += examinationItem =>
             {
@@ -672,7 +674,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
                     // Open. The menu is not fetched again.
                     if (await masterService.ResetAsync(item.ReservationId))
                     {
-                        item.TakeExamStatus = ExaminationItemStatus.Open;
+                        item.TakeExamStatus = ExaminationItemStatus.NotStart;
 
                         MessageBoxUtil.Show("リセットに成功しました．", "確認", MessageBoxButton.OK, MessageBoxUtilStatus.Normal);
                     }
@@ -734,7 +736,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
             // none, the server's stored response is used. When its "encrypted" field equals 1, the
             // "data" field is AES-decrypted with the menu's common key, and otherwise the response
             // is deserialized as-is.
-            if (examinationItem.TakeExamStatus != ExaminationItemStatus.Open)
+            if (examinationItem.TakeExamStatus != ExaminationItemStatus.NotStart)
             {
                 userAggregateData = bralaRelUserService.LoadUserAggregateData(examinationItem.Skill, MacAddress, examinationItem.ReservationId);
 
@@ -775,7 +777,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
             // For an Open reservation, any existing local data is backed up and then replaced by
             // the fresh data built above.
-            if (examinationItem.TakeExamStatus == ExaminationItemStatus.Open)
+            if (examinationItem.TakeExamStatus == ExaminationItemStatus.NotStart)
             {
                 if (bralaRelUserService.LoadUserAggregateData(examinationItem.Skill, MacAddress, examinationItem.ReservationId) != null)
                 {
@@ -825,7 +827,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
                 // index and part index stay equal. A gap or overlap throws IncorrectPartIndex.
                 if (userService.UserAggregateData.UserDataList.Count != partIndex)
                 {
-                    throw new CbtException(CbtExceptionType.IncorrectPartIndex);
+                    throw new CbtException(CbtExceptionType.InvalidPartIndex);
                 }
 
                 userService.UserAggregateData.UserDataList.Add(userData);
@@ -910,7 +912,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
             await Task.Delay(10);
 
-            var logic = new ZenledorExaminationLogic(setting, userData, EnvironmentService, questions, userService);
+            var logic = new ZenledorExaminationLogic(setting, userData, EnvironmentService, questions, userService, examinationItem);
 
             logic.StartEvent += data =>
             {

@@ -4,7 +4,6 @@ using DalnoDex.Core.Models;
 using Livet;
 using Reactive.Bindings;
 using DalnoDex.Core.Models.Menu;
-using Livet.Messaging;
 using DalnoDex.Common.ViewModels;
 
 namespace DalnoDex.FrontEnd.Zenledor.ViewModels

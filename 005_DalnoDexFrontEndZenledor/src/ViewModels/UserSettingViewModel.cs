@@ -25,13 +25,13 @@ namespace DalnoDex.FrontEnd.Zenledor.ViewModels
                 NextEvent?.Invoke();
             });
 
-            IsRighty = new ReactiveProperty<bool>(setting.DominantHandType == DominantHandType.Right,
+            IsRighty = new ReactiveProperty<bool>(setting.DominantHandType == DominantHandType.Righty,
                 mode: ReactivePropertyMode.Default);
             // Subscribe fires right away with the current value, so the setting is saved once at
             // construction, before any user change.
             IsRighty.Subscribe(x =>
             {
-                setting.DominantHandType = x ? DominantHandType.Right : DominantHandType.Left;
+                setting.DominantHandType = x ? DominantHandType.Righty : DominantHandType.Lefty;
                 userService.SaveBralaRelUserSetting(setting);
             });
 
@@ -41,14 +41,14 @@ namespace DalnoDex.FrontEnd.Zenledor.ViewModels
                 .Select(x => !x)
                 .ToReactiveProperty(false, mode:ReactivePropertyMode.Default);
 
-            IsRoma = new ReactiveProperty<bool>(setting.InputMethodType == InputMethodType.Roman,
+            IsRoma = new ReactiveProperty<bool>(setting.InputMethodType == InputMethodType.Roma,
                 mode:ReactivePropertyMode.Default);
 
             // Like the hand setting, this saves immediately on subscription and again on every
             // change.
             IsRoma.Subscribe(x =>
             {
-                setting.InputMethodType = x ? InputMethodType.Roman : InputMethodType.Kana;
+                setting.InputMethodType = x ? InputMethodType.Roma : InputMethodType.Kana;
                 userService.SaveBralaRelUserSetting(setting);
             });
 
