@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace ZenvoTra
 {
     public interface IExternalData

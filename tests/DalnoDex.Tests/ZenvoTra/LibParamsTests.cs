@@ -5,6 +5,7 @@ using ZenvoTra.Core.Models;
 
 namespace DalnoDex.Tests.ZenvoTra
 {
+    [Collection("LibParams")]
     public class LibParamsTests
     {
         [Fact]

@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Text;
 using System.Resources;
 using ZenvoTra.Core.Models;
 using ZenvoTra.Modules;

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using ZenvoTra.Core.Config;
 
 namespace ZenvoTra.Core.Models

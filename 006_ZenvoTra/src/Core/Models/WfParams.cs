@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZenvoTra.Core.Config;
 using ZenvoTra.Modules;
 
 namespace ZenvoTra.Core.Models
