@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Interop;
 using System.Windows.Media;
 
