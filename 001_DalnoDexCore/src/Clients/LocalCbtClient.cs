@@ -273,7 +273,7 @@ namespace DalnoDex.Core.Clients
                 userAggregateData = Load();
                 if (userAggregateData != null)
                 {
-                    Logger.Info($"LoadUserAggregateData=Local", caller: "LoadWithLocalAndRemote");
+                    Logger.Info($"LoadUserAggregateData=Local", name: "LoadWithLocalAndRemote");
                 }
                 if (userAggregateData == null && Item.Response != null)
                 {
@@ -283,7 +283,7 @@ namespace DalnoDex.Core.Clients
                     // Server data may come from another machine, so the local MAC address replaces
                     // its own.
                     userAggregateData.MacAddress = LocalUser.MacAddress;
-                    Logger.Info($"LoadUserData=Server", caller: "LoadWithLocalAndRemote");
+                    Logger.Info($"LoadUserData=Server", name: "LoadWithLocalAndRemote");
                 }
             }
 
@@ -294,7 +294,7 @@ namespace DalnoDex.Core.Clients
                 var old = userAggregateData;
                 userAggregateData = new UserAggregateData
                 {
-                    UserDataList = new List<UserData.UserData>(),
+                    UserDataList = new List<UserData>(),
                     Skill = Item.Skill,
                     UserId = LocalUser.UserId,
                     MacAddress = LocalUser.MacAddress,
@@ -315,7 +315,7 @@ namespace DalnoDex.Core.Clients
             {
                 userAggregateData = new UserAggregateData
                 {
-                    UserDataList = new List<UserData.UserData>(),
+                    UserDataList = new List<UserData>(),
                     Skill = Item.Skill,
                     UserId = LocalUser.UserId,
                     MacAddress = LocalUser.MacAddress,

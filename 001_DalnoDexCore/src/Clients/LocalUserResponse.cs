@@ -48,7 +48,7 @@ namespace DalnoDex.Core.Clients
             LocalUser.Add();
         }
 
-        public void AddResponse(string path, string hash)
+        public void AddResponse(string path, string hash = null)
         {
             Add(DalnoDex.Core.Models.UserData.UserIndexType.Responses, path, hash);
         }

@@ -189,12 +189,12 @@ namespace DalnoDex.Core.Clients
         }
 
         // ダウンロードも共通化
-        public Task<string> GetFileAsync(string url, object parameters, FileStream fileStream, System.Action<long, long> callback = null)
+        public Task<string> GetFileAsync(string url, object parameters, Stream fileStream, System.Action<long, long> callback = null)
         {
             return GetFileAsync(url, HttpClientHelper.FromObject(parameters), fileStream, callback);
         }
 
-        public async Task<string> GetFileAsync(string url, Dictionary<string, string> parameters, FileStream fileStream, System.Action<long, long> callback = null)
+        public async Task<string> GetFileAsync(string url, Dictionary<string, string> parameters, Stream fileStream, System.Action<long, long> callback = null)
         {
             var requestUrl = BaseUrl + url;
             // パラメータの設定

@@ -8,6 +8,13 @@ namespace DalnoDex.Core.Models {
         public string UserId { get; private set; }
         public List<ExaminationItem> ExaminationList { get; set; }
         /// <summary>
+        /// 本人確認用の氏名（ログイン応答から）
+        /// </summary>
+        public string ConfirmFirstName { get; set; }
+        public string ConfirmFirstNameRuby { get; set; }
+        public string ConfirmFamilyName { get; set; }
+        public string ConfirmFamilyNameRuby { get; set; }
+        /// <summary>
         /// The ids and ExaminationList stay null with this constructor.
         /// </summary>
         public User() {

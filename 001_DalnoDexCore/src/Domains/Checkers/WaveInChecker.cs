@@ -25,10 +25,10 @@ namespace DalnoDex.Core.Domains.Checkers
 
         public void Check()
         {
-            if(WaveIn.DeviceCount > 0)
+            if(WaveInEvent.DeviceCount > 0)
             {
                 Result = true;
-                ResultMessage = WaveIn.GetCapabilities(0).ProductName;
+                ResultMessage = WaveInEvent.GetCapabilities(0).ProductName;
             }
             else
             {

@@ -1,3 +1,6 @@
+using System;
+using System.Runtime.InteropServices;
+using NAudio;
 using NAudio.Wave;
 using DalnoDex.Core.Utils;
 
@@ -25,10 +28,10 @@ namespace DalnoDex.Core.Domains.Checkers
 
         public void Check()
         {
-            if (WaveOut.DeviceCount > 0)
+            if (DeviceCount > 0)
             {
-                Result = WaveOut.GetCapabilities(0).SupportsWaveFormat(SupportedWaveFormat.WAVE_FORMAT_44S16);
-                ResultMessage = WaveOut.GetCapabilities(0).ProductName;
+                Result = GetCapabilities(0).SupportsWaveFormat(SupportedWaveFormat.WAVE_FORMAT_44S16);
+                ResultMessage = GetCapabilities(0).ProductName;
             }
             else
             {
@@ -37,9 +40,19 @@ namespace DalnoDex.Core.Domains.Checkers
             }
 
             Done = true;
-            Logger.Info("WaveOut.DeviceCount=" + WaveOut.DeviceCount);
+            Logger.Info("WaveOut.DeviceCount=" + DeviceCount);
             Logger.Info("WaveOut.SupportsWaveFormat=" + Result);
             Logger.Info("WaveOut.ProductName=" + ResultMessage);
+        }
+
+        // The WaveOut device statics of NAudio's WinForms package, through the winmm calls of NAudio.WinMM.
+        private static int DeviceCount => WaveInterop.waveOutGetNumDevs();
+
+        private static WaveOutCapabilities GetCapabilities(int deviceNumber)
+        {
+            var caps = new WaveOutCapabilities();
+            MmException.Try(WaveInterop.waveOutGetDevCaps((IntPtr)deviceNumber, out caps, Marshal.SizeOf(caps)), "waveOutGetDevCaps");
+            return caps;
         }
     }
 }

@@ -148,7 +148,7 @@ namespace DalnoDex.Core.Domains.Logic
             UserData userData,
             IEnvironmentService environmentService,
             IUserService userService,
-            ExaminationListItem examinationListItem)
+            ExaminationListItem examinationListItem = null)
         {
             this.Setting = setting;
             UserData = userData;

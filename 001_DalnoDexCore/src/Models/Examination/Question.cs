@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DalnoDex.Core.Repositories.Examination;
 using DalnoDex.Core.Utils;
 using Newtonsoft.Json;
 using DalnoDex.Core.Models.Setting;

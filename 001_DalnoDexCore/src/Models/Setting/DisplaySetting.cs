@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Shared;
 using System.Windows;
 
 namespace DalnoDex.Core.Models.Setting
@@ -155,16 +154,16 @@ namespace DalnoDex.Core.Models.Setting
         /// </summary>
         public ZoomImageSettingOption(int value)
         {
-            HasScrollButton = (value & (int)ZoomImageSettingType.SHOW_SCROLL_BUTTON) != 0;
-            HasColorPen = (value & (int)ZoomImageSettingType.SHOW_COLOR_PEN) != 0;
-            IsWheelExpand = (value & (int)ZoomImageSettingType.EXPAND_USE_MOUSE_WHEEL) != 0;
-            IsInitSetHeight = (value & (int)ZoomImageSettingType.INIT_SET_HEIGHT) != 0;
-            IsGoTop = (value & (int)ZoomImageSettingType.INIT_GO_TOP) != 0;
-            IsContinuationScale = (value & (int)ZoomImageSettingType.CONTINUATION_SCALE) != 0;
+            HasScrollButton = (value & (int)ZoomImageSettingType.ScallButton) != 0;
+            HasColorPen = (value & (int)ZoomImageSettingType.ColorPen) != 0;
+            IsWheelExpand = (value & (int)ZoomImageSettingType.WheelExpandMode) != 0;
+            IsInitSetHeight = (value & (int)ZoomImageSettingType.InitSetHeight) != 0;
+            IsGoTop = (value & (int)ZoomImageSettingType.GoTop) != 0;
+            IsContinuationScale = (value & (int)ZoomImageSettingType.ContinuationScale) != 0;
 
-            HasColorPenEraser = (value & (int)ZoomImageSettingType.SHOW_ERASER) != 0;
-            HasColorPenSizeControl = (value & (int)ZoomImageSettingType.SHOW_COLOR_PEN_SIZE_CONTROL) != 0;
-            HasColorPenText = (value & (int)ZoomImageSettingType.SHOW_COLOR_PEN_TEXT) != 0;
+            HasColorPenEraser = (value & (int)ZoomImageSettingType.ColorPenEraser) != 0;
+            HasColorPenSizeControl = (value & (int)ZoomImageSettingType.ColorPenSizeControl) != 0;
+            HasColorPenText = (value & (int)ZoomImageSettingType.ColorPenText) != 0;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace DalnoDex.Core.Services.Administration
                 webClient.PostParam = new System.Collections.Specialized.NameValueCollection();
                 webClient.PostParam["mac_address"] = macAddress;
                 webClient.PostParam["ip_address"] = ip;
-                webClient.PostParam["host_name"] = Environment.MachineName;
+                webClient.PostParam["host_name"] = System.Environment.MachineName;
                 // sound_information carries the MAC address, the same value as mac_address.
                 webClient.PostParam["sound_information"] = macAddress;
                 var response = webClient.DownloadString(baseUrl + "/client/registration");

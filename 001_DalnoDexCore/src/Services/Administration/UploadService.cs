@@ -37,7 +37,7 @@ namespace DalnoDex.Core.Services.Administration
             Encoding encoding = Encoding.GetEncoding("utf-8");
             // The boundary is the tick count as text, e.g. "123456"; parts are separated by
             // "\r\n--123456\r\n".
-            string ticket = Environment.TickCount.ToString();
+            string ticket = System.Environment.TickCount.ToString();
             string boundarystr = "\r\n--" + ticket + "\r\n";
             // The closing delimiter adds "--", "\r\n--123456--\r\n", which marks the end of the
             // body.
@@ -148,7 +148,7 @@ namespace DalnoDex.Core.Services.Administration
         {
             Logger.Info($"UploadSound, type={type}, file={file}(.ogg)");
             Encoding encoding = Encoding.GetEncoding("utf-8");
-            string ticket = Environment.TickCount.ToString();
+            string ticket = System.Environment.TickCount.ToString();
             string boundarystr = "\r\n--" + ticket + "\r\n";
             byte[] boundarybytes = encoding.GetBytes("\r\n--" + ticket + "--\r\n");
 

@@ -28,7 +28,7 @@ namespace DalnoDex.Core.Services.Application
     {
         private readonly System.Type _type;
 
-        public object Resources { get; set; } = new DynamicResources();
+        public dynamic Resources { get; set; } = new DynamicResources();
 
         public ResourceService(Type type)
         {

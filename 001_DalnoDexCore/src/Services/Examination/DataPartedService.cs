@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DalnoDex.Core.Repositories;
 using DalnoDex.Core.Models.Examination;
-using DalnoDex.Core.Models.Common;
 
 using System.Threading.Tasks;
 using DalnoDex.Core.Utils;

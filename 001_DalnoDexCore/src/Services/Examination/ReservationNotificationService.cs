@@ -167,7 +167,7 @@ namespace DalnoDex.Core.Services.Examination
             lock (_mutex)
             {
                 Encoding encoding = Encoding.GetEncoding("utf-8");
-                string boundary = Environment.TickCount.ToString();
+                string boundary = System.Environment.TickCount.ToString();
                 string postEntryBoundary = "\r\n--" + boundary + "\r\n";
                 byte[] endBoundaryByte = encoding.GetBytes("\r\n--" + boundary + "--\r\n");
 

@@ -53,7 +53,7 @@ namespace DalnoDex.Core.Services.Examination
         private void Notify(string sessionId, string userId, string type, string responsePath)
         {
             Encoding encoding = Encoding.GetEncoding("utf-8");
-            string boundary = Environment.TickCount.ToString();
+            string boundary = System.Environment.TickCount.ToString();
             string entryBoundary = "\r\n--" + boundary + "\r\n";
             byte[] entryBoundaryByte = encoding.GetBytes(entryBoundary);
             byte[] endBoundaryByte = encoding.GetBytes("\r\n--" + boundary + "--\r\n");

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models.Index;
 using DalnoDex.Core.Repositories;
+using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Json;
 
 namespace DalnoDex.Core.Services.TestProgram

@@ -4,8 +4,6 @@ using DalnoDex.Core.Models.TestProgram;
 using DalnoDex.Core.Models.UserData;
 using DalnoDex.Core.Repositories;
 using DalnoDex.Core.Services.Environment;
-using DalnoDex.Core.Services.Old;
-using DalnoDex.Core.Services.SoundExercise;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Json;
 using Newtonsoft.Json.Linq;

@@ -177,7 +177,7 @@ namespace DalnoDex.Core.Utils.Kiosk
                         {
                             // 終了処理を行う
 
-                            var dlg = System.Windows.Forms.MessageBox.Show(L.T("App_ForceFinishDialog_Message"), _appName, MessageBoxButtons.OKCancel, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                            var dlg = System.Windows.Forms.MessageBox.Show(Localizer.Translate("App_ForceFinishDialog_Message"), _appName, MessageBoxButtons.OKCancel, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                             if (dlg == System.Windows.Forms.DialogResult.OK)
                             {
                                 Logger.Info("Exec Ctrl Alt F10 shutdown.");
