@@ -15,10 +15,19 @@ namespace DalnoDex.Core.Clients
     public class StandaloneAppListClient
     {
         private readonly RemoteCbtClient _remote;
+        private readonly string _listUrl;
 
         public StandaloneAppListClient(RemoteCbtClient remote)
         {
             _remote = remote;
+        }
+
+        /// <summary>
+        /// listUrl: 一覧 API のフル URL（省略時は BaseUrl + /app/standalone_list）
+        /// </summary>
+        public StandaloneAppListClient(RemoteCbtClient remote, string listUrl) : this(remote)
+        {
+            _listUrl = listUrl;
         }
 
         public async Task<StandaloneAppListPayload> GetListAsync()
@@ -34,8 +43,11 @@ namespace DalnoDex.Core.Clients
 
         private async Task<StandaloneAppListPayload> GetListFromApiAsync()
         {
-            Logger.Info($"スタンドアロンアプリリストを API から取得: /app/standalone_list");
-            var response = await _remote.PostAsync<StandaloneAppListResponse>("/app/standalone_list", new { machine_name = Environment.MachineName });
+            Logger.Info($"スタンドアロンアプリリストを API から取得: {_listUrl ?? "/app/standalone_list"}");
+            var parameters = new { machine_name = Environment.MachineName };
+            var response = _listUrl == null
+                ? await _remote.PostAsync<StandaloneAppListResponse>("/app/standalone_list", parameters)
+                : await _remote.PostFullUrlAsync<StandaloneAppListResponse>(_listUrl, parameters);
 
             if (response.Status != "1")
             {

@@ -41,5 +41,11 @@ namespace DalnoDex.Core.Exceptions
         FinishCertificate = 952,
         UserReport = 953,
         SummaryReport = 954,
+        // Every type up to here sends the candidate back to the menu (BeltaLorScenario); the ones after it leave the main loop.
+        OFFLINE_DATA_FORMAT_ERROR = 955,
+        QUICK_EXIT = 956,       //開始直後に終了した
+        InternalError = 957,    //試験を継続できない
+        UnableToStartToTakeExam = 958,
+        UnableToContinueToTakeExam = 959,
     }
 }

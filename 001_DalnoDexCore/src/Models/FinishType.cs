@@ -8,5 +8,8 @@ namespace DalnoDex.Core.Models
         Timeout    = 2,
         MoveNext   = 3,
         ShortCut   = 4,
+        Abend      = 5,     // 異常終了（離席）
+        Double     = 6,     // 二重起動の検出（デバッグ）
+        Double2    = 7,
     }
 }

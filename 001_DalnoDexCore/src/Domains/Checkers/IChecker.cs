@@ -48,6 +48,7 @@ namespace DalnoDex.Core.Domains.Checkers
         Windows8 = 2,
         Windows10 = 3,
         Windows11 = 4,
+        Windows = 5,    // どのバージョンでもよい
     }
 
     public interface IOsVersionDetector

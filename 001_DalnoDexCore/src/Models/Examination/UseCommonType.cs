@@ -10,5 +10,7 @@ namespace DalnoDex.Core.Models.Examination
         AbsoluteSupport = 5,
         VerticalAndAbsoluteSupport = 6,
         HorizontalAndAbsoluteSupport = 7,
+        Left = 8,   // 共通文章を左に表示
+        Right = 9,  // 共通文章を右に表示
     }
 }

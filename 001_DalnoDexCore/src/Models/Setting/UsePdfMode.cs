@@ -9,6 +9,7 @@ namespace DalnoDex.Core.Models.Setting
         UsePdfFixedLeft = 4,    // 左寄せ固定PDF
         UsePdfSearchableRight = 5,  // 右寄せ固定PDF（PDF内検索対応）
         UsePdfSearchableLeft = 6,   // 左寄せ固定PDF（PDF内検索対応）
+        External = 7,   // 外部プレビュー
 
     }
 }

@@ -96,7 +96,7 @@ namespace DalnoDex.Core.Services.Examination
                 using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(dataResponse.Data)))
                 {
                     (await _reservations
-                        .NotificationAsync<ReservationNotificationResponse>(stream, new { type, filename = Path.GetFileName(responsePath), sid = _user.SessionId, uid = _user.UserId, hash = HashUtil.Sha1Digest(dataResponse.Data) })
+                        .NotificationAsync<ReservationNotificationResponse>(stream, new { type, file = Path.GetFileName(responsePath), sid = _user.SessionId, uid = _user.UserId, hash = HashUtil.Sha1Digest(dataResponse.Data) })
                         .ConfigureAwait(false))
                         .EnsureSuccessStatusCode();
                 }
