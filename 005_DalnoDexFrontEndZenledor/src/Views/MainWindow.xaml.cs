@@ -2,7 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using DalnoDex.Common.Utils;
+using DalnoDex.Common.ViewModels;
 
 namespace DalnoDex.FrontEnd.Zenledor.Views
 {
@@ -23,6 +25,14 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
         private void TextBlock_OnTargetUpdated(object sender, DataTransferEventArgs e)
         {
             ScrollViewer.ScrollToEnd();
+        }
+
+        /// <summary>
+        /// Hands the key to the view model's PreviewKeyDownCommand, which pages the vertical exam.
+        /// </summary>
+        private void Window_OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            (DataContext as MainWindowViewModel)?.PreviewKeyDownCommand.Execute(e);
         }
 
         protected override void OnInitialized(EventArgs e)

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using DalnoDex.FrontEnd.Zenledor.ViewModels;
 
 namespace DalnoDex.FrontEnd.Zenledor.Views
 {
@@ -15,6 +16,14 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
         public NavigationView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The logout button shows on the menu step only (NavigationControl hides it elsewhere).
+        /// </summary>
+        private void LogoutButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            (DataContext as MenuViewModel)?.Logout();
         }
     }
 }

@@ -2,7 +2,7 @@ using DalnoDex.Common.VerticalTypeset.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using DalnoDex.FrontEnd.Zenledor.Properties;
+using DalnoDex.Common.ViewModels;
 
 namespace DalnoDex.FrontEnd.Zenledor.Views
 {
@@ -35,6 +35,16 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
                 Margin = new Thickness(0, 10, 0, 10),
             };
             ScrollViewer.Content = peg;
+        }
+
+        private void ConsentButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            ((ConsentViewModel) DataContext).ClickConsent();
+        }
+
+        private void CancelButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            ((ConsentViewModel) DataContext).ClickCancel();
         }
     }
 }

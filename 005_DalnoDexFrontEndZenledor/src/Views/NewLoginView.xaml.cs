@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using DalnoDex.Common.ViewModels;
 
 namespace DalnoDex.FrontEnd.Zenledor.Views
 {
@@ -21,6 +22,14 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             Keyboard.Focus(userId);
+        }
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so each change is handed to the view model here.
+        /// </summary>
+        private void Password_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((LoginViewModel) DataContext).ClearTextPassword.Value = password.Password;
         }
     }
 }

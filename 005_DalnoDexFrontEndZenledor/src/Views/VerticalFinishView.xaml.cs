@@ -1,7 +1,4 @@
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Effects;
 
 
 namespace DalnoDex.FrontEnd.Zenledor.Views

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using DalnoDex.Core.Models.Menu;
+using DalnoDex.FrontEnd.Zenledor.ViewModels;
+
+namespace DalnoDex.FrontEnd.Zenledor.Views
+{
+    /// <summary>
+    /// MenuView.xaml の相互作用ロジック
+    /// </summary>
+    public partial class MenuView : UserControl
+    {
+        public MenuView()
+        {
+            InitializeComponent();
+        }
+
+        private void ExaminationButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            ((MenuViewModel) DataContext).ClickExamination((ExaminationListItem) ((FrameworkElement) sender).DataContext);
+        }
+    }
+}
