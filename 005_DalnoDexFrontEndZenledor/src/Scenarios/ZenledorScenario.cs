@@ -22,7 +22,6 @@ using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Kiosk;
 using DalnoDex.Core.Utils.TimeSync;
 using DalnoDex.FrontEnd.Zenledor.Logics;
-using DalnoDex.FrontEnd.Zenledor.Services;
 using DalnoDex.FrontEnd.Zenledor.ViewModels;
 using DalnoDex.Common.VerticalTypeset.Services;
 using DalnoDex.Common.VerticalTypeset.Models;
