@@ -54,7 +54,13 @@ namespace DalnoDex.Core.Services.Authentication
                     {
                         return new User((string)json["login_id"] ?? trimLoginId,
                                         (string)json["session_id"],
-                                        (string)json["user_id"]);
+                                        (string)json["user_id"])
+                        {
+                            ConfirmFirstName = (string)json["confirm_first_name"],
+                            ConfirmFirstNameRuby = (string)json["confirm_first_name_ruby"],
+                            ConfirmFamilyName = (string)json["confirm_family_name"],
+                            ConfirmFamilyNameRuby = (string)json["confirm_family_name_ruby"],
+                        };
                     }
                     else
                     {

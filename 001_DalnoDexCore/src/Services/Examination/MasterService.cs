@@ -58,6 +58,8 @@ namespace DalnoDex.Core.Services.Examination
                 var result = new ResultResponse()
                 {
                     Status = (int)json["status"],
+                    // The value is a list of SVG pages, which is what ResultViewModel shows for "svg".
+                    Type = "svg",
                 };
                 // The value comes encrypted only when a common key was set; then the same
                 // commonKey must be passed in here.
@@ -69,7 +71,7 @@ namespace DalnoDex.Core.Services.Examination
                 }
                 else
                 {
-                    result.Value = (IEnumerable<string>)json["value"];
+                    result.Value = json["value"].ToObject<List<string>>();
                 }
                 return result;
             }
