@@ -10,12 +10,12 @@ namespace DalnoDex.Core.Utils
     {
         public static string Sha1Digest(string text)
         {
-            return Sha1Digest(Encoding.UTF8.GetBytes(text ?? string.Empty));
+            return Sha1Digest(Encoding.UTF8.GetBytes(text));
         }
 
         public static string Sha1Digest(byte[] bytes)
         {
-            var hash = SHA1.HashData(bytes ?? new byte[0]);
+            var hash = SHA1.HashData(bytes);
             var builder = new StringBuilder(hash.Length * 2);
             foreach (var b in hash)
             {

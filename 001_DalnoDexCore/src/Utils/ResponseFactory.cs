@@ -22,7 +22,6 @@ namespace DalnoDex.Core.Utils
         /// </summary>
         public static void CreateResponses(UserData userData, List<Question> questions, bool choiceShuffle = true)
         {
-            userData.QuestionResponses ??= new List<QuestionUserResponse>();
             userData.Responses = new List<MainStatementUserResponse>();
             foreach (var question in questions)
             {
@@ -120,7 +119,7 @@ namespace DalnoDex.Core.Utils
                     continue;
                 }
                 var userResponse = i < mainResponse.UserResponses.Count ? mainResponse.UserResponses[i] : null;
-                if (userResponse == null || !FitsAnswer(userResponse, answer))
+                if (userResponse == null)
                 {
                     userResponse = CreateUserResponse(answer, mainStatement.StatementId);
                     if (i < mainResponse.UserResponses.Count)
@@ -137,24 +136,12 @@ namespace DalnoDex.Core.Utils
                 if (answer is ChoicesAnswer choicesAnswer && choicesAnswer.Choices != null)
                 {
                     var choicesResponse = (ChoicesUserResponse)userResponse;
-                    choicesResponse.Choices ??= new List<string>();
                     foreach (var choice in choicesAnswer.Choices)
                     {
                         choice.Response = new ChoiceUserResponse(choice) { Parent = choicesResponse };
                     }
                 }
             }
-        }
-
-        private static bool FitsAnswer(IUserResponse userResponse, IAnswer answer)
-        {
-            return answer switch
-            {
-                ChoicesAnswer => userResponse is ChoicesUserResponse,
-                InputAnswer => userResponse is InputUserResponse,
-                SoundAnswer => userResponse is SoundUserResponse,
-                _ => true,
-            };
         }
 
         private static IUserResponse CreateUserResponse(IAnswer answer, string statementId)

@@ -11,13 +11,11 @@ namespace DalnoDex.Core.Utils.Json
     /// </summary>
     public class GroupStatementIndexConverter : JsonConverter
     {
+        public override bool CanWrite => false;
+
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var index = (GroupStatementIndex)value;
-            writer.WriteStartObject();
-            writer.WritePropertyName("items");
-            serializer.Serialize(writer, index.Items);
-            writer.WriteEndObject();
+            throw new NotSupportedException();
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
