@@ -12,7 +12,6 @@ using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
 using DalnoDex.Common.Utils;
 using DalnoDex.Common.ViewModels;
-using Livet.Messaging;
 
 namespace DalnoDex.Common.Scenarios;
 using Core.Services.Application;
@@ -43,7 +42,7 @@ public class ScenarioBase : IScenario
 
     public LocalCbtClient LocalClient { get; set; }
 
-    protected object Resources => ResourceService.Current.Resources;
+    protected dynamic Resources => ResourceService.Current.Resources;
 
     public virtual void Run()
     {
@@ -98,7 +97,7 @@ public class ScenarioBase : IScenario
         var isSuccess = await r.RegistrationAsync();
         if(!isSuccess)
         {
-            throw new CbtException(CbtExceptionType.Failure);
+            throw new CbtException(CbtExceptionType.InvalidStatusInRegistration);
         }
         Logger.Info("AutoRegistration=Success");
         return response;

@@ -17,7 +17,6 @@ using Path = System.IO.Path;
 
 namespace DalnoDex.Common.Scenarios;
 
-using Common.ApiResult;
 using Core.Domains.RequestListener;
 using Common.Services;
 

@@ -114,7 +114,7 @@ public class ViewModelScenarioBase : ScenarioBase
     protected virtual Task<bool> ShowMachineCheck()
     {
         var checkers = new List<Core.Domains.Checkers.IChecker>();
-        var checkerOs = new Core.Domains.Checkers.OsChecker(Core.Domains.Checkers.OsType.Windows);
+        var checkerOs = new Core.Domains.Checkers.OsChecker(Core.Domains.Checkers.OsType.Windows10);
         checkers.Add(checkerOs);
 
         var checkerDisk = new Core.Domains.Checkers.DiskSizeChecker(1000000000, 1500000000);
@@ -353,7 +353,7 @@ public class ViewModelScenarioBase : ScenarioBase
         waveOutChecker.Check();
         if (waveOutChecker.Result == false)
         {
-            MessageBox.Show(CbtExceptionType.SoundOutputError.ErrorMessage(), T("Common_Error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+            MessageBox.Show(CbtExceptionType.NotRecognizeSoundPlayDeviceOnStarting.ErrorMessage(), T("Common_Error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             return Task.FromResult(false);
         }
 
@@ -361,7 +361,7 @@ public class ViewModelScenarioBase : ScenarioBase
         waveInChecker.Check();
         if (waveInChecker.Result == false)
         {
-            MessageBox.Show(CbtExceptionType.SoundInputError.ErrorMessage(), T("Common_Error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+            MessageBox.Show(CbtExceptionType.NotRecognizeSoundRecordingDeviceOnStarting.ErrorMessage(), T("Common_Error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
             return Task.FromResult(false);
         }
 
@@ -391,7 +391,7 @@ public class ViewModelScenarioBase : ScenarioBase
 
         // Saved answers are read only for exams not yet taken, or for instruction runs. A taken
         // exam otherwise starts from a fresh aggregate.
-        if (examinationItem.TakeExamStatus != Core.Models.Menu.ExaminationItemStatus.Taken || isInstraction)
+        if (examinationItem.TakeExamStatus != Core.Models.Menu.ExaminationItemStatus.Finished || isInstraction)
         {
             userAggregateData = userService.LoadUserAggregateData(examinationItem.Skill, macAddress, examinationItem.ReservationId);
             if (userAggregateData != null)
@@ -458,7 +458,7 @@ public class ViewModelScenarioBase : ScenarioBase
 
         // NOTE 試験開始→終了→再度試験を開始した場合に、過去の試験データを上書きをしないようにデータをバックアップする。
         if (
-            examinationItem.TakeExamStatus == ExaminationItemStatus.Taken &&
+            examinationItem.TakeExamStatus == ExaminationItemStatus.Finished &&
             userService.LoadUserAggregateData(examinationItem.Skill, macAddress, examinationItem.ReservationId) != null &&
             examinationItem.Skill != "A" &&
             examinationItem.Skill != "E"
@@ -529,7 +529,7 @@ public class ViewModelScenarioBase : ScenarioBase
             // wrong index.
             if (userService.UserAggregateData.UserDataList.Count != partIndex)
             {
-                throw new CbtException(CbtExceptionType.MasterOrderArrayTooLong);
+                throw new CbtException(CbtExceptionType.InvalidPartIndex);
             }
 
             userService.UserAggregateData.UserDataList.Add(userData);
@@ -657,8 +657,8 @@ public class ViewModelScenarioBase : ScenarioBase
     protected async Task Delete()
     {
         MessageBoxResult r = MessageBox.Show(
-            ResourceService.Current.Resources.Scenario_DataDelete_Confirm,
-            ResourceService.Current.Resources.Common_Confirm,
+            Resources.Scenario_DataDelete_Confirm,
+            Resources.Common_Confirm,
             MessageBoxButton.OKCancel,
             MessageBoxImage.Warning,
             MessageBoxResult.Cancel
@@ -795,7 +795,7 @@ public class ViewModelScenarioBase : ScenarioBase
         {
             Logger.Error(string.Format("TimeSync is out of Tolerance, diff={0}s, tolerance={1}s", TimeSyncUtil.PreviousElapsedTimeDiff.TotalSeconds, TimeSyncUtil.Tolerance.TotalSeconds));
             // This exception ends the exam flow instead of letting it continue on a shifted clock.
-            throw new CbtException(CbtExceptionType.MasterTimeDiff, "サーバとの時刻同期にズレが生じました。");
+            throw new CbtException(CbtExceptionType.InvalidTimeSync, "サーバとの時刻同期にズレが生じました。");
         }
         TimeSyncUtil.Check();
     }

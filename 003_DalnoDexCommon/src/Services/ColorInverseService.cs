@@ -43,7 +43,7 @@ public class ColorInverseService : INotifyPropertyChanged
         {
             Current.ForceNormal();
         }
-        else if (Current.ColorStyle == ColorStyles.Inverted)
+        else if (Current.ColorStyle == ColorStyles.Inverse)
         {
             Current.ForceInverse();
         }

@@ -7,9 +7,9 @@ using System.Windows.Threading;
 
 namespace DalnoDex.Common.Utils
 {
-    public class TextBoxUtil
+    public static class TextBoxUtil
     {
-        public static void SetDefaultSetting(TextBox tb)
+        public static void SetDefaultSetting(this TextBox tb)
         {
             tb.Margin = new Thickness(0);
             tb.AcceptsReturn = true;
@@ -19,7 +19,7 @@ namespace DalnoDex.Common.Utils
             tb.FontFamily = FontUtil.Regular();
         }
 
-        public static void SetModernStyle(TextBox tb)
+        public static void SetModernStyle(this TextBox tb)
         {
             // 1. 行の高さを定義
             double lineHeight = Math.Ceiling(tb.FontSize * 1.5);

@@ -36,16 +36,16 @@ namespace DalnoDex.Common.Utils
         }
         public static void SetWideView(UseWideMode displayUseWide)
         {
-            // WIDE uses the normal 1024×768 size here, the same as NEVER.
-            if ((displayUseWide == UseWideMode.NEVER) || (displayUseWide == UseWideMode.WIDE))
+            // Default uses the normal 1024×768 size here, the same as NotUse.
+            if ((displayUseWide == UseWideMode.NotUse) || (displayUseWide == UseWideMode.Default))
             {
                 SetNormalView();
             } 
-            else if (displayUseWide == UseWideMode.ALWAYS)
+            else if (displayUseWide == UseWideMode.Use)
             {
                 SetViewSize(1280, 720);
             }
-            else if (displayUseWide == UseWideMode.AUTO)
+            else if (displayUseWide == UseWideMode.Auto)
             {
                 // For example, a 1920×1080 grid gives a ratio of 1.78, which is closest to
                 // 1280/720, so wide is chosen. A zero height gives infinity, which leads to wide,

@@ -1,9 +1,4 @@
 using Livet;
-using DalnoDex.Core.Models.Test;
-using DalnoDex.Common.Models;
-using DalnoDex.Core.Utils;
-using DalnoDex.Core.Models.Network.User;
-using DalnoDex.Core.Models.Network.Admin;
 
 namespace DalnoDex.Common.ViewModels;
 

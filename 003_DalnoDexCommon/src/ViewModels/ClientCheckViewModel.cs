@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using System.Timers;
 using System.Net.NetworkInformation;
 
-using DalnoDex.Core.Http;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
@@ -16,7 +15,6 @@ using Livet;
 using Reactive.Bindings;
 using DalnoDex.Core.Services;
 using System.Threading.Tasks;
-using DalnoDex.Core.ViewModels.Libs;
 
 namespace DalnoDex.Common.ViewModels
 {

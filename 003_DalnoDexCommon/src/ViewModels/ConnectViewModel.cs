@@ -2,7 +2,6 @@ using System;
 using System.Net.NetworkInformation;
 using System.Reactive.Linq;
 
-using DalnoDex.Core.Http;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;

@@ -1,7 +1,5 @@
 using DalnoDex.Core.Models;
-using DalnoDex.Core.ViewModels.Libs;
 using Livet;
-using Microsoft.Xaml.Behaviors.Core;
 using Reactive.Bindings;
 
 namespace DalnoDex.Common.ViewModels

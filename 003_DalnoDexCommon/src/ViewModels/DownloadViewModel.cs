@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using Livet;
 using Reactive.Bindings;
 
-using DalnoDex.Core.Http;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Services;

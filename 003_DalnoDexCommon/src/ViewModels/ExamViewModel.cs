@@ -1,14 +1,9 @@
 #nullable enable
 using DalnoDex.Common.Controls;
-using DalnoDex.Common.Cryptography;
 using DalnoDex.Common.Models;
 using DalnoDex.Common.Utils;
 using DalnoDex.Core.Domains.Dialog;
-using DalnoDex.Core.Domains.Exam;
-using DalnoDex.Core.Domains.Exam.Import;
 using DalnoDex.Core.Domains.Logic;
-using DalnoDex.Core.Domains.Logic.MultiLogic;
-using DalnoDex.Core.Domains.Media;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Examination;
@@ -16,16 +11,12 @@ using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Services;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Utils;
-using DalnoDex.Core.Utils.Media;
-using Livet.Messaging;
-using Newtonsoft.Json;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Printing;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -150,6 +141,210 @@ namespace DalnoDex.Common.ViewModels
         /// pixel size whatever dpi the file declares. The buffer allows 4 bytes per pixel: a
         /// 200×100 image gives a stride of 800 and an 80,000-byte buffer.
         /// </summary>
+        /// <summary>
+        /// Builds every reactive member from the logic, and raises FinishedEvent when the logic
+        /// finishes.
+        /// </summary>
+        public ExamViewModel(IExaminationLogic logic) : base(logic.Setting, logic.UserService)
+        {
+            _logic = logic;
+
+            Question = logic.ObserveProperty(x => x.CurrentQuestion).ToReadOnlyReactiveProperty();
+            Questions = logic.ObserveProperty(x => x.Questions).ToReadOnlyReactiveProperty();
+            Title = logic.ObserveProperty(x => x.Title).ToReadOnlyReactiveProperty();
+            SubTitle = logic.ObserveProperty(x => x.SubTitle).ToReadOnlyReactiveProperty();
+            RemainTimeText = logic.ObserveProperty(x => x.TimeString).ToReadOnlyReactiveProperty();
+            Marked = logic.ToReactivePropertyAsSynchronized(x => x.Marked);
+            IsResume = logic.ObserveProperty(x => x.IsResume).ToReadOnlyReactiveProperty();
+            NextButtonContent = logic.ObserveProperty(x => x.NextButtonContent).ToReactiveProperty();
+            Dialog = logic.ObserveProperty(x => x.Dialog).Select(x => x.DisplayName()).ToReactiveProperty();
+            QuestionProgressCount = logic.ObserveProperty(x => x.CurrentProgress).ToReadOnlyReactiveProperty();
+            MaxQuestionCount = logic.ObserveProperty(x => x.MaxProgress).ToReadOnlyReactiveProperty();
+
+            VisibilityNextButton = logic.ObserveProperty(x => x.VisibilityNextButton).ToReadOnlyReactiveProperty();
+            VisibilityBackButton = logic.ObserveProperty(x => x.VisibilityBackButton).ToReadOnlyReactiveProperty();
+            VisibilityRemainTimeText = logic.ObserveProperty(x => x.VisibilityRemainTimeText).ToReadOnlyReactiveProperty();
+            VisibilityStartButton = logic.ObserveProperty(x => x.VisibilityStartButton).ToReadOnlyReactiveProperty();
+            VisibilityQuestionProgressBar = logic.ObserveProperty(x => x.IsShowQuestionProgressBar)
+                .Select(x => x ? Visibility.Visible : Visibility.Collapsed).ToReadOnlyReactiveProperty();
+            VisibilityStartup = this.ObserveProperty(x => x.State)
+                .Select(x => x == "Startup" ? Visibility.Visible : Visibility.Collapsed).ToReadOnlyReactiveProperty();
+            VisibilityExamination = this.ObserveProperty(x => x.State)
+                .Select(x => x == "Examination" ? Visibility.Visible : Visibility.Collapsed).ToReadOnlyReactiveProperty();
+            VisibilityIndex = new ReactiveProperty<Visibility>(Visibility.Collapsed);
+
+            // The view's state follows the logic's, e.g. when Initialize starts the exam at once.
+            logic.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(IExaminationLogic.CurrentState))
+                    State = logic.CurrentState;
+            };
+            logic.Finished += (_, _) => Finish();
+
+            IsButtonEnabled = new ReactiveProperty<bool>(true);
+            CurrentFocusIndex = new ReactiveProperty<int>(0);
+            IsBusy = new ReactiveProperty<bool>(false);
+            IsDebug = new ReactiveProperty<bool>(false);
+            IsDebugAndPreview = IsDebug.Select(x => x && logic.IsPreview).ToReactiveProperty();
+
+            StartCommand = new ReactiveCommand();
+            StartCommand.Subscribe(_ => Start());
+            NextCommand = IsButtonEnabled.ToReactiveCommand();
+            NextCommand.Subscribe(_ => Next());
+            BackCommand = IsButtonEnabled.ToReactiveCommand();
+            BackCommand.Subscribe(_ => Back());
+            IndexCommand = IsButtonEnabled.ToReactiveCommand();
+            IndexCommand.Subscribe(x => ClickIndex((StatementItem)x));
+            MarkCommand = new ReactiveCommand();
+            MarkCommand.Subscribe(_ => Marked.Value = !Marked.Value);
+            FinishCommand = new ReactiveCommand();
+            FinishCommand.Subscribe(_ => FinishConfirm());
+
+            // Memo search
+            SearchWord = new ReactiveProperty<string>("");
+            IsShowExamMemoButton = Observable.Return(Setting.Display.UseTextMemo).ToReadOnlyReactiveProperty();
+            IsShowExamMemoDialog = new ReactiveProperty<bool>(false);
+            ShowExamMemoCommand = IsShowExamMemoButton.ToReactiveCommand();
+            ShowExamMemoCommand.Subscribe(_ => IsShowExamMemoDialog.Value = true);
+            SearchCommand = IsShowExamMemoButton.ToReactiveCommand();
+            SearchCommand.Subscribe(_ =>
+            {
+                UpdateSearchWord();
+                IsShowExamMemoDialog.Value = true;
+            });
+
+            // Image zoom: the slider gives the scale in percent.
+            ZoomedImage = new ReactiveProperty<ImageSource?>();
+            VisibilityZoom = new ReactiveProperty<Visibility>(Visibility.Collapsed);
+            ZoomSliderValue = new ReactiveProperty<int>(100);
+            ZoomScale = ZoomSliderValue.Select(x => x / 100.0).ToReactiveProperty();
+            CanvasWidth = ZoomedImage.CombineLatest(ZoomScale, (image, scale) => (image?.Width ?? 0) * scale).ToReactiveProperty();
+            CanvasHeight = ZoomedImage.CombineLatest(ZoomScale, (image, scale) => (image?.Height ?? 0) * scale).ToReactiveProperty();
+            ZoomImageCommand = new ReactiveCommand<ImageSource?>();
+            ZoomImageCommand.Subscribe(image =>
+            {
+                ZoomSliderValue.Value = 100;
+                ZoomedImage.Value = image is BitmapImage bi ? Create96dpi(bi) : image;
+                VisibilityZoom.Value = Visibility.Visible;
+            });
+            BackFromZoomCommand = new ReactiveCommand();
+            BackFromZoomCommand.Subscribe(_ =>
+            {
+                VisibilityZoom.Value = Visibility.Collapsed;
+                ZoomedImage.Value = null;
+            });
+
+            // Guide and comment dialogs share ActiveGuideContext. This version's Setting holds no
+            // guide content, so the guide button stays hidden.
+            ActiveGuideContext = new ReactiveProperty<object?>();
+            IsShowGuideButton = Observable.Return(false).ToReadOnlyReactiveProperty();
+            ShowGuideCommand = IsShowGuideButton.ToReactiveCommand();
+            HasComment = Question.Select(HasCommentOf).ToReactiveProperty();
+            CommentCommand = HasComment.ToReactiveCommand();
+            CommentCommand.Subscribe(_ => ToggleComment());
+            // A comment belongs to its question, so it closes when the question changes.
+            Question.Subscribe(_ =>
+            {
+                if (_isShowingComment)
+                {
+                    _isShowingComment = false;
+                    CloseAllGuideDialogs();
+                }
+            });
+
+            // Logo: base64 image from the exam setting; the title moves left beside it.
+            Logo = new ReactiveProperty<ImageSource?>(LoadLogo(Setting.Exam.Logo));
+            LogoWidth = new ReactiveProperty<double>(Logo.Value?.Width ?? 0);
+            TitleHorizontalAlignment = new ReactiveProperty<System.Windows.HorizontalAlignment>(
+                Logo.Value == null ? System.Windows.HorizontalAlignment.Center : System.Windows.HorizontalAlignment.Left);
+        }
+
+        private static ImageSource? LoadLogo(string? logo)
+        {
+            if (string.IsNullOrEmpty(logo))
+                return null;
+            var bi = new BitmapImage();
+            bi.BeginInit();
+            bi.CacheOption = BitmapCacheOption.OnLoad;
+            bi.StreamSource = new MemoryStream(Convert.FromBase64String(logo));
+            bi.EndInit();
+            bi.Freeze();
+            return Create96dpi(bi);
+        }
+
+        private bool HasCommentOf(Question? question)
+        {
+            if (question == null || Setting.Display.UseComment == UseMode.NotUse)
+                return false;
+            return Setting.Display.UseComment is UseMode.UseMulti or UseMode.UseMultiModal
+                ? question.MultiComments?.Count > 0
+                : question.Comments.Count > 0;
+        }
+
+        /// <summary>
+        /// Opens the comment of the current question in the dialog its UseComment mode names,
+        /// or closes it when it is open.
+        /// </summary>
+        private void ToggleComment()
+        {
+            if (_isShowingComment)
+            {
+                _isShowingComment = false;
+                CloseAllGuideDialogs();
+                return;
+            }
+
+            var question = _logic.CurrentQuestion;
+            var useMode = Setting.Display.UseComment;
+            var key = BuildCommentContextCacheKey(question, useMode);
+            if (key == null)
+                return;
+            if (!_commentContextCache.TryGetValue(key, out var context))
+            {
+                context = CreateCommentContext(question, useMode);
+                _commentContextCache[key] = context;
+            }
+
+            _isShowingComment = true;
+            ActiveGuideContext.Value = context;
+        }
+
+        private object CreateCommentContext(Question question, UseMode useMode)
+        {
+            var title = Text.button.comment;
+            switch (useMode)
+            {
+                case UseMode.UseMulti:
+                case UseMode.UseMultiModal:
+                    var guideSetting = new GuideSetting { Title = title, MultiList = question.MultiComments };
+                    var multi = useMode == UseMode.UseMulti ? new GuideMultiContext() : new GuideMultiModalContext();
+                    multi.GuideSetting = guideSetting;
+                    multi.Title = title;
+                    multi.IsForComment = true;
+                    multi.MemoContexts = GuideMultiContext.CreateMemoContexts(guideSetting, _logic.InkDataMap, _logic.TextPathDataMap, true, question.Order);
+                    return multi;
+                case UseMode.UseZoom:
+                case UseMode.UseZoomModal:
+                    var zoom = useMode == UseMode.UseZoom ? new GuideZoomContext() : new GuideZoomModalContext();
+                    zoom.Items = question.Comments;
+                    zoom.Title = title;
+                    zoom.IsForComment = true;
+                    zoom.MemoContext = new ZoomMemoContext
+                    {
+                        InkDataMap = _logic.InkDataMap,
+                        TextPathDataMap = _logic.TextPathDataMap,
+                        MemoLabel = MemoLabelGenerator.Generate(question.Comments, true, question.Order, 0),
+                    };
+                    return zoom;
+                default:
+                    var guide = useMode == UseMode.UseModal ? new GuideModalContext() : new GuideContext();
+                    guide.Items = question.Comments;
+                    guide.Title = title;
+                    guide.IsForComment = true;
+                    return guide;
+            }
+        }
+
         private static BitmapSource Create96dpi(BitmapImage bi)
         {
             var width = bi.PixelWidth;
@@ -185,6 +380,10 @@ namespace DalnoDex.Common.ViewModels
             Logger.Info("Initialize");
 
             this.State = "Startup";
+            // The logic decides between the start screen and an immediate start. A preview logic
+            // has initialised itself already.
+            if (!_logic.IsPreview)
+                _logic.Initialize();
         }
 
         /// <summary>
@@ -297,7 +496,7 @@ namespace DalnoDex.Common.ViewModels
             _logic.Pause();
             // The message text comes from the sound-playback error type rather than from the
             // failure itself.
-            MessageBoxUtil.Show(CbtExceptionType.SoundFilePlaybackFailed.ErrorMessage(), "An Error", MessageBoxButton.OK, MessageBoxUtilStatus.Warning);
+            MessageBoxUtil.Show(CbtExceptionType.NotRecognizeSoundPlayDeviceOnPlaying.ErrorMessage(), "An Error", MessageBoxButton.OK, MessageBoxUtilStatus.Warning);
 
             ErrorEvent?.Invoke();
         }
@@ -359,7 +558,7 @@ namespace DalnoDex.Common.ViewModels
 
         public void ConfirmedFinish()
         {
-            _logic.Finish(FinishType.Normal);
+            _logic.Finish(FinishType.ShortCut);
         }
 
         protected virtual void Finish()

@@ -1,6 +1,5 @@
 using DalnoDex.Common.Utils;
 using Livet;
-using Livet.Messaging;
 
 namespace DalnoDex.Common.ViewModels
 {

@@ -1,0 +1,6 @@
+namespace DalnoDex.Common.ViewModels
+{
+    public delegate void ConsentMethodDelegate();
+
+    public delegate void CloseMethodDelegate();
+}
