@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
+using Microsoft.Xaml.Behaviors;
 using System.Windows.Interop;
 using System.Windows.Media;
 
@@ -80,7 +80,7 @@ namespace DalnoDex.Common.Behaviors
 
         public static void PressKanaLock()
         {
-            DalnoDex.Core.Utils.Logger.Info();
+            DalnoDex.Core.Utils.Logger.Info(nameof(PressKanaLock));
             // The hook is stopped only if it was running, and restarted only then, so a stopped
             // hook stays stopped.
             var originalGlobalHook = Core.Utils.Kiosk.GlobalKeyboardHook.Current != null && Core.Utils.Kiosk.GlobalKeyboardHook.Current.IsHooking;

@@ -1,8 +1,6 @@
-using DalnoDex.Common.Controls;
-using DalnoDex.Core;
-using DalnoDex.Core.Models.Window;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace DalnoDex.Common.Controls
 {
@@ -12,11 +10,22 @@ namespace DalnoDex.Common.Controls
     public partial class CalculatorView : UserControl
     {
         /// <summary>
-        /// Only loads the XAML; this class holds no other logic.
+        /// The view owns its calculator; the keypad binds to it and keyboard keys go to its
+        /// PreviewKeyDownCommand.
         /// </summary>
+        internal CalculatorViewModel ViewModel { get; } = new CalculatorViewModel();
+
         public CalculatorView()
         {
             InitializeComponent();
+            DataContext = ViewModel;
+            // The keys are not focusable, so the view keeps keyboard focus and receives every key.
+            Loaded += (sender, e) => Focus();
+        }
+
+        private void OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            ViewModel.PreviewKeyDownCommand.Execute(e);
         }
     }
 }

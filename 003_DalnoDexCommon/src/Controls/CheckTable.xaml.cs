@@ -1,5 +1,4 @@
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Models.Measurement;
 using System.Windows;
 using System.Windows.Controls;
 

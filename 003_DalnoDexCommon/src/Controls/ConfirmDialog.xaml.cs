@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using DalnoDex.Common.ViewModels;
 using DalnoDex.Core.Models.Setting;
 
 namespace DalnoDex.Common.Controls
@@ -49,7 +51,7 @@ namespace DalnoDex.Common.Controls
         {
             // A missing setting, mode, or entry for this mode hides the dialog instead of showing
             // stale text.
-            if (Setting == null|| Mode == null || Setting.Text.dialog[Mode] == null)
+            if (Setting == null|| Mode == null || Setting.Text.dialog.GetValueOrDefault(Mode) == null)
             {
                 Visibility = Visibility.Collapsed;
                 return;
@@ -99,6 +101,20 @@ namespace DalnoDex.Common.Controls
                     Curtain.Background = new SolidColorBrush((Color)o);
                 }
             }
+        }
+
+        /// <summary>
+        /// The buttons answer the exam's open dialog; the logic then clears Dialog, which hides
+        /// this control through the Mode binding.
+        /// </summary>
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ExamViewModel)?.OkDialog();
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ExamViewModel)?.CancelDialog();
         }
     }
 }

@@ -40,6 +40,7 @@ namespace DalnoDex.Common.Controls
         {
             CalculatorSetting = calculatorSetting;
             InitializeComponent();
+            CustomizableCalculatorView.CalculatorSetting = calculatorSetting;
         }
 
         protected override void OnSourceInitialized(EventArgs e)

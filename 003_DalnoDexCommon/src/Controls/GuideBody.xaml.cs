@@ -2,7 +2,6 @@ using DalnoDex.Common.Models;
 using DalnoDex.Common.Services;
 using DalnoDex.Common.Utils;
 using DalnoDex.Core.Domains.Logic;
-using DalnoDex.Core.Domains.Repo;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Setting;
 using FontAwesome.WPF;
@@ -173,7 +172,7 @@ namespace DalnoDex.Common.Controls
 
 			foreach (var statement in statements.OrderBy(x => x.Order))
 			{
-				if (statement.Type == StatementType.TEXT)
+				if (statement.Type == StatementType.Text)
 				{
 					if (!string.IsNullOrWhiteSpace(statement.Value))
 					{
@@ -186,7 +185,7 @@ namespace DalnoDex.Common.Controls
 						panel.Children.Add(rtb);
 					}
 				}
-				else if (statement.Type == StatementType.IMAGE)
+				else if (statement.Type == StatementType.Image)
 				{
 					Image img = CreateImage(statement.Value);
 					panel.Children.Add(img);
@@ -207,7 +206,7 @@ namespace DalnoDex.Common.Controls
 						};
 
 						Button originalButton = new Button();
-						FontAwesome originalIcon = new FontAwesome()
+						var originalIcon = new FontAwesome.WPF.FontAwesome()
 						{
 							Margin = new Thickness(5),
 							Icon = FontAwesomeIcon.Minus,
@@ -220,7 +219,7 @@ namespace DalnoDex.Common.Controls
 
 
 						Button zoomButton = new Button();
-						FontAwesome zoomIcon = new FontAwesome()
+						var zoomIcon = new FontAwesome.WPF.FontAwesome()
 						{
 							Margin = new Thickness(5),
 							Icon = FontAwesomeIcon.Plus,
@@ -255,7 +254,7 @@ namespace DalnoDex.Common.Controls
 						panel.Children.Add(buttonPanel);
 					}
 				}
-				else if (statement.Type == StatementType.VIDEO)
+				else if (statement.Type == StatementType.Video)
 				{
 					MediaElement m = new MediaElement()
 					{

@@ -197,6 +197,15 @@ namespace DalnoDex.Common.Controls
             }
         }
 
+        /// <summary>
+        /// Tells the hosts which index item was clicked; the item is the event's source. The
+        /// button's command (the exam view model's IndexCommand) moves to it.
+        /// </summary>
+        private void IndexButton_Click(object sender, RoutedEventArgs e)
+        {
+            RaiseEvent(new RoutedEventArgs(ClickIndexEvent, (sender as Button)?.DataContext));
+        }
+
         private void LogicOnPropertyChanged(
             object o, System.ComponentModel.PropertyChangedEventArgs propertyChangedEventArgs)
         {

@@ -79,7 +79,7 @@ namespace DalnoDex.Common.Controls
         public static readonly DependencyProperty PlaybtnProperty =
             DependencyProperty.Register(
                 nameof(Playbtn), typeof(MediaPlaybtnType), typeof(MediaPlayer),
-                new PropertyMetadata(MediaPlaybtnType.Pause, PlaybtnPropertyChangedCallback));
+                new PropertyMetadata(MediaPlaybtnType.Enable, PlaybtnPropertyChangedCallback));
 
         public MediaPlaybtnType Playbtn
         {
@@ -117,7 +117,7 @@ namespace DalnoDex.Common.Controls
         public static readonly DependencyProperty LoopProperty =
             DependencyProperty.Register(
                 nameof(Loop), typeof(MediaLoopType), typeof(MediaPlayer),
-                new PropertyMetadata(MediaLoopType.None));
+                new PropertyMetadata(MediaLoopType.Disable));
 
         public MediaLoopType Loop
         {
@@ -203,7 +203,7 @@ namespace DalnoDex.Common.Controls
                 }
 
                 // 無限ループの場合は、再生可
-                if (LoopCount == 0 && Loop == MediaLoopType.Infinite)
+                if (LoopCount == 0 && Loop == MediaLoopType.Enable)
                 {
                     Playable = true;
                     return;
@@ -231,7 +231,7 @@ namespace DalnoDex.Common.Controls
         public static DependencyProperty VolumeCtrlProperty =
             DependencyProperty.Register(
                 nameof(VolumeCtrl), typeof(VolumeCtrlType), typeof(MediaPlayer),
-                new PropertyMetadata(VolumeCtrlType.Diplay,
+                new PropertyMetadata(VolumeCtrlType.Enable,
                     VolumeCtrlPropertyChangedCallback));
 
         public VolumeCtrlType VolumeCtrl
@@ -253,7 +253,7 @@ namespace DalnoDex.Common.Controls
         /// </summary>
         private void UpdateVolumeCtrl()
         {
-            if (VolumeCtrl == VolumeCtrlType.Hiding)
+            if (VolumeCtrl == VolumeCtrlType.Disable)
             {
                 VolumeIcon.Visibility = Visibility.Collapsed;
                 VolumeSlider.Visibility = Visibility.Collapsed;
@@ -505,7 +505,7 @@ namespace DalnoDex.Common.Controls
                 Width = MediaElement.NaturalVideoWidth;
             }
 
-            if (Playbtn != MediaPlaybtnType.Hiding)
+            if (Playbtn != MediaPlaybtnType.Disable)
             {
                 // 停止ボタンが有効な時は自動再生しない
                 return;
@@ -534,7 +534,7 @@ namespace DalnoDex.Common.Controls
             ++CurrentLoopCount;
 
             // 再生可能回数以上ならスライダ移動抑止
-            if ((Loop == MediaLoopType.None) || ((Loop == MediaLoopType.Infinite) && (LoopCount != 0) && (LoopCount <= CurrentLoopCount)))
+            if ((Loop == MediaLoopType.Disable) || ((Loop == MediaLoopType.Enable) && (LoopCount != 0) && (LoopCount <= CurrentLoopCount)))
             {
                 TimelineSlider.IsEnabled = false;
                 TimelineSlider.IsMoveToPointEnabled = false;
@@ -546,7 +546,7 @@ namespace DalnoDex.Common.Controls
             {
                 if (_closed) return;
 
-                if ((Playbtn == MediaPlaybtnType.Hiding) && (Loop == MediaLoopType.Infinite))
+                if ((Playbtn == MediaPlaybtnType.Disable) && (Loop == MediaLoopType.Enable))
                 {
                     // 無限ループで再生と停止可能で、mediaElementを任意の終了扱いにしていたら、自動巻き戻し
 
@@ -564,7 +564,7 @@ namespace DalnoDex.Common.Controls
                 }
             }
 
-            if (Playbtn == MediaPlaybtnType.Hiding)
+            if (Playbtn == MediaPlaybtnType.Disable)
             {
                 // 一時停止対応（停止ボタンが有効時）
                 Pause();

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using DalnoDex.Common.Services;
@@ -14,6 +15,7 @@ namespace DalnoDex.Common.Controls
     /// resizable panel with a header bar, a footer close button and a presenter for MainContent.
     /// Hiding rather than removing is the default close behaviour.
     /// </summary>
+    [ContentProperty(nameof(MainContent))]
     public class ModalDialogBase : UserControl
     {
         protected Border BackgroundBorder;

@@ -100,22 +100,22 @@ namespace DalnoDex.Common.Controls
 
         private void ApplySettingsUI()
         {
-            SearchToolbarBtn.Visibility = _vm.Judge(ModernTextAreaSetting.Search) ? Visibility.Visible : Visibility.Collapsed;
-            ReplaceToolbarBtn.Visibility = _vm.Judge(ModernTextAreaSetting.Replace) ? Visibility.Visible : Visibility.Collapsed;
+            SearchToolbarBtn.Visibility = _vm.Judge(ModernTextAreaSetting.ShowSearch) ? Visibility.Visible : Visibility.Collapsed;
+            ReplaceToolbarBtn.Visibility = _vm.Judge(ModernTextAreaSetting.ShowReplace) ? Visibility.Visible : Visibility.Collapsed;
             // The separator is shown only when both the search and the replace buttons are shown.
-            SeparateSearches.Visibility = _vm.Judge(ModernTextAreaSetting.Search) && _vm.Judge(ModernTextAreaSetting.Replace) ? Visibility.Visible : Visibility.Collapsed;
+            SeparateSearches.Visibility = _vm.Judge(ModernTextAreaSetting.ShowSearch) && _vm.Judge(ModernTextAreaSetting.ShowReplace) ? Visibility.Visible : Visibility.Collapsed;
 
-            CountLength.Visibility = _vm.Judge(ModernTextAreaSetting.CharCount) ? Visibility.Visible : Visibility.Collapsed;
+            CountLength.Visibility = _vm.Judge(ModernTextAreaSetting.ShowCharCount) ? Visibility.Visible : Visibility.Collapsed;
 
-            var visContextVisible = _vm.Judge(ModernTextAreaSetting.Context) ? Visibility.Visible : Visibility.Collapsed;
+            var visContextVisible = _vm.Judge(ModernTextAreaSetting.ShowCoping) ? Visibility.Visible : Visibility.Collapsed;
             CopyButton.Visibility = visContextVisible;
             CutButton.Visibility = visContextVisible;
             PasteButton.Visibility = visContextVisible;
 
             ResizePicker.Visibility =
-                _vm.Judge(ModernTextAreaSetting.Resize) ? Visibility.Visible : Visibility.Collapsed;
+                _vm.Judge(ModernTextAreaSetting.CanResize) ? Visibility.Visible : Visibility.Collapsed;
 
-            var visColorVisible = _vm.Judge(ModernTextAreaSetting.ColorMarker) ? Visibility.Visible : Visibility.Collapsed;
+            var visColorVisible = _vm.Judge(ModernTextAreaSetting.ShowColors) ? Visibility.Visible : Visibility.Collapsed;
             ColorBlueButton.Visibility = visColorVisible;
             ColorRedButton.Visibility = visColorVisible;
             ColorOrangeButton.Visibility = visColorVisible;

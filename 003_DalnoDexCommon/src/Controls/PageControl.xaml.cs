@@ -37,6 +37,11 @@ public partial class PageControl : UserControl
     public delegate void ClickImageMethodDelegate(Image image);
 
     /// <summary>
+    /// Raised with the clicked statement image, so the host can show it enlarged.
+    /// </summary>
+    public event ClickImageMethodDelegate ClickImageEvent;
+
+    /// <summary>
     /// Registered with RoutingStrategy.Tunnel, so handlers on ancestors see Completed before those
     /// on this control.
     /// </summary>
@@ -326,7 +331,7 @@ public partial class PageControl : UserControl
                     // RichTextBox RadioButton.Contentに直接入れても
                     // 改行やImageが機能しないので作成後に挿入する
                     var rbContent = new RichTextBox();
-                    var xaml = XamlUtil.ConvertFromHTML(choice.Value, displayResultView: true);
+                    var xaml = XamlUtil.ConvertFromHTML(choice.Value, asFlowDocument: true);
                     rbContent.Document = (FlowDocument)XamlReader.Parse(xaml);
                     rbContent.IsReadOnly = true;
                     rbContent.IsTabStop = false;
@@ -614,7 +619,7 @@ public partial class PageControl : UserControl
             else
             {
                 // Any unknown AnswerType aborts the build.
-                throw new CbtException(CbtExceptionType.ClientCodeError, "存在しないAnswerTypeを指定しています。");
+                throw new CbtException(CbtExceptionType.InvalidAnswerType, "存在しないAnswerTypeを指定しています。");
             }
         }
 
@@ -638,7 +643,7 @@ public partial class PageControl : UserControl
                     continue;
                 }
 
-                var xaml = XamlUtil.ConvertFromHTML(statement.Value, displayResultView: true);
+                var xaml = XamlUtil.ConvertFromHTML(statement.Value, asFlowDocument: true);
                 var rtb = new RichTextBox();
                 rtb.Document = (FlowDocument)XamlReader.Parse(xaml);
                 rtb.IsReadOnly = true;
@@ -672,6 +677,7 @@ public partial class PageControl : UserControl
             else if (statement.Type == StatementType.Image)
             {
                 var img = CreateImage(statement.Value);
+                img.MouseLeftButtonUp += (sender, e) => ClickImageEvent?.Invoke(img);
                 statementsBox.Children.Add(img);
 
                 // With an Expand image, the two images are stacked and only one is visible; the
@@ -839,7 +845,7 @@ public partial class PageControl : UserControl
     {
         // "<Q>" in the configured header is replaced with the statement's overall index, for
         // example "Q<Q>" becomes "Q3" for index 3.
-        var xaml = XamlUtil.ConvertFromHTML(Logic!.Setting.Text.statement.StatementHeader.Single.Replace("<Q>", mainStatement.TotalMainStatementIndex.ToString()), displayResultView: true);
+        var xaml = XamlUtil.ConvertFromHTML(Logic!.Setting.Text.statement.StatementHeader.Single.Replace("<Q>", mainStatement.TotalMainStatementIndex.ToString()), asFlowDocument: true);
         var rtb = new RichTextBox
         {
             Document = (FlowDocument)XamlReader.Parse(xaml),
@@ -889,7 +895,7 @@ public partial class PageControl : UserControl
 
         var xaml = XamlUtil.ConvertFromHTML(
             $"ItemGroupId:{groupStatementId}, ItemId: {mainStatement.StatementId}, a:{parameterA}, b:{parameterB}, Theta:{theta}, unscore:{(int)unscoreFlag}",
-            displayResultView: true);
+            asFlowDocument: true);
 
         return new RichTextBox
         {

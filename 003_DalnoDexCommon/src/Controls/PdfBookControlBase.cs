@@ -90,7 +90,6 @@ namespace DalnoDex.Common.Controls
             switch (PdfDirection)
             {
                 case PdfDirection.RightToLeft:  
-                case PdfDirection.VRightToLeft:
                     NextButtonCtrl.HorizontalAlignment = HorizontalAlignment.Right;
                     BackButtonCtrl.HorizontalAlignment = HorizontalAlignment.Left;
                     PageSliderCtrl.IsDirectionReversed = false;
@@ -262,7 +261,7 @@ namespace DalnoDex.Common.Controls
 
             var tabs = new List<TabItem>();
             var clickTabCommand = new ReactiveCommand<TabItem>();
-            string tabStyleKey = pdfSetting.PdfTabLayout == PdfTabLayout.Vertical ? "TabButtonVertical" : "TabButton";
+            string tabStyleKey = pdfSetting.PdfTabLayout == PdfTabLayout.LeftVertical ? "TabButtonVertical" : "TabButton";
 
             // Tab項目を作る。
             _pdfDocumentList = new List<PdfDocument>();
@@ -315,7 +314,7 @@ namespace DalnoDex.Common.Controls
 
             switch (pdfSetting.PdfTabLayout)
             {
-                case PdfTabLayout.Vertical:
+                case PdfTabLayout.LeftVertical:
                     TabsLeftBorderCtrl.Visibility = Visibility.Visible;
                     TabsBottomBorderCtrl.Visibility = Visibility.Hidden;
                     TabsLeftCtrl.ItemsSource = tabs;

@@ -15,6 +15,7 @@ using DalnoDex.Common.ViewModels;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Utils;
+using NAudio;
 using NAudio.Vorbis;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
@@ -311,7 +312,7 @@ namespace DalnoDex.Common.Controls
                         Logger.Info("SoundDataIndex=" + soundDataIndex);
                         if (soundData == null)
                         {
-                            throw new CbtException(CbtExceptionType.PlaySeader,
+                            throw new CbtException(CbtExceptionType.NotRecognizeSoundPlayDeviceOnPlaying,
                                 "SoundDataがnullです。");
                         }
 
@@ -336,7 +337,7 @@ namespace DalnoDex.Common.Controls
                         }
                         catch (MmException)
                         {
-                            throw new CbtException(CbtExceptionType.BeforeRecord, "録音中エラー");
+                            throw new CbtException(CbtExceptionType.NotRecognizeSoundRecordingDeviceOnPlaying, "録音中エラー");
                         }
                     }
 
@@ -360,7 +361,7 @@ namespace DalnoDex.Common.Controls
             // サウンド出力デバイスが存在しないならエラー
             if (!HasSoundDevice())
             {
-                throw new CbtException(CbtExceptionType.PlaySeader);
+                throw new CbtException(CbtExceptionType.NotRecognizeSoundPlayDeviceOnPlaying);
             }
 
 
@@ -421,7 +422,7 @@ namespace DalnoDex.Common.Controls
 
             if (!HasSoundDevice())
             {
-                throw new CbtException(CbtExceptionType.PlaySeader);
+                throw new CbtException(CbtExceptionType.NotRecognizeSoundPlayDeviceOnPlaying);
             }
 
             Logger.Info("Listening End");
@@ -559,7 +560,7 @@ namespace DalnoDex.Common.Controls
             // 録音可能デバイスが存在しないなら、エラー
             if (!HasRecordingDeviceVerbose())
             {
-                throw new CbtException(CbtExceptionType.BeforeRecord, "録音前エラー");
+                throw new CbtException(CbtExceptionType.NotRecognizeSoundRecordingDeviceOnPlaying, "録音前エラー");
             }
 
             Dispatcher.Invoke(() =>
@@ -718,7 +719,7 @@ namespace DalnoDex.Common.Controls
                         waveFile?.Dispose();
                     }
 
-                    throw new CbtException(CbtExceptionType.BeforeRecord, "録音中エラー");
+                    throw new CbtException(CbtExceptionType.NotRecognizeSoundRecordingDeviceOnPlaying, "録音中エラー");
                 }
 
                 Thread.Sleep(100);
@@ -775,7 +776,7 @@ namespace DalnoDex.Common.Controls
         {
             // This is the quick per-poll check. The fuller WaveInChecker runs only once, before
             // recording.
-            return WaveIn.DeviceCount > 0;
+            return WaveInEvent.DeviceCount > 0;
         }
 
         public void SetProgressTime(int time)

@@ -71,7 +71,7 @@ namespace DalnoDex.Common.Controls
             parent.Orientation = Orientation.Vertical;
             foreach (var s in statements)
             {
-                if (s.Type == StatementType.HTML)
+                if (s.Type == StatementType.Text)
                 {
                     var xaml = XamlUtil.ConvertFromHTML(s.Value, true);
                     var rtb = new RichTextBox();

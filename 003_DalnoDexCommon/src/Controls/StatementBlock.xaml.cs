@@ -75,7 +75,7 @@ namespace DalnoDex.Common.Controls
             // keep their list order.
             foreach (var statement in statements.OrderBy(x => x.Order))
             {
-                if (statement.Type == StatementType.TEXT)
+                if (statement.Type == StatementType.Text)
                 {
                     // Blank or whitespace-only text adds no element at all.
                     if (String.IsNullOrWhiteSpace(statement.Value) == false)
@@ -110,7 +110,7 @@ namespace DalnoDex.Common.Controls
                         stackPanel.Children.Add(statementBlock);
                     }
                 }
-                else if (statement.Type == StatementType.IMAGE)
+                else if (statement.Type == StatementType.Image)
                 {
                     var img = CreateImage(statement.Value);
                     stackPanel.Children.Add(img);
@@ -178,7 +178,7 @@ namespace DalnoDex.Common.Controls
                     }
 
                 }
-                else if (statement.Type == StatementType.VOICE)
+                else if (statement.Type == StatementType.Video)
                 {
                     var player = new MediaElement { Width = 400, Height = 300 };
                     stackPanel.Children.Add(player);
