@@ -627,13 +627,13 @@ namespace DalnoDex.Common.ViewModels
         }
 
         /// <summary>
-        /// Debug helper that starts two finishes on separate threads, with FinishType.Double2 and
-        /// FinishType.Double, without waiting for either.
+        /// Debug helper that starts two confirmed finishes on separate threads, without waiting
+        /// for either.
         /// </summary>
         public void DoubleFinish()
         {
-            Task.Run(() => _logic.Finish(FinishType.Double2));
-            Task.Run(() => _logic.Finish(FinishType.Double));
+            Task.Run(() => _logic.Finish(FinishType.ShortCut));
+            Task.Run(() => _logic.Finish(FinishType.ShortCut));
         }
 
         public void ShowStartButton()
