@@ -207,7 +207,7 @@ public partial class PageControl : UserControl
         }
 
         // Left Main Panel
-        if (question.UseCommon == UseCommonType.None)
+        if (question.UseCommon == UseCommonType.NotUseCommon)
         {
             // Moving commonScrollViewer and MainPanel between columns 0 and 2 swaps which side the
             // shared passage sits on; each branch resets both so an earlier Right layout does not
