@@ -1,17 +1,13 @@
 using System;
-using System.Text;
 using System.Threading.Tasks;
-using System.Windows;
 using DalnoDex.Core.Clients;
 using DalnoDex.Core.Domains.Checkers;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Administration;
-using DalnoDex.Core.Services.Authentication;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
 using DalnoDex.Common.Utils;
-using DalnoDex.Common.ViewModels;
 
 namespace DalnoDex.Common.Scenarios;
 using Core.Services.Application;

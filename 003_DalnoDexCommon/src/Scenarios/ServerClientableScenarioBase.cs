@@ -1,24 +1,20 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Services.Administration;
-using DalnoDex.Core.Services.Application;
 using DalnoDex.Core.Services.Authentication;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Common.Utils;
 using DalnoDex.Common.ViewModels;
-using System.IO;
 using Path = System.IO.Path;
 
 namespace DalnoDex.Common.Scenarios;
 
 using Core.Domains.RequestListener;
-using Common.Services;
 
 public class ServerClientableScenarioBase : ViewModelScenarioBase
 {

@@ -2,7 +2,6 @@ using DalnoDex.Common.Utils;
 using DalnoDex.Common.ViewModels;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Models.UserData;

@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Media.Effects;
 using DalnoDex.Core.Annotations;
 using DalnoDex.Core.Models;
 using DalnoDex.Common.Shaders;

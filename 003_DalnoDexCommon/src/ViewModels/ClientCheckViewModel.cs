@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Reactive.Linq;
-using System.Timers;
 using System.Net.NetworkInformation;
 
 using DalnoDex.Core.Models;
@@ -11,9 +9,7 @@ using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Domains.Checkers;
 
-using Livet;
 using Reactive.Bindings;
-using DalnoDex.Core.Services;
 using System.Threading.Tasks;
 
 namespace DalnoDex.Common.ViewModels

@@ -9,7 +9,6 @@ using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 
-using Livet;
 using Reactive.Bindings;
 
 namespace DalnoDex.Common.ViewModels

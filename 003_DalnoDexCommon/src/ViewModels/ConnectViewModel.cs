@@ -1,9 +1,7 @@
 using System;
-using System.Net.NetworkInformation;
 using System.Reactive.Linq;
 
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 
 using Livet;

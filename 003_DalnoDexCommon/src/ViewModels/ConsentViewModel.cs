@@ -1,4 +1,3 @@
-using DalnoDex.Core.Models;
 using Livet;
 using Reactive.Bindings;
 

@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Reactive.Linq;
-using System.Net.NetworkInformation;
 
 using Livet;
 using Reactive.Bindings;
 
-using DalnoDex.Core.Utils;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Services;
 

@@ -8,7 +8,6 @@ using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Setting;
-using DalnoDex.Core.Services;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Utils;
 using Reactive.Bindings;

@@ -1,4 +1,3 @@
-using Livet;
 using Reactive.Bindings;
 
 namespace DalnoDex.Common.ViewModels

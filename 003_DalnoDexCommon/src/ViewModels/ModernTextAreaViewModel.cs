@@ -1,7 +1,6 @@
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Services.ExamMemo;
-using Livet;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using DalnoDex.Common.Utils;
 using DalnoDex.Core.Models.Result;
 using DalnoDex.Core.Utils;
-using Livet;
 using PdfiumViewer;
 using Reactive.Bindings;
 using Svg;
@@ -15,7 +14,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Xps;
-using System.Windows.Xps.Packaging;
 
 namespace DalnoDex.Common.ViewModels
 {
