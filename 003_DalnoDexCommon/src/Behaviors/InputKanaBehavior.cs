@@ -80,7 +80,7 @@ namespace DalnoDex.Common.Behaviors
 
         public static void PressKanaLock()
         {
-            DalnoDex.Core.Utils.Logger.Info();
+            DalnoDex.Core.Utils.Logger.Info(nameof(PressKanaLock));
             // The hook is stopped only if it was running, and restarted only then, so a stopped
             // hook stays stopped.
             var originalGlobalHook = Core.Utils.Kiosk.GlobalKeyboardHook.Current != null && Core.Utils.Kiosk.GlobalKeyboardHook.Current.IsHooking;

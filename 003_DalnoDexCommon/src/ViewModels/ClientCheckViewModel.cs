@@ -1,22 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Reactive.Linq;
-using System.Timers;
 using System.Net.NetworkInformation;
 
-using DalnoDex.Core.Http;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Domains.Checkers;
 
-using Livet;
 using Reactive.Bindings;
-using DalnoDex.Core.Services;
 using System.Threading.Tasks;
-using DalnoDex.Core.ViewModels.Libs;
 
 namespace DalnoDex.Common.ViewModels
 {
