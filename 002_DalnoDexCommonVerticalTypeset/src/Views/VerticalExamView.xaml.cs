@@ -23,25 +23,34 @@ namespace DalnoDex.Common.VerticalTypeset.Views
 
         private VerticalExamViewModel ViewModel => DataContext as VerticalExamViewModel;
 
+        /// <summary>
+        /// The vertical logic initialises itself when it is built (start-up screen, or an exam that
+        /// starts at once), so the view takes its state from the logic instead of initialising it again.
+        /// </summary>
         private void VerticalExamView_OnLoaded(object sender, RoutedEventArgs e)
         {
-            ViewModel?.Initialize();
+            var vm = ViewModel;
+            if (vm != null)
+            {
+                vm.State = vm.Logic.CurrentState;
+            }
         }
 
         private void PageControl_OnCompleted(object sender, RoutedEventArgs e)
         {
-            ViewModel?.PageCompleted();
+            ViewModel.PageCompleted();
         }
 
         private void IndexControl_OnClickIndex(object sender, RoutedEventArgs e)
         {
-            ViewModel?.ClickIndex((StatementItem) e.OriginalSource);
-            ViewModel.VisibilityIndex.Value = Visibility.Collapsed;
+            var vm = ViewModel;
+            vm.ClickIndex((StatementItem) e.OriginalSource);
+            vm.VisibilityIndex.Value = Visibility.Collapsed;
         }
 
         private void ProgressControl_OnClickIndex(object sender, RoutedEventArgs e)
         {
-            ViewModel?.ClickProgress((IndexItem) e.OriginalSource);
+            ViewModel.ClickProgress((IndexItem) e.OriginalSource);
         }
 
         private void ToggleIndexButton_OnClick(object sender, RoutedEventArgs e)
