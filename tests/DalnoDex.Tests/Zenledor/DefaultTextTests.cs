@@ -11,8 +11,8 @@ namespace DalnoDex.Tests.Zenledor
     {
         /// <summary>
         /// Zenledor builds each part's Setting over VerticalTypeset's default texts (Text_bralarel):
-        /// the exam's confirm dialog looks its mode up in Text.dialog and the font-size list is
-        /// taken by index, so a missing entry stops the exam.
+        /// the exam's confirm dialog shows only a mode it finds in Text.dialog (no dialog, no way to
+        /// confirm the finish), and the font-size list is taken by index.
         /// </summary>
         [Fact]
         public void DefaultTextsHoldEveryDialogAndFiveFontSizes()
