@@ -1,4 +1,3 @@
-using DalnoDex.Core.Models;
 using System.Windows;
 using System.Windows.Controls;
 

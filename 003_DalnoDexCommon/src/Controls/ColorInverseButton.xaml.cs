@@ -1,5 +1,4 @@
 using DalnoDex.Common.Services;
-using DalnoDex.Core;
 using DalnoDex.Core.Models;
 using System.Windows;
 using System.Windows.Controls;

@@ -3,7 +3,6 @@ using DalnoDex.Core.Models.Setting;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Interop;
 

@@ -1,7 +1,5 @@
-using DalnoDex.Common.Models;
 using DalnoDex.Common.Services;
 using DalnoDex.Common.Utils;
-using DalnoDex.Core.Domains.Logic;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Setting;
 using FontAwesome.WPF;

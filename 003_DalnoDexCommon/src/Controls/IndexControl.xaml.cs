@@ -1,16 +1,12 @@
-using DalnoDex.Common.Behaviors;
 using DalnoDex.Common.Models;
 using DalnoDex.Core.Domains.Logic;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Utils;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.ComponentModel;
 

@@ -12,7 +12,6 @@ namespace DalnoDex.Common.Controls
     using System.Windows.Input;
     using System.Windows.Media.Animation;
     using System.Windows.Threading;
-    using Media = System.Windows.Controls.MediaElement;
 
     /// <summary>
     ///     MediaPlayer.xaml の相互作用ロジック

@@ -1,8 +1,5 @@
-using DalnoDex.Core.Models;
-using Livet;
 using System;
 using System.Runtime.InteropServices;
-using System.Windows;
 using System.Windows.Interop;
 
 namespace DalnoDex.Common.Controls
