@@ -254,6 +254,12 @@ public partial class PageControl : UserControl
             mainStackPanel.Orientation = Orientation.Vertical;
             mainStackPanel.Margin = new Thickness(0, 0, 0, 20);
 
+            // Debug mode heads each statement with its IRT item data (group, item, a, b, theta).
+            if (IsDebug)
+            {
+                mainStackPanel.Children.Add(CreateGroupStatementHeader(mainStatement));
+            }
+
             mainStackPanel.Children.Add(CreateOptionBox(mainStatement.Statements));
 
             var statementHeader = CreateStatementHeader(mainStatement);
