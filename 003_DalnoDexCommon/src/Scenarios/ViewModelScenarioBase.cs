@@ -267,7 +267,7 @@ public class ViewModelScenarioBase : ScenarioBase
             catch (WebException e)
             {
                 Logger.Exception(e);
-                loginViewModel.ShowCommunicationError(null);
+                await loginViewModel.ShowCommunicationError(null);
             }
 
             // NOTE: UI画面操作を表現するためのディレイ
