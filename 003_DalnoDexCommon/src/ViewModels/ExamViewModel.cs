@@ -14,7 +14,6 @@ using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -262,13 +261,16 @@ namespace DalnoDex.Common.ViewModels
         {
             if (string.IsNullOrEmpty(logo))
                 return null;
-            var bi = new BitmapImage();
-            bi.BeginInit();
-            bi.CacheOption = BitmapCacheOption.OnLoad;
-            bi.StreamSource = new MemoryStream(Convert.FromBase64String(logo));
-            bi.EndInit();
-            bi.Freeze();
-            return Create96dpi(bi);
+            // The logo is base64 image data, as the statement images are; other data shows no logo.
+            try
+            {
+                return Create96dpi(Convert.FromBase64String(logo).ToBitmapImage());
+            }
+            catch (Exception e) when (e is FormatException or NotSupportedException)
+            {
+                Logger.Exception(e);
+                return null;
+            }
         }
 
         private bool HasCommentOf(Question? question)
