@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using Livet;
 using Reactive.Bindings;
@@ -10,6 +11,8 @@ namespace DalnoDex.Common.ViewModels
     /// </summary>
     public class MainWindowViewModel : ViewModel
     {
+        private const int MaxLogLines = 500;
+        private readonly Queue<string> _logLines = new Queue<string>();
         private ViewModel _currentContent;
 
         public MainWindowViewModel()
@@ -51,7 +54,7 @@ namespace DalnoDex.Common.ViewModels
         public ReactiveCommand PreviewKeyDownCommand { get; }
 
         /// <summary>
-        /// Log lines written through Logging, for a log box.
+        /// The latest lines written through Logging, for a log box.
         /// </summary>
         public ReactiveProperty<string> Log { get; }
 
@@ -77,9 +80,19 @@ namespace DalnoDex.Common.ViewModels
             }
         }
 
+        /// <summary>
+        /// Adds a line to Log, which keeps the last MaxLogLines lines. Loggers call this from any
+        /// thread.
+        /// </summary>
         public void Logging(string message)
         {
-            Log.Value += message + System.Environment.NewLine;
+            lock (_logLines)
+            {
+                _logLines.Enqueue(message);
+                if (_logLines.Count > MaxLogLines)
+                    _logLines.Dequeue();
+                Log.Value = string.Join(System.Environment.NewLine, _logLines);
+            }
         }
     }
 }
