@@ -74,6 +74,21 @@ namespace DalnoDex.Common.Models
             }
         }
 
+        private Thickness _borderMargin;
+        public Thickness BorderMargin
+        {
+            get => _borderMargin;
+            set
+            {
+                if (value.Equals(_borderMargin))
+                {
+                    return;
+                }
+                _borderMargin = value;
+                OnPropertyChanged();
+            }
+        }
+
         private double _buttonWidth;
         public double ButtonWidth
         {
