@@ -10,6 +10,7 @@ using DalnoDex.Core.Utils;
 using DalnoDex.FrontEnd.DalreVel.Properties;
 using DalnoDex.FrontEnd.DalreVel.Scenarios;
 using DalnoDex.FrontEnd.DalreVel.Services;
+using DalnoDex.FrontEnd.DalreVel.Settings;
 using DalnoDex.FrontEnd.DalreVel.Views;
 using Livet;
 using Logger = DalnoDex.Core.Utils.Logger;
@@ -50,6 +51,12 @@ namespace DalnoDex.FrontEnd.DalreVel
         {
             // ソフトウェアレンダリングモードを指定（LL、VDI 環境でのフォントのちらつき対策）
             System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
+
+            // 第 1 引数があればサーバーのベース URL とする
+            if (e.Args.Length >= 1)
+            {
+                StandaloneTestSettings.BaseUrl = e.Args[0];
+            }
 
             // LivetのDispatcherHelperにUI側のDispatcherを渡す
             DispatcherHelper.UIDispatcher = this.Dispatcher;

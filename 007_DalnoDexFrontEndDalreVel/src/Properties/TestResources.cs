@@ -21,7 +21,7 @@ namespace DalnoDex.FrontEnd.DalreVel.Properties
 
         public static string Scenario_Information { get => "お知らせ"; }
 
-        public static string Scenario_StartupMessage { get => "準備しています"; }
+        public static string Scenario_StartupMessage1 { get => "準備しています"; }
 
         public static string Scenario_RequireUpdate { get => "更新が必要です。"; }
     }

@@ -7,18 +7,18 @@ namespace DalnoDex.FrontEnd.DalreVel.Settings
     public static class StandaloneTestSettings
     {
         /// <summary>
-        /// ベース URL
+        /// ベース URL（起動時の第 1 引数で置き換えられる）
         /// </summary>
-        public const string BaseUrl = "https://cbt.testcenter.example/engine/api/cbt";
+        public static string BaseUrl { get; set; } = "https://cbt.testcenter.example/engine/api/cbt";
 
         /// <summary>
         /// スタンドアロンアプリ一覧取得 URL（test ステージ）
         /// </summary>
-        public const string StandaloneListUrl = "https://cbt.testcenter.example/engine/api/cbt/app/standalone_list_test";
+        public static string StandaloneListUrl => BaseUrl + "/app/standalone_list_test";
 
         /// <summary>
         /// ランディング URL（test ステージ）
         /// </summary>
-        public const string LandingUrl = "https://cbt.testcenter.example/engine/api/cbt/app/landing_test";
+        public static string LandingUrl => BaseUrl + "/app/landing_test";
     }
 }
