@@ -85,7 +85,7 @@ namespace DalnoDex.FrontEnd.DalreVel.Scenarios
             Machine.IpAddress = macAddressAndIpAddress.Item2;
 
             // リモートクライアント
-            RemoteClient = new RemoteCbtClient(Machine.MacAddress, BaseUrl, EngineType.CBT, App.ApiEngineName);
+            RemoteClient = new RemoteCbtClient(Machine.MacAddress, BaseUrl, EngineType.Regular, App.ApiEngineName);
 
             // スタンドアロンアプリの配置・更新
             await SyncStandaloneAppsAsync();
