@@ -275,7 +275,10 @@ namespace CbtServer
         private JsonObject State()
         {
             var path = Resolve("received", "state.json");
-            return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
+            lock (_storeLock)
+            {
+                return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
+            }
         }
 
         /// <summary>Remembers a reservation's take_exam_status (1 not started, 2 taking, 3 finished).</summary>
