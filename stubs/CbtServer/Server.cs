@@ -121,7 +121,11 @@ namespace CbtServer
                         Reply(response, CheckVersion(form, site));
                         break;
                     case "POST /app/standalone_list":
+                    case "POST /app/standalone_list_test":
                         Reply(response, StandaloneList(site));
+                        break;
+                    case "GET /app/landing_test":
+                        ReplyBytes(response, Landing(), "text/html; charset=utf-8");
                         break;
                     case "POST /user/login":
                         Reply(response, Login(form));
@@ -208,8 +212,12 @@ namespace CbtServer
             ReplyBytes(response, Encoding.UTF8.GetBytes(json.ToJsonString(JsonOptions)));
         }
 
-        private static void ReplyBytes(HttpListenerResponse response, byte[] bytes)
+        private static void ReplyBytes(HttpListenerResponse response, byte[] bytes, string contentType = null)
         {
+            if (contentType != null)
+            {
+                response.ContentType = contentType;
+            }
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
             response.Close();
@@ -517,6 +525,18 @@ namespace CbtServer
             var reply = Envelope(data.ToJsonString(), null, null, "", Key("compression") == "deflate");
             reply["key_id"] = keyId;
             return reply;
+        }
+
+        /// <summary>The landing page: a button per app of apps.json that asks the program's MenuHost to run it.</summary>
+        private byte[] Landing()
+        {
+            var html = new StringBuilder("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Apps</title></head><body><ul>");
+            foreach (var app in ReadJson("apps.json")["apps"].AsArray())
+            {
+                var call = "window.external.RunApp(" + app["app_name"].ToJsonString() + "," + app["version"].ToJsonString() + ",'')";
+                html.Append("<li><button onclick=\"" + WebUtility.HtmlEncode(call) + "\">" + WebUtility.HtmlEncode((string)(app["display_name"] ?? app["app_name"])) + "</button></li>");
+            }
+            return Encoding.UTF8.GetBytes(html.Append("</ul></body></html>").ToString());
         }
 
         /// <summary>
