@@ -9,7 +9,6 @@ using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Utils;
 using DalnoDex.FrontEnd.DalreVel.Properties;
 using DalnoDex.FrontEnd.DalreVel.Scenarios;
-using DalnoDex.FrontEnd.DalreVel.Services;
 using DalnoDex.FrontEnd.DalreVel.Settings;
 using DalnoDex.FrontEnd.DalreVel.Views;
 using Livet;

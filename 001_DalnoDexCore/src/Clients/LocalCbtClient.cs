@@ -1,4 +1,3 @@
-using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Index;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.Setting;

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DalnoDex.Core.Exceptions;
-using DalnoDex.Core.Models.Login;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.UserResponse;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Json;
-using System.IO.Compression;
 using DalnoDex.Core.Models.Examination;
 using System.Security.Cryptography;
 using System.IO;

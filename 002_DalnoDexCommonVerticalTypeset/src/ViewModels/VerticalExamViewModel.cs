@@ -8,7 +8,6 @@ using DalnoDex.Common.VerticalTypeset.Models;
 using DalnoDex.Common.VerticalTypeset.Utils;
 using DalnoDex.Core.Domains.Logic;
 using DalnoDex.Core.Exceptions;
-using DalnoDex.Core.Utils;
 using Reactive.Bindings;
 
 namespace DalnoDex.Common.VerticalTypeset.ViewModels

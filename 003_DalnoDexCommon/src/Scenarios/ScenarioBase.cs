@@ -5,7 +5,6 @@ using DalnoDex.Core.Domains.Checkers;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Administration;
-using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
 using DalnoDex.Common.Utils;
 

@@ -10,7 +10,6 @@ using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Common.Utils;
 using DalnoDex.Common.ViewModels;
-using Path = System.IO.Path;
 
 namespace DalnoDex.Common.Scenarios;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Net.NetworkInformation;
 
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Users;

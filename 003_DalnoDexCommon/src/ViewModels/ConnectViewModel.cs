@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Linq;
 
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Utils;
 
 using Livet;
 using Reactive.Bindings;

@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 
-using Livet;
 using Reactive.Bindings;
 
-using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Services;
 
 namespace DalnoDex.Common.ViewModels

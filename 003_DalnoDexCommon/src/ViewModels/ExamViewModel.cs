@@ -135,11 +135,6 @@ namespace DalnoDex.Common.ViewModels
         public ReactiveProperty<System.Windows.HorizontalAlignment> TitleHorizontalAlignment { get; }
 
         /// <summary>
-        /// Copies the pixels into a new Pbgra32 bitmap at 96 dpi, so WPF draws the image at its
-        /// pixel size whatever dpi the file declares. The buffer allows 4 bytes per pixel: a
-        /// 200×100 image gives a stride of 800 and an 80,000-byte buffer.
-        /// </summary>
-        /// <summary>
         /// Builds every reactive member from the logic, and raises FinishedEvent when the logic
         /// finishes.
         /// </summary>
@@ -346,6 +341,11 @@ namespace DalnoDex.Common.ViewModels
             }
         }
 
+        /// <summary>
+        /// Copies the pixels into a new Pbgra32 bitmap at 96 dpi, so WPF draws the image at its
+        /// pixel size whatever dpi the file declares. The buffer allows 4 bytes per pixel: a
+        /// 200×100 image gives a stride of 800 and an 80,000-byte buffer.
+        /// </summary>
         private static BitmapSource Create96dpi(BitmapImage bi)
         {
             var width = bi.PixelWidth;
@@ -628,13 +628,13 @@ namespace DalnoDex.Common.ViewModels
         }
 
         /// <summary>
-        /// Debug helper that starts two confirmed finishes on separate threads, without waiting
-        /// for either.
+        /// Debug helper that starts two finishes on separate threads, with FinishType.Double2 and
+        /// FinishType.Double, without waiting for either.
         /// </summary>
         public void DoubleFinish()
         {
-            Task.Run(() => _logic.Finish(FinishType.ShortCut));
-            Task.Run(() => _logic.Finish(FinishType.ShortCut));
+            Task.Run(() => _logic.Finish(FinishType.Double2));
+            Task.Run(() => _logic.Finish(FinishType.Double));
         }
 
         public void ShowStartButton()

@@ -1,4 +1,3 @@
-using Reactive.Bindings;
 
 namespace DalnoDex.Common.ViewModels
 {

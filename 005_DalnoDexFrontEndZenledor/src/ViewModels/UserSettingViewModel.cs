@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using DalnoDex.Common.Utils;
-using DalnoDex.Common.VerticalTypeset.Models;
 using DalnoDex.Common.VerticalTypeset.Services;
 using DalnoDex.Common.VerticalTypeset.Utils;
 using Reactive.Bindings;

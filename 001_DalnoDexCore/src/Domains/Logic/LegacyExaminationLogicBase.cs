@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Resources;
 using System.Windows.Threading;
 using DalnoDex.Core.Domains.Dialog;
 using DalnoDex.Core.Domains.Timer;
@@ -18,7 +17,6 @@ using DalnoDex.Core.Models.UserResponse;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
-using Newtonsoft.Json.Linq;
 
 namespace DalnoDex.Core.Domains.Logic
 {

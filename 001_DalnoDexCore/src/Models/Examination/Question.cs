@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Models.UserResponse;
 using DalnoDex.Core.Utils.Json;
-using Newtonsoft.Json.Linq;
 
 namespace DalnoDex.Core.Models.Examination
 {

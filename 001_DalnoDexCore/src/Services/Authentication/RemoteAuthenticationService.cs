@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Utils;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Specialized;
 

@@ -1,14 +1,11 @@
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
 
 namespace DalnoDex.Core.Services.Examination

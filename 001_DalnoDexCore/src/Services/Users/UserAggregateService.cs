@@ -1,8 +1,6 @@
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Models.TestProgram;
 using DalnoDex.Core.Models.UserData;
-using DalnoDex.Core.Repositories;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Json;
@@ -11,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Threading;
 
 namespace DalnoDex.Core.Services.Users
