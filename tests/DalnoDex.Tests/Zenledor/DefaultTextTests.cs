@@ -31,6 +31,7 @@ namespace DalnoDex.Tests.Zenledor
             Assert.Equal(5, setting.Text.label.font_sizes.Count);
             Assert.Equal("next", setting.Text.button.move_next);
             Assert.NotNull(setting.Text.button.finish_exam);
+            Assert.NotNull(setting.Text.statement.StatementHeader.Single);
         }
     }
 }
