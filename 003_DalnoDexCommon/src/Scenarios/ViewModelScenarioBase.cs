@@ -113,7 +113,7 @@ public class ViewModelScenarioBase : ScenarioBase
     protected virtual Task<bool> ShowMachineCheck()
     {
         var checkers = new List<Core.Domains.Checkers.IChecker>();
-        var checkerOs = new Core.Domains.Checkers.OsChecker(Core.Domains.Checkers.OsType.Windows10);
+        var checkerOs = new Core.Domains.Checkers.OsChecker(Core.Domains.Checkers.OsType.Windows);
         checkers.Add(checkerOs);
 
         var checkerDisk = new Core.Domains.Checkers.DiskSizeChecker(1000000000, 1500000000);

@@ -97,6 +97,7 @@ namespace DalnoDex.Core.Domains.Logic
                     // 何もしない
                     break;
                 case ExaminationDialogType.MoveNextFinish:
+                case ExaminationDialogType.FielnshWithoutQuestion:
                     Finish(FinishType.MoveNext);
                     break;
                 case ExaminationDialogType.DemoFinish:
