@@ -1,7 +1,6 @@
 using DalnoDex.Core.Domains.Logic;
 using DalnoDex.Core.Domains.Timer;
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Models.Eem;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Index;
 using DalnoDex.Core.Models.Menu;
@@ -12,7 +11,6 @@ using DalnoDex.Core.Services.Users;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DalnoDex.Core.Constants;
 using DalnoDex.Core.Domains.Dialog;
 
 namespace DalnoDex.FrontEnd.BeltaLor.Logics
@@ -188,7 +186,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
 
             if (Setting.Exam.HasNoAnswerAlert)
             {
-                Dialog = ExaminationDialogType.NOTICE_NO_ANSWER_ALERT_DIALOG;
+                Dialog = ExaminationDialogType.NoAnswer;
                 return;
             }
 
@@ -197,14 +195,14 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
 
         protected override void TotalExpire()
         {
-            Finish(FinishType.FORCE);
+            Finish(FinishType.Timeout);
         }
 
         protected override void MoveNextGroupStatement()
         {
             if (Setting.Finish.Notification)
             {
-                if (Setting.Display.VisilityBackButton == VisibilityBackButton.NOT_USE_MARK_AND_BACK)
+                if (Setting.Display.VisilityBackButton == System.Windows.Visibility.Hidden)
                 {
                     Dialog = ExaminationDialogType.AUTO_FINISH_NOTIFICATION_AT_REV_1_DIALOG;
                 }
@@ -217,12 +215,12 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
                         Timer.Stop();
                     }
 
-                    Dialog = ExaminationDialogType.AUTO_FINISH_NOTIFICATION_DIALOG;
+                    Dialog = ExaminationDialogType.MoveNextFinish;
                 }
             }
             else
             {
-                Finish(FinishType.FORCE_WITHOUT_NOTIFICATION);
+                Finish(FinishType.MoveNext);
             }
         }
 

@@ -1,4 +1,3 @@
-using DalnoDex.Core.Constants;
 using DalnoDex.Core.Domains.Timer;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Index;
@@ -65,7 +64,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
         {
             // The timer mode is forced here, overriding whatever the setting file gave, and must
             // be set before the base starts the timer.
-            Setting.Exam.TimerMode = TimerMode.EXAM_LIMIT_PER_QUESTION_GROUP;
+            Setting.Exam.TimerMode = TimerMode.MODE_9_REST;
             base.StartTimer();
         }
 

@@ -33,6 +33,9 @@ using DalnoDex.Core.Models.Setting;
 using DalnoDex.Common.Controls;
 using DalnoDex.Common.ViewModels;
 using DalnoDex.Core.Models.StandaloneApp;
+using DalnoDex.FrontEnd.BeltaLor.Utils;
+using ColorInverseService = DalnoDex.Common.Services.ColorInverseService;
+using MenuService = DalnoDex.FrontEnd.BeltaLor.Services.MenuService;
 
 namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
 {
@@ -162,7 +165,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
             this.Machine.IpAddress = ipAddress;
             this.Machine.CommonKey = "YOUR_COMMON_KEY";
 
-            RemoteClient = new RemoteCbtClient(Machine.MacAddress, BaseUrl, EngineType.WebEngine, appName);
+            RemoteClient = new RemoteCbtClient(Machine.MacAddress, BaseUrl, EngineType.Regular, appName);
             LocalClient = new LocalCbtClient(EnvironmentService, Machine.CommonKey);
 
             // マシン設定の読込/作成
@@ -205,7 +208,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                 // from the base server. This rebuilt client gets no app name.
                 if (RemoteClient.BaseUrl != BaseUrl)
                 {
-                    RemoteClient = new RemoteCbtClient(Machine.MacAddress, BaseUrl, EngineType.WebEngine);
+                    RemoteClient = new RemoteCbtClient(Machine.MacAddress, BaseUrl, EngineType.Regular);
                 }
 
                 // キーボードおよびマウスの状態を通常に戻す
@@ -266,7 +269,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                 if (!string.IsNullOrEmpty(landingItem.Url) || !string.IsNullOrEmpty(landingItem.EngineName))
                 {
                     AppServerUrl = landingItem.Url ?? RemoteClient.BaseUrl;
-                    RemoteClient = new RemoteCbtClient(RemoteClient.MacAddress, landingItem.Url ?? RemoteClient.BaseUrl, EngineType.WebEngine, landingItem.EngineName ?? RemoteClient.EngineName);
+                    RemoteClient = new RemoteCbtClient(RemoteClient.MacAddress, landingItem.Url ?? RemoteClient.BaseUrl, EngineType.Regular, landingItem.EngineName ?? RemoteClient.EngineName);
                 }
 
                 // ログイン画面はキーボード制御などを有効にして表示したいので、有効化しておく
@@ -390,7 +393,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                     WpfUtil.SetNormalView();
 
                     // NomaかすれField確認試験
-                    if (!LorvevikExaminationSubScenario.IsConfirmed && menuResponse.ExaminationList.Any(item => item.ImageConfirmStatus == ImageConfirmStatus.Required))
+                    if (!LorvevikExaminationSubScenario.IsConfirmed && menuResponse.ExaminationList.Any(item => item.ImageConfirmStatus == ImageConfirmStatus.Use))
                     {
                         Logger.Info("NOMAかすれ確認試験を実施");
                         var lorvevikConfirmSubScenario = new LorvevikExaminationSubScenario(this);
@@ -421,7 +424,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
 
                     // 連続性試験
                     // 直前で選択した試験が、現在の試験メニューにあるなら連続性試験かもしれない
-                    if (isConnectiveExamination && menuResponse.ExamGroupProperty != null && previousExaminationItem != null && menuResponse.ExamGroupProperty.TargetReservations.Contains(previousExaminationItem.ReservationId) && menuResponse.ExamGroupProperty.AutoStart == ExamGroupAutoStartType.Automatic)
+                    if (isConnectiveExamination && menuResponse.ExamGroupProperty != null && previousExaminationItem != null && menuResponse.ExamGroupProperty.TargetReservations.Contains(previousExaminationItem.ReservationId) && menuResponse.ExamGroupProperty.AutoStart == ExamGroupAutoStartType.Enable)
                     {
                         var targetReservaions = menuResponse.ExamGroupProperty.TargetReservations.ToList();
                         // 直前に選択した順番のときは、次をOpenする
@@ -462,11 +465,11 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         {
                             switch (cbtException.CbtExceptionType)
                             {
-                                case CbtExceptionType.RESTRICT_BY_USAGE_RATE:
+                                case CbtExceptionType.FinishCertificate:
                                     var showReportSubScenario = new ShowReportSubScenario(this);
                                     await showReportSubScenario.ShowFinishCertificate(user);
                                     break;
-                                case CbtExceptionType.DIRECT_RESERVATION_WAS_CREATED:
+                                case CbtExceptionType.UserReport:
                                     var showReportSubScenario2 = new ShowReportSubScenario(this);
                                     await showReportSubScenario2.ShowUserReport(user, menuResponse.UserReport);
                                     break;
@@ -490,8 +493,8 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                     // This relies on TakeExamStatus being ordered so that every value from Graded
                     // up counts as graded; such an exam only shows its result and never starts
                     // again.
-                    if (selectedExaminationItem.TakeExamStatus >= TakeExamStatus.Graded &&
-                        selectedExaminationItem.ScoreReport == ScoreReportType.Show)
+                    if (selectedExaminationItem.TakeExamStatus >= ExaminationItemStatus.Finished &&
+                        selectedExaminationItem.ScoreReport == ScoreReportType.Enable)
                     {
                         // 試験がすでに受領済かつ表示可ならば試験結果を表示しすぐ終わる
                         while (true)

@@ -1,5 +1,4 @@
 using DalnoDex.Core.Clients;
-using DalnoDex.Core.Extensions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Services.Examination;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using DalnoDex.Common.Models;
-using DalnoDex.Common.ViewModels.Statements;
 using DalnoDex.Core.Domains.Logic;
 
 namespace DalnoDex.FrontEnd.BeltaLor.ViewModels

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Livet;
 using System.Windows;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models.Login;
@@ -73,23 +72,23 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             menuViewModel.ResetEvent += async (ExaminationListItem item) =>
             {
                 if (MessageBoxUtil.Show(
-                        string.Format(Resources.MenuView_ResetDialog_Confirm_Message,
+                        string.Format(Properties.Resources.MenuView_ResetDialog_Confirm_Message,
                             item.Skill),
-                        Resources.MenuView_ResetDialog_Confirm_Title, MessageBoxButton.OKCancel,
+                        Properties.Resources.MenuView_ResetDialog_Confirm_Title, MessageBoxButton.OKCancel,
                         MessageBoxUtilStatus.Warning) == MessageBoxResult.OK)
                 {
                     var service = new MasterService(macAddress, user, ClientSettings.Default.MasterBaseUrl);
                     if (await service.ResetAsync(item.ReservationId))
                     {
-                        item.TakeExamStatus = ExaminationItemStatus.未受験;
-                        MessageBoxUtil.Show(Resources.MenuView_ResetDialog_Success_Message,
-                            Resources.MenuView_ResetDialog_Success_Title, MessageBoxButton.OK,
+                        item.TakeExamStatus = ExaminationItemStatus.NotStart;
+                        MessageBoxUtil.Show(Properties.Resources.MenuView_ResetDialog_Success_Message,
+                            Properties.Resources.MenuView_ResetDialog_Success_Title, MessageBoxButton.OK,
                             MessageBoxUtilStatus.Information);
                     }
                     else
                     {
-                        MessageBoxUtil.Show(Resources.MenuView_ResetDialog_Failure_Message,
-                            Resources.MenuView_ResetDialog_Failure_Title, MessageBoxButton.OK,
+                        MessageBoxUtil.Show(Properties.Resources.MenuView_ResetDialog_Failure_Message,
+                            Properties.Resources.MenuView_ResetDialog_Failure_Title, MessageBoxButton.OK,
                             MessageBoxUtilStatus.Warning);
                     }
                 }
@@ -122,7 +121,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             menuViewModel.FinishCertificateEvent += () =>
             {
                 menuViewModel.EnableFinishCertificate = false;
-                result.SetException(new CbtException(CbtExceptionType.C0952, null));
+                result.SetException(new CbtException(CbtExceptionType.FinishCertificate, (string)null));
             };
             menuViewModel.FinishCertificateReportName = menuResponse.ExamGroupProperty != null
                 ? menuResponse.ExamGroupProperty.FinishCertificateReportName
@@ -137,7 +136,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             menuViewModel.UserReportEvent += () =>
             {
                 menuViewModel.EnableUserReport = false;
-                result.SetException(new CbtException(CbtExceptionType.C0953, null));
+                result.SetException(new CbtException(CbtExceptionType.UserReport, (string)null));
             };
             menuViewModel.UserReportName = menuResponse.UserReport?.UserReportLabel;
             menuViewModel.UserReportButtonName = menuResponse.UserReport?.UserReportButtonLabel;

@@ -193,7 +193,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
 
             // A part whose saved data already has a finish type is not run again. Its stored
             // finish type is returned as if it had just ended.
-            if (userData.FinishType > FinishType.None)
+            if (userData.FinishType > FinishType.NotFinish)
             {
                 Logger.Info("Skip Reason=userData.FinishType > 0");
                 return userData.FinishType;                
@@ -237,15 +237,15 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             // the exam screen is shown.
             switch (examinationItem.ExamLogicType)
             {
-                // ExamLogicType.STANDARDとExamLogicType.MARKSENSE
-                case ExamLogicType.STANDARD:
-                case ExamLogicType.MARKSENSE:
+                // ExamLogicType.DefaultとExamLogicType.BeltaLorExaminationLogic
+                case ExamLogicType.Default:
+                case ExamLogicType.BeltaLorExaminationLogic:
                     logic = new BeltaLorExaminationLogic(setting, userData, EnvironmentService, questions, userService, examinationItem.StatementCount, dataIndex[partItem.Part], examinationItem);
                     break;
-                case ExamLogicType.REST:
+                case ExamLogicType.RestLogic:
                     logic = new RestExaminationLogic(setting, userData, EnvironmentService, questions, userService, examinationItem.StatementCount, dataIndex[partItem.Part], examinationItem);
                     break;
-                case ExamLogicType.SHORTCUT_START:
+                case ExamLogicType.ShortcutStartLogic:
                     logic = new ShortcutStartExamLogic(setting, userData, EnvironmentService, questions, userService,
                         examinationItem.StatementCount, dataIndex[partItem.Part], examinationItem);
                     break;
@@ -341,7 +341,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             // PDFs are preloaded only when the mode is neither External nor None.
             if (logic?.Setting?.Display?.UsePdf != UsePdfMode.External) // 外部プレビュー以外の場合、pdfをプリロードする
             {
-                if (logic?.Setting?.Display?.UsePdf != UsePdfMode.None)
+                if (logic?.Setting?.Display?.UsePdf != UsePdfMode.NotUse)
                 {
                     foreach (var pdfItem in logic.Setting.Pdf.PdfList)
                     {
@@ -452,7 +452,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                         // CbtException. That ends the loop instead of retrying.
                         if (!string.IsNullOrEmpty(result?.ErrorMessage))
                         {
-                            MessageBoxUtil.Show($"{result.ErrorMessage}", Resources.Common_Error, MessageBoxButton.OK, MessageBoxUtilStatus.Error);
+                            MessageBoxUtil.Show($"{result.ErrorMessage}", Properties.Resources.Common_Error, MessageBoxButton.OK, MessageBoxUtilStatus.Error);
                             throw new CbtException(CbtExceptionType.InternalError, result.ErrorMessage);
                         }
                     }

@@ -63,11 +63,11 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
 
             switch (examViewModel.Setting.Display.ButtonCalculator)
             {
-                case Core.Models.Setting.ButtonCalculatorType.BuiltIn:
-                case Core.Models.Setting.ButtonCalculatorType.Customizable:
+                case Core.Models.Setting.ButtonCalculatorType.App:
+                case Core.Models.Setting.ButtonCalculatorType.CustomApp:
                     ToggleAppCalculator(examViewModel);
                     break;
-                case Core.Models.Setting.ButtonCalculatorType.OsCalculator:
+                case Core.Models.Setting.ButtonCalculatorType.Os:
                     ToggleOsCalculator();
                     break;
                 default:
@@ -102,7 +102,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
             }
 
             var examWindow = Window.GetWindow(this);
-            if (examViewModel.Setting.Display.ButtonCalculator == Core.Models.Setting.ButtonCalculatorType.Customizable)
+            if (examViewModel.Setting.Display.ButtonCalculator == Core.Models.Setting.ButtonCalculatorType.CustomApp)
             {
                 calculatorWindow = new Common.Controls.CustomizableCalculatorWindow(examViewModel.Setting.Display.ButtonCalculatorSetting);
             }
@@ -158,6 +158,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         private void ExamView_OnLoaded(object sender, RoutedEventArgs e)
         {
             var viewModel = (Common.ViewModels.ExamViewModel)this.DataContext;
+            viewModel.Initialize();
             viewModel.Dialog.PropertyChanged += (o, args) =>
                                                 {
                                                     if (args.PropertyName == "Value")
@@ -174,6 +175,55 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
                                                        this.Dispatcher.Invoke(CloseCalculator);
                                                    }
                                                };
+        }
+
+        #endregion
+
+        #region View model calls
+
+        private void PageControl_OnCompleted(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Common.ViewModels.ExamViewModel)?.PageCompleted();
+        }
+
+        private void PageControl_OnAnswer(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Common.ViewModels.ExamViewModel)?.Answer();
+        }
+
+        private void SoundControl_OnCompleted(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Common.ViewModels.ExamViewModel)?.SoundCompleted();
+        }
+
+        /// <summary>
+        /// An index button carries its StatementItem, as the event source or as its DataContext.
+        /// </summary>
+        private void IndexControl_OnClickIndex(object sender, RoutedEventArgs e)
+        {
+            var item = e.OriginalSource as Common.Models.StatementItem
+                       ?? (e.OriginalSource as FrameworkElement)?.DataContext as Common.Models.StatementItem;
+            if (item != null)
+            {
+                (DataContext as Common.ViewModels.ExamViewModel)?.ClickIndex(item);
+            }
+        }
+
+        /// <summary>
+        /// The dialog's OK and Cancel buttons answer the logic's dialog.
+        /// </summary>
+        private void ConfirmDialog_OnClick(object sender, RoutedEventArgs e)
+        {
+            var viewModel = DataContext as Common.ViewModels.ExamViewModel;
+            switch ((e.OriginalSource as FrameworkElement)?.Name)
+            {
+                case "OkButton":
+                    viewModel?.OkDialog();
+                    break;
+                case "CancelButton":
+                    viewModel?.CancelDialog();
+                    break;
+            }
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using DalnoDex.Common.ViewModels;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using UserControl = System.Windows.Controls.UserControl;
@@ -20,6 +21,17 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         {
             // Places the keyboard cursor in the user ID box as soon as the login screen appears.
             Keyboard.Focus(userId);
+        }
+
+        /// <summary>
+        /// A PasswordBox does not bind its Password, so each change is handed to the view model.
+        /// </summary>
+        private void Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is LoginViewModel viewModel)
+            {
+                viewModel.ClearTextPassword.Value = password.Password;
+            }
         }
     }
 }

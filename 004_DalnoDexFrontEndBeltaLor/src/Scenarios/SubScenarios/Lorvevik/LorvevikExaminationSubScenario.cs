@@ -3,12 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using DalnoDex.Common.Scenarios;
 using DalnoDex.Common.ViewModels;
-using DalnoDex.Core.Constants;
 using DalnoDex.Core.Domains.Logic;
 using DalnoDex.Core.Domains.Timer;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
-using DalnoDex.Core.Models.Eem;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Index;
 using DalnoDex.Core.Models.Menu;
@@ -20,7 +18,6 @@ using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Json;
 using DalnoDex.FrontEnd.BeltaLor.Logics;
-using DalnoDex.FrontEnd.BeltaLor.Models;
 using DalnoDex.FrontEnd.BeltaLor.ViewModels;
 
 namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios.Lorvevik
@@ -78,7 +75,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios.Lorvevik
                         Part = skill
                     }
                 },
-                TakeExamStatus = ExaminationItemStatus.NEED_TO_START
+                TakeExamStatus = ExaminationItemStatus.NotStart
             };
 
             var userService = this.LoadUserAggregateService(
@@ -168,7 +165,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios.Lorvevik
 
             // A finish type above None means this part was already closed, so the stored result is
             // returned and no logic is built.
-            if (userData.FinishType > FinishType.None)
+            if (userData.FinishType > FinishType.NotFinish)
             {
                 Logger.Info("Skip Reason=userData.FinishType > 0");
                 return userData.FinishType;
