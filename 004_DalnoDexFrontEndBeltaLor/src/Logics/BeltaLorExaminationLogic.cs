@@ -204,7 +204,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
             {
                 if (Setting.Display.VisilityBackButton == System.Windows.Visibility.Hidden)
                 {
-                    Dialog = ExaminationDialogType.AUTO_FINISH_NOTIFICATION_AT_REV_1_DIALOG;
+                    Dialog = ExaminationDialogType.FielnshWithoutQuestion;
                 }
                 else
                 {

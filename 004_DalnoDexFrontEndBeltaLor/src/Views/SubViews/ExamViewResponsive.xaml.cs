@@ -209,32 +209,15 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         }
 
         /// <summary>
-        /// An index button carries its StatementItem, as the event source or as its DataContext.
+        /// The index button shows or hides the question index over the page.
         /// </summary>
-        private void IndexControl_OnClickIndex(object sender, RoutedEventArgs e)
+        private void ToggleIndex_Click(object sender, RoutedEventArgs e)
         {
-            var item = e.OriginalSource as Common.Models.StatementItem
-                       ?? (e.OriginalSource as FrameworkElement)?.DataContext as Common.Models.StatementItem;
-            if (item != null)
+            if (DataContext is Common.ViewModels.ExamViewModel viewModel)
             {
-                (DataContext as Common.ViewModels.ExamViewModel)?.ClickIndex(item);
-            }
-        }
-
-        /// <summary>
-        /// The dialog's OK and Cancel buttons answer the logic's dialog.
-        /// </summary>
-        private void ConfirmDialog_OnClick(object sender, RoutedEventArgs e)
-        {
-            var viewModel = DataContext as Common.ViewModels.ExamViewModel;
-            switch ((e.OriginalSource as FrameworkElement)?.Name)
-            {
-                case "OkButton":
-                    viewModel?.OkDialog();
-                    break;
-                case "CancelButton":
-                    viewModel?.CancelDialog();
-                    break;
+                viewModel.VisibilityIndex.Value = viewModel.VisibilityIndex.Value == Visibility.Visible
+                    ? Visibility.Collapsed
+                    : Visibility.Visible;
             }
         }
 

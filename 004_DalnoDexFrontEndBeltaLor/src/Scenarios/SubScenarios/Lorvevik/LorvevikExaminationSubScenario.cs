@@ -233,7 +233,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios.Lorvevik
                 // 例外が起きたので、例外画面へ
                 compeletionSource.TrySetException(
                     new CbtException(
-                        CbtExceptionType.CANT_CONTINUE_EXAMINATION,
+                        CbtExceptionType.InternalError,
                         "Cant continue examination"
                     )
                 );
