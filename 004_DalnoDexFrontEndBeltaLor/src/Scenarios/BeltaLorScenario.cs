@@ -459,6 +459,12 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         try
                         {
                             var selectedExamination = await etm.ShowExaminationMenuAsync(user, menuResponse, result, Machine.MacAddress, CancellationToken.None);
+                            // [Summary] shows the exam's summary report and returns to the menu.
+                            if (selectedExamination.SelectedAction == SelectedAction.Summary)
+                            {
+                                await new ShowReportSubScenario(this).ShowSummary(user, selectedExamination.Item);
+                                continue;
+                            }
                             selectedExaminationItem = selectedExamination.Item;
                         }
                         catch (CbtException cbtException)

@@ -12,7 +12,7 @@ using DalnoDex.Core.Utils.Json;
 namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
 {
     /// <summary>
-    /// Finish-certificate and user-report screens, opened from the menu buttons. The server sends
+    /// Finish-certificate, user-report and summary screens, opened from the menu buttons. The server sends
     /// the report as SVG pages (a JSON array of SVG texts) or as a PDF (base64), encrypted with
     /// the machine key when "encrypted" is 1. A failure is shown and leads back to the menu.
     /// </summary>
@@ -35,6 +35,12 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
         {
             Logger.Info($"ShowUserReport label={userReport?.UserReportLabel}");
             await ShowReport(() => RemoteClient.Masters(user, null).GetUserReport(new { }));
+        }
+
+        public async Task ShowSummary(User user, ExaminationListItem examinationItem)
+        {
+            Logger.Info($"ShowSummary reservationId={examinationItem.ReservationId}");
+            await ShowReport(() => RemoteClient.Masters(user, examinationItem).GetSummary(new { }));
         }
 
         private async Task ShowReport(Func<Task<ResultResponse>> request)

@@ -31,9 +31,14 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
             ViewModel?.Logout();
         }
 
+        /// <summary>
+        /// Marks the exams resettable; the items do not notify, so the list is redrawn to show
+        /// their reset buttons.
+        /// </summary>
         private void ShowReset_Click(object sender, RoutedEventArgs e)
         {
             ViewModel?.ShowReset();
+            SectionList.Items.Refresh();
         }
 
         private void FinishCertificate_Click(object sender, RoutedEventArgs e)
