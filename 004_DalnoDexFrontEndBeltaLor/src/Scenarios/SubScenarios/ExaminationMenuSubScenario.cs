@@ -6,7 +6,6 @@ using DalnoDex.Core.Models.Login;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Models;
-using DalnoDex.FrontEnd.BeltaLor.Properties;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.FrontEnd.BeltaLor.ViewModels;
 using DalnoDex.Core.Clients;

@@ -6,7 +6,6 @@ using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Login;
 using DalnoDex.Core.Services.Login;
-using DalnoDex.FrontEnd.BeltaLor.Properties;
 using DalnoDex.Core.Utils;
 using DalnoDex.Common.Scenarios;
 

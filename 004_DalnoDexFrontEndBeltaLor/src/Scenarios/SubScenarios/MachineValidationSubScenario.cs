@@ -2,7 +2,6 @@ using DalnoDex.Common.ViewModels;
 using DalnoDex.Core.Domains.Checkers;
 using DalnoDex.Core.Domains.Checkers.Time;
 using DalnoDex.Core.Utils;
-using DalnoDex.FrontEnd.BeltaLor.Properties;
 using DalnoDex.Common.Scenarios;
 using System;
 using System.Collections.Generic;

@@ -17,7 +17,6 @@ using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 using DalnoDex.FrontEnd.BeltaLor.Logics;
-using DalnoDex.FrontEnd.BeltaLor.Properties;
 using DalnoDex.FrontEnd.BeltaLor.ViewModels;
 using System.Collections.Generic;
 using System.Linq;
