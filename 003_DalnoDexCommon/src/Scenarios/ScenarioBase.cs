@@ -1,18 +1,13 @@
 using System;
-using System.Text;
 using System.Threading.Tasks;
-using System.Windows;
 using DalnoDex.Core.Clients;
 using DalnoDex.Core.Domains.Checkers;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Administration;
-using DalnoDex.Core.Services.Authentication;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
 using DalnoDex.Common.Utils;
-using DalnoDex.Common.ViewModels;
-using Livet.Messaging;
 
 namespace DalnoDex.Common.Scenarios;
 using Core.Services.Application;
@@ -43,7 +38,7 @@ public class ScenarioBase : IScenario
 
     public LocalCbtClient LocalClient { get; set; }
 
-    protected object Resources => ResourceService.Current.Resources;
+    protected dynamic Resources => ResourceService.Current.Resources;
 
     public virtual void Run()
     {
@@ -98,7 +93,7 @@ public class ScenarioBase : IScenario
         var isSuccess = await r.RegistrationAsync();
         if(!isSuccess)
         {
-            throw new CbtException(CbtExceptionType.Failure);
+            throw new CbtException(CbtExceptionType.InvalidStatusInRegistration);
         }
         Logger.Info("AutoRegistration=Success");
         return response;
