@@ -71,23 +71,23 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             menuViewModel.ResetEvent += async (ExaminationListItem item) =>
             {
                 if (MessageBoxUtil.Show(
-                        string.Format(Properties.Resources.MenuView_ResetDialog_Confirm_Message,
+                        string.Format(Resources.MenuView_ResetDialog_Confirm_Message,
                             item.Skill),
-                        Properties.Resources.MenuView_ResetDialog_Confirm_Title, MessageBoxButton.OKCancel,
+                        Resources.MenuView_ResetDialog_Confirm_Title, MessageBoxButton.OKCancel,
                         MessageBoxUtilStatus.Warning) == MessageBoxResult.OK)
                 {
                     var service = new MasterService(macAddress, user, ClientSettings.Default.MasterBaseUrl);
                     if (await service.ResetAsync(item.ReservationId))
                     {
                         item.TakeExamStatus = ExaminationItemStatus.NotStart;
-                        MessageBoxUtil.Show(Properties.Resources.MenuView_ResetDialog_Success_Message,
-                            Properties.Resources.MenuView_ResetDialog_Success_Title, MessageBoxButton.OK,
+                        MessageBoxUtil.Show(Resources.MenuView_ResetDialog_Success_Message,
+                            Resources.MenuView_ResetDialog_Success_Title, MessageBoxButton.OK,
                             MessageBoxUtilStatus.Information);
                     }
                     else
                     {
-                        MessageBoxUtil.Show(Properties.Resources.MenuView_ResetDialog_Failure_Message,
-                            Properties.Resources.MenuView_ResetDialog_Failure_Title, MessageBoxButton.OK,
+                        MessageBoxUtil.Show(Resources.MenuView_ResetDialog_Failure_Message,
+                            Resources.MenuView_ResetDialog_Failure_Title, MessageBoxButton.OK,
                             MessageBoxUtilStatus.Warning);
                     }
                 }

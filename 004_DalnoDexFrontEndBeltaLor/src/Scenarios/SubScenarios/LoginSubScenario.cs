@@ -48,12 +48,12 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                 }
                 catch (CbtException)
                 {
-                    loginViewModel.Message.Value = Properties.Resources.LoginView_FailureDialog_Message;
+                    loginViewModel.Message.Value = Resources.LoginView_FailureDialog_Message;
                 }
                 catch (Exception ex)
                 {
                     Logger.Exception(ex);
-                    await loginViewModel.ShowCommunicationError(Properties.Resources.Common_CommunicationError);
+                    await loginViewModel.ShowCommunicationError(Resources.Common_CommunicationError);
                 }
 
                 await Task.Delay(3000);

@@ -25,7 +25,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
         {
             List<IChecker> checkers = new List<IChecker>();
 
-            var osChecker = new OsChecker(OsType.Windows10, new WmiOsVersionDetector());
+            var osChecker = new OsChecker(OsType.Windows, new WmiOsVersionDetector());
             checkers.Add(osChecker);
 
             var memoryChecker = new MemorySizeChecker(3L * 1024 * 1024 * 1024, 0);
@@ -50,7 +50,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             {
                 Title =
                 {
-                    Value = Properties.Resources.ClientCheckView_Label_Header
+                    Value = Resources.ClientCheckView_Label_Header
                 }
             };
             CurrentContent = clientCheckViewModel;
@@ -70,7 +70,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
 
             if (checkers.All(x => x.Result))
             {
-                clientCheckViewModel.Message.Value = Properties.Resources.ClientCheckView_Message_Result_Success;
+                clientCheckViewModel.Message.Value = Resources.ClientCheckView_Message_Result_Success;
                 await Task.Delay(1000);
                 Logger.Success("ShowMachineValidation");
                 return true;

@@ -451,7 +451,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                         // CbtException. That ends the loop instead of retrying.
                         if (!string.IsNullOrEmpty(result?.ErrorMessage))
                         {
-                            MessageBoxUtil.Show($"{result.ErrorMessage}", Properties.Resources.Common_Error, MessageBoxButton.OK, MessageBoxUtilStatus.Error);
+                            MessageBoxUtil.Show($"{result.ErrorMessage}", Resources.Common_Error, MessageBoxButton.OK, MessageBoxUtilStatus.Error);
                             throw new CbtException(CbtExceptionType.InternalError, result.ErrorMessage);
                         }
                     }
