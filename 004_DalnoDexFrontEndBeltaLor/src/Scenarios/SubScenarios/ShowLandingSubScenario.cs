@@ -12,7 +12,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
 {
     /// <summary>
     /// Shows the landing web page of the current server. The page picks a server (which ends the
-    /// landing and leads to the login) or starts a synced standalone app.
+    /// landing and leads to the login) or starts a synced standalone app (and this program ends).
     /// </summary>
     public class ShowLandingSubScenario : ViewModelScenarioBase
     {
@@ -47,7 +47,12 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             webViewModel.RunAppEvent += (appName, version, args) =>
             {
                 Logger.Info($"RunApp appName={appName} version={version} args={args}");
-                if (!_launcher.Launch(appName, version, args))
+                if (_launcher.Launch(appName, version, args))
+                {
+                    // The app is handed the path of this program and takes over.
+                    Shutdown();
+                }
+                else
                 {
                     MessageBoxUtil.Show(
                         "起動できませんでした。担当者にお知らせください。",
