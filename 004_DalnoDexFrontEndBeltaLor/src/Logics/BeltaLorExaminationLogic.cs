@@ -204,7 +204,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
             {
                 if (Setting.Display.VisilityBackButton == System.Windows.Visibility.Hidden)
                 {
-                    Dialog = ExaminationDialogType.FielnshWithoutQuestion;
+                    Dialog = ExaminationDialogType.MoveNextFinish;
                 }
                 else
                 {

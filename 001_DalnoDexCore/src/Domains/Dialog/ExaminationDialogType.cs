@@ -9,6 +9,5 @@ namespace DalnoDex.Core.Domains.Dialog
         Finish = 4,         //解答終了し、次の問題ボタンでもなく解答中断でもない、終了ボタン押下
         RequireAnswer = 5,  //解答必須
         Suspend = 6,        //用紙回収確認ダイアログ
-        FielnshWithoutQuestion = 7, //解答終了の通知（戻るボタン表示時、タイマーは止めない）
     }
 }
