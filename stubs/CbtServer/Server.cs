@@ -124,8 +124,9 @@ namespace CbtServer
                     case "POST /app/standalone_list_test":
                         Reply(response, StandaloneList(site));
                         break;
+                    case "GET /app/landing":
                     case "GET /app/landing_test":
-                        ReplyBytes(response, Landing(), "text/html; charset=utf-8");
+                        ReplyBytes(response, Landing(path == "/app/landing" ? site : null), "text/html; charset=utf-8");
                         break;
                     case "POST /user/login":
                         Reply(response, Login(form));
@@ -148,6 +149,13 @@ namespace CbtServer
                         break;
                     case "POST /master/get_result":
                         Reply(response, GetResult(form));
+                        break;
+                    case "POST /master/get_summary":
+                        Reply(response, Report(form, "summaries", form.GetValueOrDefault("reservation_id") + ".json"));
+                        break;
+                    case "POST /master/finish_certificate_report":
+                    case "POST /master/user_report":
+                        Reply(response, Report(form, "reports", form.GetValueOrDefault("user_id"), form.GetValueOrDefault("type") + ".json"));
                         break;
                     case "POST /master/reset":
                         Reply(response, Reset(form));
@@ -278,7 +286,7 @@ namespace CbtServer
 
         /// <summary>auth_code = SHA-1 applied 1000 times to login_id + reservation_id (+ hash).</summary>
         private bool Authorized(JsonObject user, Form form) =>
-            user != null && form.GetValueOrDefault("auth_code") == Codec.AuthCode((string)user["login_id"] + form["reservation_id"] + form.GetValueOrDefault("hash"));
+            user != null && form.GetValueOrDefault("auth_code") == Codec.AuthCode((string)user["login_id"] + form.GetValueOrDefault("reservation_id") + form.GetValueOrDefault("hash"));
 
         private JsonObject State()
         {
@@ -430,6 +438,17 @@ namespace CbtServer
             return new JsonObject { ["status"] = 1, ["encrypted"] = 1, ["value"] = Codec.Encrypt(result, Key("summary_key")) };
         }
 
+        /// <summary>A report (summary, finish certificate, user report): a JSON array of SVG pages, encrypted with the machine key.</summary>
+        private JsonObject Report(Form form, params string[] file)
+        {
+            if (!Authorized(SessionUser(form), form))
+            {
+                return Failed("invalid auth_code");
+            }
+            var pages = File.ReadAllText(Resolve(file));
+            return new JsonObject { ["status"] = 1, ["type"] = "svg", ["encrypted"] = 1, ["value"] = Codec.Encrypt(pages, Key("machine_key")) };
+        }
+
         private JsonObject Reset(Form form)
         {
             var user = SessionUser(form);
@@ -528,9 +547,15 @@ namespace CbtServer
         }
 
         /// <summary>The landing page: a button per app of apps.json that asks the program's MenuHost to run it.</summary>
-        private byte[] Landing()
+        /// <summary>The landing page: with a site, a button that goes on to that server's login (BeltaLor); a button per app.</summary>
+        private byte[] Landing(string site)
         {
             var html = new StringBuilder("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Apps</title></head><body><ul>");
+            if (site != null)
+            {
+                var call = "window.external.SelectApplication('CBT'," + JsonValue.Create(site).ToJsonString() + ",'')";
+                html.Append("<li><button onclick=\"" + WebUtility.HtmlEncode(call) + "\">CBT</button></li>");
+            }
             foreach (var app in ReadJson("apps.json")["apps"].AsArray())
             {
                 var call = "window.external.RunApp(" + app["app_name"].ToJsonString() + "," + app["version"].ToJsonString() + ",'')";

@@ -223,6 +223,21 @@ namespace DalnoDex.Tests.Server
         }
 
         [Fact]
+        public async Task ReportsComeAsSvgPagesEncryptedWithTheMachineKey()
+        {
+            using var server = new TestServer();
+            var user = server.Login();
+            var item = server.Menu(user).ExaminationList[0];
+
+            var summary = await server.Client().Masters(user, item).GetSummary(new { });
+            var certificate = await server.Client().Masters(user, null).GetFinishCertificateReport(new { });
+
+            Assert.Equal("svg", summary.Type);
+            Assert.Contains("summary 80", AesUtil.Decrypt(summary.Value, "YOUR_COMMON_KEY"));
+            Assert.Contains("certificate", AesUtil.Decrypt(certificate.Value, "YOUR_COMMON_KEY"));
+        }
+
+        [Fact]
         public async Task MediaServiceDownloadsTheListedMedia()
         {
             using var server = new TestServer();
