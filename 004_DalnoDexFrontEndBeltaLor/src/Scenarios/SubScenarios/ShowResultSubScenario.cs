@@ -22,7 +22,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
         public async Task ShowResult(User user, ExaminationListItem examinationItem)
         {
             Logger.Info($"ShowResult reservationId={examinationItem.ReservationId}");
-            await ShowResult(_machine.MacAddress, user, RemoteClient.BaseUrl, examinationItem, _machine.CommonKey);
+            await ShowResult(_machine.MacAddress, user, RemoteClient.BaseUrl, examinationItem, "YOUR_SUMMARY_COMMON_KEY");
         }
     }
 }
