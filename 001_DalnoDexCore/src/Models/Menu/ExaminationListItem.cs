@@ -41,7 +41,7 @@ namespace DalnoDex.Core.Models.Menu
         public bool IsResetabled { get; set; }
 
         public string Name => ExaminationName;
-        public bool IsEnabled => TakeExamStatus == ExaminationItemStatus.NotStart || TakeExamStatus == ExaminationItemStatus.Starting;
+        public bool IsEnabled => TakeExamStatus == ExaminationItemStatus.NotStart || TakeExamStatus == ExaminationItemStatus.Starting || (TakeExamStatus >= ExaminationItemStatus.Finished && ScoreReport == ScoreReportType.Enable);
         public string ButtonContent => ExaminationName;
     }
 
