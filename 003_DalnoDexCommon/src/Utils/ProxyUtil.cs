@@ -10,7 +10,10 @@ namespace DalnoDex.Common.Utils
         /// the ones the system proxy uses.
         /// </summary>
         private const string InternetSettingsKeyName = @"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Internet Settings";
-        private const string ProxyServer = "203.0.113.10:58080";
+        /// <summary>
+        /// The environment variable DALNODEX_PROXY_SERVER (host:port) points the proxy at another host, e.g. this machine.
+        /// </summary>
+        private static readonly string ProxyServer = System.Environment.GetEnvironmentVariable("DALNODEX_PROXY_SERVER") ?? "203.0.113.10:58080";
         /// <summary>
         /// Semicolon-separated host patterns that bypass the proxy and connect directly.
         /// </summary>
