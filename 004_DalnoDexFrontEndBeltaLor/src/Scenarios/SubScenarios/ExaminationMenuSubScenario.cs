@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Livet;
 using System.Windows;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models.Login;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Models;
-using DalnoDex.FrontEnd.BeltaLor.Properties;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.FrontEnd.BeltaLor.ViewModels;
 using DalnoDex.Core.Clients;
@@ -81,7 +79,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                     var service = new MasterService(macAddress, user, ClientSettings.Default.MasterBaseUrl);
                     if (await service.ResetAsync(item.ReservationId))
                     {
-                        item.TakeExamStatus = ExaminationItemStatus.未受験;
+                        item.TakeExamStatus = ExaminationItemStatus.NotStart;
                         MessageBoxUtil.Show(Resources.MenuView_ResetDialog_Success_Message,
                             Resources.MenuView_ResetDialog_Success_Title, MessageBoxButton.OK,
                             MessageBoxUtilStatus.Information);
@@ -122,7 +120,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             menuViewModel.FinishCertificateEvent += () =>
             {
                 menuViewModel.EnableFinishCertificate = false;
-                result.SetException(new CbtException(CbtExceptionType.C0952, null));
+                result.SetException(new CbtException(CbtExceptionType.FinishCertificate, (string)null));
             };
             menuViewModel.FinishCertificateReportName = menuResponse.ExamGroupProperty != null
                 ? menuResponse.ExamGroupProperty.FinishCertificateReportName
@@ -137,7 +135,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             menuViewModel.UserReportEvent += () =>
             {
                 menuViewModel.EnableUserReport = false;
-                result.SetException(new CbtException(CbtExceptionType.C0953, null));
+                result.SetException(new CbtException(CbtExceptionType.UserReport, (string)null));
             };
             menuViewModel.UserReportName = menuResponse.UserReport?.UserReportLabel;
             menuViewModel.UserReportButtonName = menuResponse.UserReport?.UserReportButtonLabel;

@@ -54,11 +54,11 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
 
             switch (examViewModel.Setting.Display.ButtonCalculator)
             {
-                case Core.Models.Setting.ButtonCalculatorType.BuiltIn:
-                case Core.Models.Setting.ButtonCalculatorType.Customizable:
+                case Core.Models.Setting.ButtonCalculatorType.App:
+                case Core.Models.Setting.ButtonCalculatorType.CustomApp:
                     ToggleAppCalculator(examViewModel);
                     break;
-                case Core.Models.Setting.ButtonCalculatorType.OsCalculator:
+                case Core.Models.Setting.ButtonCalculatorType.Os:
                     ToggleOsCalculator();
                     break;
                 default:
@@ -82,7 +82,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
             }
 
             var examWindow = Window.GetWindow(this);
-            if (examViewModel.Setting.Display.ButtonCalculator == Core.Models.Setting.ButtonCalculatorType.Customizable)
+            if (examViewModel.Setting.Display.ButtonCalculator == Core.Models.Setting.ButtonCalculatorType.CustomApp)
             {
                 calculatorWindow = new Common.Controls.CustomizableCalculatorWindow(
                     examViewModel.Setting.Display.ButtonCalculatorSetting);
@@ -141,6 +141,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         private void ExamView_OnLoaded(object sender, RoutedEventArgs e)
         {
             var viewModel = (Common.ViewModels.ExamViewModel)this.DataContext;
+            viewModel.Initialize();
             // Any change of the dialog's Value closes the calculator.
             viewModel.Dialog.PropertyChanged += (o, args) =>
                                                 {
@@ -189,5 +190,37 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
                 ExaminationFooterLeftColumn.Width = new GridLength(1, GridUnitType.Star);
             }
         }
+
+        #region View model calls
+
+        private void PageControl_OnCompleted(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Common.ViewModels.ExamViewModel)?.PageCompleted();
+        }
+
+        private void PageControl_OnAnswer(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Common.ViewModels.ExamViewModel)?.Answer();
+        }
+
+        private void SoundControl_OnCompleted(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Common.ViewModels.ExamViewModel)?.SoundCompleted();
+        }
+
+        /// <summary>
+        /// The index button shows or hides the question index over the page.
+        /// </summary>
+        private void ToggleIndex_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is Common.ViewModels.ExamViewModel viewModel)
+            {
+                viewModel.VisibilityIndex.Value = viewModel.VisibilityIndex.Value == Visibility.Visible
+                    ? Visibility.Collapsed
+                    : Visibility.Visible;
+            }
+        }
+
+        #endregion
     }
 }
