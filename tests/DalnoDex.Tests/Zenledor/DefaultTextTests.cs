@@ -24,7 +24,7 @@ namespace DalnoDex.Tests.Zenledor
             var setting = new Setting(JToken.Parse(@"{""exam"":{""mode"":0,""time"":600,""mark_mode"":0,""auto_next"":0,""font_size"":16},""finish"":{},""text"":{""button"":{""move_next"":""next""}}}"), json);
 
             foreach (var type in new[] { ExaminationDialogType.NoAnswer, ExaminationDialogType.MoveNextFinish, ExaminationDialogType.DemoFinish,
-                ExaminationDialogType.Finish, ExaminationDialogType.RequireAnswer, ExaminationDialogType.Suspend, ExaminationDialogType.FielnshWithoutQuestion })
+                ExaminationDialogType.Finish, ExaminationDialogType.RequireAnswer, ExaminationDialogType.Suspend })
             {
                 Assert.NotNull(setting.Text.dialog[type.DisplayName()].flags);
             }

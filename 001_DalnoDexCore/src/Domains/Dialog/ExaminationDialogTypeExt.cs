@@ -6,8 +6,7 @@ namespace DalnoDex.Core.Domains.Dialog
         {
             // The array is indexed by the enum's integer value, so its order must follow the enum;
             // slot 0 yields null and a value past the end throws IndexOutOfRangeException.
-            // FielnshWithoutQuestion is the same finish notice as MoveNextFinish, so it shows its text.
-            string[] names = { null, "no_answer", "move_next_finish", "demo_finish", "finish", "require_answer", "suspend", "move_next_finish" };
+            string[] names = { null, "no_answer", "move_next_finish", "demo_finish", "finish", "require_answer", "suspend" };
             return names[(int)dialogType];
         }
     }

@@ -97,7 +97,6 @@ namespace DalnoDex.Core.Domains.Logic
                     // 何もしない
                     break;
                 case ExaminationDialogType.MoveNextFinish:
-                case ExaminationDialogType.FielnshWithoutQuestion:
                     Finish(FinishType.MoveNext);
                     break;
                 case ExaminationDialogType.DemoFinish:
