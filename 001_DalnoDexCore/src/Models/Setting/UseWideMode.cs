@@ -9,6 +9,5 @@ namespace DalnoDex.Core.Models.Setting
         Use = 1,        //配信からもらってきたものより
         NotUse = 2,     //優先度高く制御する
         Auto = 3,       //引数でサイズを判定する
-        Wide = 4,       //通常サイズ
     }
 }
