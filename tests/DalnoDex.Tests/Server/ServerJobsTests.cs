@@ -150,6 +150,21 @@ namespace DalnoDex.Tests.Server
         }
 
         [Fact]
+        public async Task DataSettingServiceReadsThePartsSettingThroughDownloadService()
+        {
+            using var server = new TestServer();
+            var item = server.Menu(server.Login("student3", "pass3")).ExaminationList.Single();
+            var downloadService = new DownloadService(server.BaseUrl, server.ClientDir, TestServer.Mac, "/reservation/cbt_download", TestServer.MachineKey);
+            var repository = new RemoteExaminationRepository(item.Path + "/data-setting", downloadService);
+
+            var setting = await new DataSettingService(repository, item.PartList[0].Part, TestServer.MachineKey).FetchSettingAsync("{\"button\":{\"move_next\":\"next\"}}");
+
+            Assert.Equal(600, setting.Exam.TotalLimitTime);
+            Assert.Equal("おつかれさまでした。", setting.Finish.Result.Messages.First().Value);
+            Assert.Equal("next", setting.Text.button.move_next);
+        }
+
+        [Fact]
         public void ReservationNotificationsSendTheResponseFileAndMoveTheStatus()
         {
             using var server = new TestServer();
