@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using DalnoDex.Core.Exceptions;
-using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.UserResponse;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Json;
-using DalnoDex.Core.Models.Examination;
 using System.Security.Cryptography;
 using System.IO;
 

@@ -18,10 +18,10 @@ namespace DalnoDex.Common.VerticalTypeset.Views
         {
             InitializeComponent();
 
-            PageControl.AddHandler(TabletBox.ErrorEvent, new RoutedEventHandler((sender, args) => ViewModel?.TabletError()));
+            PageControl.AddHandler(TabletBox.ErrorEvent, new RoutedEventHandler((sender, args) => ViewModel.TabletError()));
         }
 
-        private VerticalExamViewModel ViewModel => DataContext as VerticalExamViewModel;
+        private VerticalExamViewModel ViewModel => (VerticalExamViewModel) DataContext;
 
         /// <summary>
         /// The vertical logic initialises itself when it is built (start-up screen, or an exam that
@@ -29,11 +29,7 @@ namespace DalnoDex.Common.VerticalTypeset.Views
         /// </summary>
         private void VerticalExamView_OnLoaded(object sender, RoutedEventArgs e)
         {
-            var vm = ViewModel;
-            if (vm != null)
-            {
-                vm.State = vm.Logic.CurrentState;
-            }
+            ViewModel.State = ViewModel.Logic.CurrentState;
         }
 
         private void PageControl_OnCompleted(object sender, RoutedEventArgs e)

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.ComponentModel;
 
 namespace DalnoDex.Common.Controls
 {
@@ -198,7 +197,7 @@ namespace DalnoDex.Common.Controls
         /// </summary>
         private void IndexButton_Click(object sender, RoutedEventArgs e)
         {
-            RaiseEvent(new RoutedEventArgs(ClickIndexEvent, (sender as Button)?.DataContext));
+            RaiseEvent(new RoutedEventArgs(ClickIndexEvent, ((Button)sender).DataContext));
         }
 
         private void LogicOnPropertyChanged(

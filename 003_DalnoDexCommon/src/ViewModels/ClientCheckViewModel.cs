@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 
-using DalnoDex.Core.Models;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Domains.Checkers;

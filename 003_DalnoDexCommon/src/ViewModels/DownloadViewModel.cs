@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 
 using Reactive.Bindings;
 
-using DalnoDex.Core.Services;
 
 namespace DalnoDex.Common.ViewModels
 {

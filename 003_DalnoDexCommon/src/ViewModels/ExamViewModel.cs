@@ -256,16 +256,8 @@ namespace DalnoDex.Common.ViewModels
         {
             if (string.IsNullOrEmpty(logo))
                 return null;
-            // The logo is base64 image data, as the statement images are; other data shows no logo.
-            try
-            {
-                return Create96dpi(Convert.FromBase64String(logo).ToBitmapImage());
-            }
-            catch (Exception e) when (e is FormatException or NotSupportedException)
-            {
-                Logger.Exception(e);
-                return null;
-            }
+            // The logo is base64 image data, as the statement images are.
+            return Create96dpi(Convert.FromBase64String(logo).ToBitmapImage());
         }
 
         private bool HasCommentOf(Question? question)

@@ -1,5 +1,4 @@
 using DalnoDex.Core.Domains.Logic;
-using DalnoDex.Core.Domains.Timer;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Index;
@@ -8,7 +7,6 @@ using DalnoDex.Core.Models.Setting;
 using DalnoDex.Core.Models.UserData;
 using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Services.Users;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using DalnoDex.Core.Domains.Dialog;

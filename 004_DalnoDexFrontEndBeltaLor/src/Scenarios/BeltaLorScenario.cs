@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Windows;
 using System.Windows.Threading;
 using DalnoDex.Common.Scenarios;
-using DalnoDex.Common.Services;
 using DalnoDex.Common.Utils;
 using DalnoDex.Core.Clients;
 using DalnoDex.Core.Exceptions;
@@ -25,11 +24,8 @@ using DalnoDex.Core.Utils.Kiosk;
 using DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios;
 using DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios.Lorvevik;
 using DalnoDex.FrontEnd.BeltaLor.ViewModels;
-using DalnoDex.FrontEnd.BeltaLor.Services;
 using DalnoDex.Core.Models.UserResponse;
-using DalnoDex.Core.Models.UserData;
 using DalnoDex.Core.Services.Login;
-using DalnoDex.Core.Models.Setting;
 using DalnoDex.Common.Controls;
 using DalnoDex.Common.ViewModels;
 using DalnoDex.Core.Models.StandaloneApp;
@@ -496,7 +492,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         }
                     }
 
-                    // This relies on TakeExamStatus being ordered so that every value from Graded
+                    // This relies on TakeExamStatus being ordered so that every value from Finished
                     // up counts as graded; such an exam only shows its result and never starts
                     // again.
                     if (selectedExaminationItem.TakeExamStatus >= ExaminationItemStatus.Finished &&

@@ -3,7 +3,6 @@ using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Utils;
-using System;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 

@@ -13,7 +13,6 @@ using DalnoDex.Core.Utils;
 using Microsoft.Win32;
 using Reactive.Bindings;
 using System.Reactive.Linq;
-using System.Reactive.Disposables;
 using System.Collections.Concurrent;
 
 namespace DalnoDex.FrontEnd.BeltaLor.ViewModels

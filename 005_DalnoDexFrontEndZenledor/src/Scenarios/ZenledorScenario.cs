@@ -823,7 +823,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
                 Logger.Info("LoadUserData=New", nameof(LoadUserData));
 
                 // A new entry is appended only when it lands exactly at partIndex, so UserDataList
-                // index and part index stay equal. A gap or overlap throws IncorrectPartIndex.
+                // index and part index stay equal. A gap or overlap throws InvalidPartIndex.
                 if (userService.UserAggregateData.UserDataList.Count != partIndex)
                 {
                     throw new CbtException(CbtExceptionType.InvalidPartIndex);

@@ -32,7 +32,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
         /// </summary>
         private void Window_OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            (DataContext as MainWindowViewModel)?.PreviewKeyDownCommand.Execute(e);
+            ((MainWindowViewModel)DataContext).PreviewKeyDownCommand.Execute(e);
         }
 
         protected override void OnInitialized(EventArgs e)

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Media;
 
 namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios

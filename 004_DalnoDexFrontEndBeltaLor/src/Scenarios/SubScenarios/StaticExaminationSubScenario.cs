@@ -12,7 +12,6 @@ using DalnoDex.Core.Models.Index;
 using DalnoDex.Core.Models.Login;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.Setting;
-using DalnoDex.Core.Models.UserData;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
@@ -337,7 +336,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             };
             // pdfの設定を行う。
             PdfDocumentUtil.Clear();
-            // PDFs are preloaded only when the mode is neither External nor None.
+            // PDFs are preloaded only when the mode is neither External nor NotUse.
             if (logic?.Setting?.Display?.UsePdf != UsePdfMode.External) // 外部プレビュー以外の場合、pdfをプリロードする
             {
                 if (logic?.Setting?.Display?.UsePdf != UsePdfMode.NotUse)

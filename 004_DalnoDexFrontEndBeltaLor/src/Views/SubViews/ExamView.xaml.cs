@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -183,17 +182,17 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
 
         private void PageControl_OnCompleted(object sender, RoutedEventArgs e)
         {
-            (DataContext as Common.ViewModels.ExamViewModel)?.PageCompleted();
+            ((Common.ViewModels.ExamViewModel)DataContext).PageCompleted();
         }
 
         private void PageControl_OnAnswer(object sender, RoutedEventArgs e)
         {
-            (DataContext as Common.ViewModels.ExamViewModel)?.Answer();
+            ((Common.ViewModels.ExamViewModel)DataContext).Answer();
         }
 
         private void SoundControl_OnCompleted(object sender, RoutedEventArgs e)
         {
-            (DataContext as Common.ViewModels.ExamViewModel)?.SoundCompleted();
+            ((Common.ViewModels.ExamViewModel)DataContext).SoundCompleted();
         }
 
         /// <summary>
@@ -201,12 +200,10 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         /// </summary>
         private void ToggleIndex_Click(object sender, RoutedEventArgs e)
         {
-            if (DataContext is Common.ViewModels.ExamViewModel viewModel)
-            {
-                viewModel.VisibilityIndex.Value = viewModel.VisibilityIndex.Value == Visibility.Visible
-                    ? Visibility.Collapsed
-                    : Visibility.Visible;
-            }
+            var viewModel = (Common.ViewModels.ExamViewModel)DataContext;
+            viewModel.VisibilityIndex.Value = viewModel.VisibilityIndex.Value == Visibility.Visible
+                ? Visibility.Collapsed
+                : Visibility.Visible;
         }
 
         #endregion

@@ -1,8 +1,6 @@
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using DalnoDex.Common.ViewModels;
-using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using UserControl = System.Windows.Controls.UserControl;
 
@@ -28,10 +26,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         /// </summary>
         private void Password_PasswordChanged(object sender, RoutedEventArgs e)
         {
-            if (DataContext is LoginViewModel viewModel)
-            {
-                viewModel.ClearTextPassword.Value = password.Password;
-            }
+            ((LoginViewModel)DataContext).ClearTextPassword.Value = password.Password;
         }
     }
 }

@@ -4,14 +4,12 @@ using System.Threading.Tasks;
 using DalnoDex.Common.Scenarios;
 using DalnoDex.Common.ViewModels;
 using DalnoDex.Core.Domains.Logic;
-using DalnoDex.Core.Domains.Timer;
 using DalnoDex.Core.Exceptions;
 using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Index;
 using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.Setting;
-using DalnoDex.Core.Models.UserData;
 using DalnoDex.Core.Repositories;
 using DalnoDex.Core.Services.Examination;
 using DalnoDex.Core.Services.Users;
@@ -163,7 +161,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios.Lorvevik
                 machine.MacAddress
             );
 
-            // A finish type above None means this part was already closed, so the stored result is
+            // A finish type above NotFinish means this part was already closed, so the stored result is
             // returned and no logic is built.
             if (userData.FinishType > FinishType.NotFinish)
             {
