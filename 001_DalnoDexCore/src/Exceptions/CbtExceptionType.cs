@@ -41,7 +41,7 @@ namespace DalnoDex.Core.Exceptions
         FinishCertificate = 952,
         UserReport = 953,
         SummaryReport = 954,
-        // Every type up to here sends the candidate back to the menu (BeltaLorScenario); the ones after it leave the main loop.
+        // BeltaLorScenario sends the candidate back to the menu for every type up to OFFLINE_DATA_FORMAT_ERROR and for QUICK_EXIT; the others after it leave the main loop.
         OFFLINE_DATA_FORMAT_ERROR = 955,
         QUICK_EXIT = 956,       //開始直後に終了した
         InternalError = 957,    //試験を継続できない
