@@ -1,16 +1,14 @@
-using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using DalnoDex.Core.Clients;
 using DalnoDex.Core.Utils;
-using DalnoDex.Core.Utils.Json;
 
 namespace DalnoDex.Core.Services.Application
 {
     /// <summary>
-    /// アプリケーションのバージョン確認と更新 (/app/check_version, as Apps.CheckVersionAsync)
+    /// アプリケーションのバージョン確認と更新 (/app/check_version through Apps.CheckVersionAsync)
     /// </summary>
     public class CheckVersionService
     {
@@ -29,24 +27,17 @@ namespace DalnoDex.Core.Services.Application
         /// <summary>
         /// The server offers an update by returning its (encrypted) download URL.
         /// </summary>
-        public Task<bool> HasNeedUpdateAsync()
+        public async Task<bool> HasNeedUpdateAsync()
         {
-            return Task.Run(() =>
+            _response = await new RemoteCbtClient(null, _baseUrl).Apps.CheckVersionAsync(new
             {
-                using (var client = new ExtWebClient())
-                {
-                    client.PostParam = new NameValueCollection
-                    {
-                        ["product_name"] = _productName,
-                        ["version"] = AppVersion,
-                        ["machine_name"] = System.Environment.MachineName,
-                    };
-                    _response = CoreJsonConverter.DeserializeObject<CheckVersionResponse>(client.DownloadString(_baseUrl + "/app/check_version"));
-                }
-                _response.EnsureSuccessStatusCode();
-                Logger.Info($"LocalVersion={AppVersion}, RemoteVersion={_response.Version}");
-                return !string.IsNullOrEmpty(_response.Url);
+                product_name = _productName,
+                version = AppVersion,
+                machine_name = System.Environment.MachineName,
             });
+            _response.EnsureSuccessStatusCode();
+            Logger.Info($"LocalVersion={AppVersion}, RemoteVersion={_response.Version}");
+            return !string.IsNullOrEmpty(_response.Url);
         }
 
         /// <summary>
