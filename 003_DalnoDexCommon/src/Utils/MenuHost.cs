@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using DalnoDex.Common.ViewModels;
 
 namespace DalnoDex.Common.Utils
 {
@@ -9,17 +10,13 @@ namespace DalnoDex.Common.Utils
     [ComVisible(true)]
     public class MenuHost
     {
-        public delegate void SelectApplicationMethodDelegate(string name, string url, string engineName);
-        public event SelectApplicationMethodDelegate SelectApplicationEvent;
+        public event WebViewModel.SelectApplicationMethodDelegate SelectApplicationEvent;
 
-        public delegate void SelectWebMethodDelegate(string url);
-        public event SelectWebMethodDelegate SelectWebEvent;
+        public event WebViewModel.SelectWebMethodDelegate SelectWebEvent;
 
-        public delegate void SelectCommandMethodDelegate(string kill, string command, string args);
-        public event SelectCommandMethodDelegate SelectCommandEvent;
+        public event WebViewModel.SelectCommandMethodDelegate SelectCommandEvent;
 
-        public delegate void RunAppMethodDelegate(string appName, string version, string args);
-        public event RunAppMethodDelegate RunAppEvent;
+        public event WebViewModel.RunAppMethodDelegate RunAppEvent;
 
         public void SelectApplication(string name, string url, string engineName) => SelectApplicationEvent?.Invoke(name, url, engineName);
 
