@@ -51,8 +51,7 @@ namespace DalnoDex.Common.VerticalTypeset.Views
 
         private void ToggleIndexButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var vm = ViewModel;
-            vm.VisibilityIndex.Value = vm.VisibilityIndex.Value == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
+            ViewModel.ToggleIndex();
         }
     }
 }

@@ -380,6 +380,14 @@ namespace DalnoDex.Common.ViewModels
         }
 
         /// <summary>
+        /// The index button shows or hides the question index over the page.
+        /// </summary>
+        public void ToggleIndex()
+        {
+            VisibilityIndex.Value = VisibilityIndex.Value == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
+        }
+
+        /// <summary>
         /// State switches to "Examination" before the logic starts, so the exam view is shown
         /// first.
         /// </summary>

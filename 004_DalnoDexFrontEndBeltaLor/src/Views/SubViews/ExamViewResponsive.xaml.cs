@@ -208,15 +208,9 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
             ((Common.ViewModels.ExamViewModel)DataContext).SoundCompleted();
         }
 
-        /// <summary>
-        /// The index button shows or hides the question index over the page.
-        /// </summary>
         private void ToggleIndex_Click(object sender, RoutedEventArgs e)
         {
-            var viewModel = (Common.ViewModels.ExamViewModel)DataContext;
-            viewModel.VisibilityIndex.Value = viewModel.VisibilityIndex.Value == Visibility.Visible
-                ? Visibility.Collapsed
-                : Visibility.Visible;
+            ((Common.ViewModels.ExamViewModel)DataContext).ToggleIndex();
         }
 
         #endregion
