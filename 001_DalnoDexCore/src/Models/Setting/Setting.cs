@@ -26,7 +26,7 @@ namespace DalnoDex.Core.Models.Setting
         public FinishSetting Finish { get; }
         public TextSetting Text { get; }
 
-        public DisplaySetting Display => _displaySetting ??= _display == null || _display.Type == JTokenType.Null
+        public DisplaySetting Display => _displaySetting ??= IsEmpty(_display)
             ? new DisplaySetting()
             : _display.ToObject<DisplaySetting>(JsonSerializer.Create(CoreJsonConverter.Settings));
 
