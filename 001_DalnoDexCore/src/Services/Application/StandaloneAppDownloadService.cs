@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Net.Http;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 using DalnoDex.Core.Models.StandaloneApp;
 using DalnoDex.Core.Utils;
@@ -61,7 +60,7 @@ namespace DalnoDex.Core.Services.Application
                     }
                 }
 
-                var zipHash = ComputeSha256(zipPath);
+                var zipHash = StandaloneAppManifestValidator.ComputeSha256(zipPath);
                 if (!string.Equals(zipHash, definition.ZipSha256, StringComparison.OrdinalIgnoreCase))
                 {
                     throw new InvalidOperationException($"ZIP ハッシュ不一致: {definition.AppName} v{definition.Version} expected={definition.ZipSha256} actual={zipHash}");
@@ -93,15 +92,6 @@ namespace DalnoDex.Core.Services.Application
                 {
                     Directory.Delete(tempFolder, true);
                 }
-            }
-        }
-
-        private static string ComputeSha256(string filePath)
-        {
-            using (var sha256 = SHA256.Create())
-            using (var fs = File.OpenRead(filePath))
-            {
-                return BitConverter.ToString(sha256.ComputeHash(fs)).Replace("-", "").ToLowerInvariant();
             }
         }
     }

@@ -220,7 +220,7 @@ namespace DalnoDex.Core.Services.Application
             return manifest;
         }
 
-        private static string ComputeSha256(string filePath)
+        internal static string ComputeSha256(string filePath)
         {
             using (SHA256 sha256 = SHA256.Create())
             using (FileStream fs = File.OpenRead(filePath))
