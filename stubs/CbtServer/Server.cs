@@ -148,14 +148,14 @@ namespace CbtServer
                         Reply(response, LogUpload(body, contentType));
                         break;
                     case "POST /master/get_result":
-                        Reply(response, GetResult(form));
+                        Reply(response, Pages(form, "summary_key", "results", form["reservation_id"] + ".json"));
                         break;
                     case "POST /master/get_summary":
-                        Reply(response, Report(form, "summaries", form.GetValueOrDefault("reservation_id") + ".json"));
+                        Reply(response, Pages(form, "machine_key", "summaries", form.GetValueOrDefault("reservation_id") + ".json"));
                         break;
                     case "POST /master/finish_certificate_report":
                     case "POST /master/user_report":
-                        Reply(response, Report(form, "reports", form.GetValueOrDefault("user_id"), form.GetValueOrDefault("type") + ".json"));
+                        Reply(response, Pages(form, "machine_key", "reports", form.GetValueOrDefault("user_id"), form.GetValueOrDefault("type") + ".json"));
                         break;
                     case "POST /master/reset":
                         Reply(response, Reset(form));
@@ -427,26 +427,18 @@ namespace CbtServer
             return Ok();
         }
 
-        /// <summary>results/&lt;reservation_id&gt;.json (a JSON array of pages), encrypted with the summary key.</summary>
-        private JsonObject GetResult(Form form)
-        {
-            if (!Authorized(SessionUser(form), form))
-            {
-                return Failed("invalid auth_code");
-            }
-            var result = File.ReadAllText(Resolve("results", form["reservation_id"] + ".json"));
-            return new JsonObject { ["status"] = 1, ["encrypted"] = 1, ["value"] = Codec.Encrypt(result, Key("summary_key")) };
-        }
-
-        /// <summary>A report (summary, finish certificate, user report): a JSON array of SVG pages, encrypted with the machine key.</summary>
-        private JsonObject Report(Form form, params string[] file)
+        /// <summary>
+        /// SVG pages (a JSON array) for the result (results/, summary key) and the reports (summary,
+        /// finish certificate, user report: machine key), encrypted with the given key.
+        /// </summary>
+        private JsonObject Pages(Form form, string key, params string[] file)
         {
             if (!Authorized(SessionUser(form), form))
             {
                 return Failed("invalid auth_code");
             }
             var pages = File.ReadAllText(Resolve(file));
-            return new JsonObject { ["status"] = 1, ["type"] = "svg", ["encrypted"] = 1, ["value"] = Codec.Encrypt(pages, Key("machine_key")) };
+            return new JsonObject { ["status"] = 1, ["type"] = "svg", ["encrypted"] = 1, ["value"] = Codec.Encrypt(pages, Key(key)) };
         }
 
         private JsonObject Reset(Form form)
