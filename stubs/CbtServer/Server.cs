@@ -463,14 +463,7 @@ namespace CbtServer
             {
                 return Failed("invalid auth_code");
             }
-            var dir = Resolve("exam_data", form["reservation_id"]);
-            var files = new JsonArray(Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).Select(f => (JsonNode)new JsonObject
-            {
-                ["code"] = Path.GetFileNameWithoutExtension(f),
-                ["name"] = Path.GetFileName(f),
-                ["hash"] = Codec.Sha1(File.ReadAllBytes(f)),
-            }).ToArray());
-            return new JsonObject { ["status"] = 1, ["files"] = files };
+            return new JsonObject { ["status"] = 1, ["files"] = FileList(Resolve("exam_data", form["reservation_id"])) };
         }
 
         private JsonObject ExamDataDownload(Form form)
@@ -480,14 +473,17 @@ namespace CbtServer
 
         private JsonObject MediaCheckVersion()
         {
-            var medias = new JsonArray(Directory.GetFiles(Resolve("media")).OrderBy(f => f, StringComparer.Ordinal).Select(f => (JsonNode)new JsonObject
+            return new JsonObject { ["status"] = 1, ["medias"] = FileList(Resolve("media")) };
+        }
+
+        /// <summary>The files of a folder as {code, name, hash (sha1)}, by name.</summary>
+        private static JsonArray FileList(string dir) =>
+            new JsonArray(Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).Select(f => (JsonNode)new JsonObject
             {
-                ["name"] = Path.GetFileName(f),
                 ["code"] = Path.GetFileNameWithoutExtension(f),
+                ["name"] = Path.GetFileName(f),
                 ["hash"] = Codec.Sha1(File.ReadAllBytes(f)),
             }).ToArray());
-            return new JsonObject { ["status"] = 1, ["medias"] = medias };
-        }
 
         /// <summary>
         /// Offers update/&lt;file&gt; when the product matches and the client's version is older; the
