@@ -57,6 +57,9 @@ namespace DalnoDex.Tests.BeltaLor
             Assert.NotNull(setting.Text.dialog["finish"]);
             Assert.NotNull(index[skill].GetItemIndexByStatementId(questions[0].MainStatements[0].StatementId));
             Assert.IsType<ChoicesUserResponse>(questions[0].MainStatements[0].Answers[0].Response);
+            // PageControl reads each statement's audio control and lays answers out by direction
+            Assert.NotNull(questions[0].MainStatements[0].AudioControl);
+            Assert.Equal(AnswerDirectionType.Vertical, questions[0].MainStatements[0].Answers[0].Direction);
         }
     }
 }

@@ -33,6 +33,7 @@ namespace DalnoDex.Tests.Core
             Assert.Equal(5, setting.Text.label.font_sizes.Count);
             Assert.Equal("next", setting.Text.button.move_next);
             Assert.Equal("Q<Q>", setting.Text.statement.StatementHeader.Single);
+            Assert.Empty(setting.Pdf.PdfList);
         }
     }
 }

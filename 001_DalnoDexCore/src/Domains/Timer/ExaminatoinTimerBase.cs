@@ -39,7 +39,7 @@ namespace DalnoDex.Core.Domains.Timer
         public void Stop()
         {
             Logger.Info("Timer=Stop");
-            _timer.Elapsed -= OnTick;
+            _timer?.Elapsed -= OnTick;
             _timer?.Stop();
             // After Stop the timer is gone, so ReStart would throw; Pause and Reset only tolerate
             // it through the null checks.

@@ -39,6 +39,7 @@ namespace DalnoDex.Core.Models.Setting
             _display = setting["display"];
             _color = setting["color"];
             Pdf = IsEmpty(setting["pdf"]) ? new PdfSetting() : setting["pdf"].ToObject<PdfSetting>(serializer);
+            Pdf.PdfList ??= new List<PdfItem>();
             Finish = new FinishSetting(setting["finish"]);
 
             var text = string.IsNullOrEmpty(defaultTextJson) ? new JObject() : JObject.Parse(defaultTextJson.TrimStart('\uFEFF'));

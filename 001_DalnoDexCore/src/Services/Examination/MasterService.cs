@@ -58,8 +58,7 @@ namespace DalnoDex.Core.Services.Examination
                 var result = new ResultResponse()
                 {
                     Status = (int)json["status"],
-                    // The value is a list of SVG pages, which is what ResultViewModel shows for "svg".
-                    Type = "svg",
+                    Type = (string)json["type"],
                 };
                 // The value comes encrypted only when a common key was set; then the same
                 // commonKey must be passed in here.
