@@ -128,7 +128,7 @@ namespace DalnoDex.FrontEnd.BeltaLor
             if (AppUtil.RestartOnExit)
             {
                 // Starts a new copy only after the mutex is released and cleanup has run.
-                System.Diagnostics.Process.Start(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                System.Diagnostics.Process.Start(System.Environment.ProcessPath, System.Environment.GetCommandLineArgs()[1..]);
             }
         }
 

@@ -84,7 +84,7 @@ namespace DalnoDex.Tests.Server
             {
                 await apps.UpdateAppAsync(stream, AesUtil.Decrypt(response.Url, "YOUR_UPDATE_URL_KEY"));
             }
-            Assert.Equal(File.ReadAllBytes(server.Data("update", "BeltaLorSetup.exe")), File.ReadAllBytes(path));
+            Assert.Equal(File.ReadAllBytes(server.Data("update", "BeltaLorSetup.cmd")), File.ReadAllBytes(path));
 
             var current = await apps.CheckVersionAsync(new { product_name = "BeltaLor", version = "9.0.0.0", machine_name = "pc" });
             Assert.True(string.IsNullOrEmpty(current.Url));

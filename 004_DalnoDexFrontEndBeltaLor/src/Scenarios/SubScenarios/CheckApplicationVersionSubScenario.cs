@@ -93,7 +93,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                 {
                     if (!IsAdministrator())
                     {
-                        var info = new ProcessStartInfo(downloadPath) { Verb = "runas" };
+                        var info = new ProcessStartInfo(downloadPath) { Verb = "runas", UseShellExecute = true };
                         Process.Start(info);
                     }
                     else

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using DalnoDex.Common.ViewModels;
 
 namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
@@ -158,6 +159,8 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         {
             var viewModel = (Common.ViewModels.ExamViewModel)this.DataContext;
             viewModel.Initialize();
+            // Focus inside the view, so that its key gesture below reaches it.
+            Focus();
             viewModel.Dialog.PropertyChanged += (o, args) =>
                                                 {
                                                     if (args.PropertyName == "Value")
@@ -198,6 +201,17 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         private void ToggleIndex_Click(object sender, RoutedEventArgs e)
         {
             ((Common.ViewModels.ExamViewModel)DataContext).ToggleIndex();
+        }
+
+        /// <summary>
+        /// Ctrl+Shift+S shows the start button of a shortcut-start exam (exam_logic_type 3).
+        /// </summary>
+        private void ExamView_OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.S && Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift))
+            {
+                ((Common.ViewModels.ExamViewModel)DataContext).ShowStartButton();
+            }
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
 {
@@ -142,6 +143,8 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         {
             var viewModel = (Common.ViewModels.ExamViewModel)this.DataContext;
             viewModel.Initialize();
+            // Focus inside the view, so that its key gesture below reaches it.
+            Focus();
             // Any change of the dialog's Value closes the calculator.
             viewModel.Dialog.PropertyChanged += (o, args) =>
                                                 {
@@ -211,6 +214,17 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
         private void ToggleIndex_Click(object sender, RoutedEventArgs e)
         {
             ((Common.ViewModels.ExamViewModel)DataContext).ToggleIndex();
+        }
+
+        /// <summary>
+        /// Ctrl+Shift+S shows the start button of a shortcut-start exam (exam_logic_type 3).
+        /// </summary>
+        private void ExamView_OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.S && Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift))
+            {
+                ((Common.ViewModels.ExamViewModel)DataContext).ShowStartButton();
+            }
         }
 
         #endregion
