@@ -19,5 +19,15 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
         {
             ((MenuViewModel) DataContext).ClickExamination((ExaminationListItem) ((FrameworkElement) sender).DataContext);
         }
+
+        /// <summary>
+        /// Marks the exams resettable; the items do not notify, so the list is redrawn to show
+        /// their reset buttons.
+        /// </summary>
+        private void ShowReset_Click(object sender, RoutedEventArgs e)
+        {
+            ((MenuViewModel) DataContext).ShowReset();
+            ExaminationList1.Items.Refresh();
+        }
     }
 }
