@@ -153,7 +153,7 @@ namespace DalnoDex.Tests.Server
         public async Task DataSettingServiceReadsThePartsSettingThroughDownloadService()
         {
             using var server = new TestServer();
-            var item = server.Menu(server.Login("student3", "pass3")).ExaminationList.Single();
+            var item = server.Menu(server.Login("student3", "pass3")).ExaminationList[0];
             var downloadService = new DownloadService(server.BaseUrl, server.ClientDir, TestServer.Mac, "/reservation/cbt_download", TestServer.MachineKey);
             var repository = new RemoteExaminationRepository(item.Path + "/data-setting", downloadService);
 
