@@ -38,6 +38,20 @@ namespace DalnoDex.Common.VerticalTypeset.ViewModels
             CurrentFocusIndex.Value = 0;
         }
 
+        /// <summary>
+        /// Where the logic has no next page, Next finishes and no page change follows to enable
+        /// the buttons again, so they are not disabled for it.
+        /// </summary>
+        public override void Next()
+        {
+            if (Logic.IsNextable)
+            {
+                base.Next();
+                return;
+            }
+            Logic.Next();
+        }
+
         public void MoveNextMainStatement()
         {
             Logic.MoveNextMainStatement(true);

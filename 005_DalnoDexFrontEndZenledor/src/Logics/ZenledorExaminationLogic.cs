@@ -51,8 +51,10 @@ namespace DalnoDex.FrontEnd.Zenledor.Logics
         /// </summary>
         public override void Next()
         {
+            // On the last page Next finishes the exam (its label reads finish_exam).
             if (IsNextable == false)
             {
+                MoveNextGroupStatement();
                 return;
             }
 
