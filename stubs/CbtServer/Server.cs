@@ -148,14 +148,12 @@ namespace CbtServer
                         Reply(response, LogUpload(body, contentType));
                         break;
                     case "POST /master/get_result":
-                        Reply(response, Pages(form, "summary_key", "results", form["reservation_id"] + ".json"));
-                        break;
                     case "POST /master/get_summary":
-                        Reply(response, Pages(form, "machine_key", "summaries", form.GetValueOrDefault("reservation_id") + ".json"));
+                        Reply(response, Pages(form, path == "/master/get_result" ? "summary_key" : "machine_key", () => ResultPages(form["reservation_id"])));
                         break;
                     case "POST /master/finish_certificate_report":
                     case "POST /master/user_report":
-                        Reply(response, Pages(form, "machine_key", "reports", form.GetValueOrDefault("user_id"), form.GetValueOrDefault("type") + ".json"));
+                        Reply(response, Pages(form, "machine_key", () => File.ReadAllText(Resolve("reports", form.GetValueOrDefault("user_id"), form.GetValueOrDefault("type") + ".json"))));
                         break;
                     case "POST /master/reset":
                         Reply(response, Reset(form));
@@ -400,16 +398,55 @@ namespace CbtServer
             return Ok();
         }
 
+        /// <summary>
+        /// The rating of the reservation's last finish notice: score = its right answers,
+        /// passing_status 2 (passing) from the pass mark of ratings/&lt;exam path&gt;.json on, else 1
+        /// (not passing); the messages come from that file.
+        /// </summary>
         private JsonObject Rating(Form form)
         {
-            var path = Resolve("ratings", form["reservation_id"] + ".json");
-            if (!File.Exists(path))
-            {
-                return Failed("no rating");
-            }
-            var rating = JsonNode.Parse(File.ReadAllText(path)).AsObject();
-            rating["status"] = 1;
-            return rating;
+            var (item, right, _) = Score(form["reservation_id"]);
+            var rating = ReadJson("ratings", (string)item["path"] + ".json");
+            var reply = Ok("score", right.ToString());
+            reply["passing_status"] = right >= (int)rating["pass_mark"] ? 2 : 1;
+            reply["messages"] = rating["messages"]?.DeepClone();
+            return reply;
+        }
+
+        /// <summary>
+        /// The reservation's menu item (in the menu of the user who sent its last finish notice),
+        /// how many answers of its parts (exams/&lt;path&gt;/&lt;group statement&gt;) that notice got
+        /// right, and how many there are. A choice answer is right when the checked choices are
+        /// those with right_answer 1, an input answer when its text is its right_answer.
+        /// </summary>
+        private (JsonNode item, int right, int total) Score(string reservationId)
+        {
+            var finish = Directory.GetFiles(Resolve("received", "notifications", reservationId), "*-finish.json").Max(StringComparer.Ordinal)
+                ?? throw new FileNotFoundException("no finish notice: " + reservationId);
+            var notice = JsonNode.Parse(File.ReadAllText(finish));
+            var item = ReadJson("menus", (string)notice["user_id"] + ".json")["examination_list"].AsArray().First(i => (string)i["reservation_id"] == reservationId);
+            var given = JsonNode.Parse((string)notice["response"])["user_data_list"].AsArray()
+                .SelectMany(userData => userData["total_question_responses"].AsArray().Concat(userData["question_responses"].AsArray()))
+                .SelectMany(question => question["main_statement_user_responses"].AsArray())
+                .DistinctBy(main => (string)main["statement_id"]).ToDictionary(main => (string)main["statement_id"], main => main["answers"]);
+            var answers = item["part_list"].AsArray().SelectMany(part => part["group_statement_id"].AsArray())
+                .SelectMany(id => ReadJson("exams", (string)item["path"], (string)id)["questions"].AsArray())
+                .SelectMany(question => question["main_statements"].AsArray())
+                .SelectMany(main => main["answers"].AsArray().Select((answer, i) => (answer, response: given.GetValueOrDefault((string)main["statement_id"])?[i])))
+                .ToList();
+            var right = answers.Count(a => a.response != null && (a.answer["choices"] is JsonArray choices
+                ? choices.Where(c => (int)c["right_answer"] == 1).Select(c => (string)c["id"]).Order().SequenceEqual(a.response["choices"].AsArray().Select(c => (string)c).Order())
+                : (string)a.answer["right_answer"] is string text && text == (string)a.response["value"]));
+            return (item, right, answers.Count);
+        }
+
+        /// <summary>The result (and summary) page: the reservation's name and its right answers out of all.</summary>
+        private string ResultPages(string reservationId)
+        {
+            var (item, right, total) = Score(reservationId);
+            var text = WebUtility.HtmlEncode((string)item["examination_name"] + " " + right + " / " + total);
+            var page = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"400\" height=\"200\"><text x=\"20\" y=\"60\" font-size=\"32\">" + text + "</text></svg>";
+            return new JsonArray(page).ToJsonString(JsonOptions);
         }
 
         private JsonObject LogUpload(byte[] body, string contentType)
@@ -428,17 +465,16 @@ namespace CbtServer
         }
 
         /// <summary>
-        /// SVG pages (a JSON array) for the result (results/, summary key) and the reports (summary,
-        /// finish certificate, user report: machine key), encrypted with the given key.
+        /// SVG pages (a JSON array) for the result (summary key) and the reports (summary, finish
+        /// certificate, user report: machine key), encrypted with the given key.
         /// </summary>
-        private JsonObject Pages(Form form, string key, params string[] file)
+        private JsonObject Pages(Form form, string key, Func<string> pages)
         {
             if (!Authorized(SessionUser(form), form))
             {
                 return Failed("invalid auth_code");
             }
-            var pages = File.ReadAllText(Resolve(file));
-            return new JsonObject { ["status"] = 1, ["type"] = "svg", ["encrypted"] = 1, ["value"] = Codec.Encrypt(pages, Key(key)) };
+            return new JsonObject { ["status"] = 1, ["type"] = "svg", ["encrypted"] = 1, ["value"] = Codec.Encrypt(pages(), Key(key)) };
         }
 
         private JsonObject Reset(Form form)

@@ -202,39 +202,45 @@ namespace DalnoDex.Tests.Server
         }
 
         [Fact]
-        public async Task FinishReadsTheRatingAndUploadsTheLog()
+        public async Task FinishReadsTheRatingOfTheAnswersAndUploadsTheLog()
         {
             using var server = new TestServer();
             var client = server.Client();
             var user = server.Login();
-            var item = server.Menu(user).ExaminationList[0];
+            var menu = server.Menu(user);
+            var item = menu.ExaminationList[0];
             var logPath = Path.Combine(server.ClientDir, "app.log");
             File.WriteAllText(logPath, "exam finished");
 
+            // s1 right (c1), s2 wrong (c3); the pass mark is 2
+            await server.Finish(item, menu.CommonKey, TestServer.MachineKey, new RegularReservationNotificationService(client.Reservations(item), user, TestServer.MachineKey), "c1", "c3");
             var rating = await client.Reservations(item).RatingAsync<ReservationRatingResponse>(new { macAddressOnly = "1" });
             await client.Apps.LogUploadAsync(logPath, user);
             var uploaded = await new LogUploadService(server.BaseUrl, TestServer.Mac).UploadLogAsync(logPath, user);
 
             rating.EnsureSuccessStatusCode();
-            Assert.Equal("80", rating.Score);
+            Assert.Equal("1", rating.Score);
+            Assert.Equal(PassingStatus.NotPassing, rating.PassingStatus);
             Assert.Equal("Well done.", rating.Messages.Single().Value);
             Assert.True(uploaded);
             Assert.Equal("exam finished", server.Received("logs", "u001", "app.log"));
         }
 
         [Fact]
-        public async Task MasterServiceReadsTheResultAndResetsTheReservation()
+        public async Task MasterServiceReadsTheResultOfTheAnswersAndResetsTheReservation()
         {
             using var server = new TestServer();
-            var user = server.Login();
+            var user = server.Login("student3", "pass3");
+            var menu = server.Menu(user);
             var master = new MasterService(TestServer.Mac, user, server.BaseUrl);
 
-            var result = master.GetResult("r001", "YOUR_SUMMARY_COMMON_KEY");
-            var reset = await master.ResetAsync("r001");
+            await server.Finish(menu.ExaminationList[0], menu.CommonKey, menu.CommonKey, new ReservationNotificationService(server.BaseUrl, user, TestServer.Mac, "r002", menu.CommonKey), "７", "ねこ");
+            var result = master.GetResult("r002", "YOUR_SUMMARY_COMMON_KEY");
+            var reset = await master.ResetAsync("r002");
 
-            Assert.Contains("<text>80</text>", result.Value.Single());
+            Assert.Contains(">こくご 2 / 2<", result.Value.Single());
             Assert.True(reset);
-            Assert.Equal("u001", (string)JObject.Parse(server.Received("resets", "r001.json"))["user_id"]);
+            Assert.Equal("u003", (string)JObject.Parse(server.Received("resets", "r002.json"))["user_id"]);
         }
 
         [Fact]
@@ -242,13 +248,15 @@ namespace DalnoDex.Tests.Server
         {
             using var server = new TestServer();
             var user = server.Login();
-            var item = server.Menu(user).ExaminationList[0];
+            var menu = server.Menu(user);
+            var item = menu.ExaminationList[0];
 
+            await server.Finish(item, menu.CommonKey, menu.CommonKey, new ReservationNotificationService(server.BaseUrl, user, TestServer.Mac, "r001", menu.CommonKey), "c1", "c4");
             var summary = await server.Client().Masters(user, item).GetSummary(new { });
             var certificate = await server.Client().Masters(user, null).GetFinishCertificateReport(new { });
 
             Assert.Equal("svg", summary.Type);
-            Assert.Contains("summary 80", AesUtil.Decrypt(summary.Value, "YOUR_COMMON_KEY"));
+            Assert.Contains(">Reading 2 / 2<", AesUtil.Decrypt(summary.Value, "YOUR_COMMON_KEY"));
             Assert.Contains("certificate", AesUtil.Decrypt(certificate.Value, "YOUR_COMMON_KEY"));
         }
 

@@ -1,14 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using DalnoDex.Core.Clients;
 using DalnoDex.Core.Models;
+using DalnoDex.Core.Models.Examination;
 using DalnoDex.Core.Models.Menu;
+using DalnoDex.Core.Models.UserData;
+using DalnoDex.Core.Models.UserResponse;
 using DalnoDex.Core.Services.Application;
 using DalnoDex.Core.Services.Authentication;
 using DalnoDex.Core.Services.Examination;
+using DalnoDex.Core.Utils;
+using DalnoDex.Core.Utils.Json;
 
 namespace DalnoDex.Tests.Server
 {
@@ -53,6 +60,37 @@ namespace DalnoDex.Tests.Server
             new RemoteAuthenticationService(BaseUrl, Mac).AuthenticateUser(loginId, password);
 
         public MenuResponse Menu(User user) => new MenuService(user, Mac, BaseUrl).GetMenu();
+
+        /// <summary>
+        /// Takes the reservation as the clients do: its parts downloaded, the responses linked to
+        /// the questions, each main statement answered in turn (a choice id or a text), the response
+        /// file saved with the file key and sent as the finish notice.
+        /// </summary>
+        public async Task Finish(ExaminationListItem item, string commonKey, string fileKey, IReservationNotificationService notifier, params string[] answers)
+        {
+            var download = Client().Reservations(item).CbtDownload(MachineKey, commonKey);
+            var questions = new List<Question>();
+            foreach (var id in item.PartList.SelectMany(part => part.GroupStatementId))
+            {
+                questions.AddRange((await download.DataPartedAsync(id)).Questions);
+            }
+            var userData = new UserData();
+            ResponseFactory.CreateResponses(userData, questions, false);
+            foreach (var (answer, given) in questions.SelectMany(question => question.MainStatements).Select(main => main.Answers.Single()).Zip(answers))
+            {
+                if (answer is ChoicesAnswer choices)
+                {
+                    choices.Choices.Single(choice => choice.Id == given).Response.Checked = true;
+                }
+                else
+                {
+                    ((InputUserResponse)answer.Response).Value = given;
+                }
+            }
+            var path = Path.Combine(ClientDir, item.ReservationId + ".json");
+            FileUtil.WriteAllText(path, CoreJsonConverter.SerializeObject(new UserAggregateData { ReservationId = item.ReservationId, UserDataList = new() { userData } }), fileKey);
+            await notifier.NotifyFinishAsync(path);
+        }
 
         public string Data(params string[] parts) => Path.Combine(new[] { DataDir }.Concat(parts).ToArray());
 
