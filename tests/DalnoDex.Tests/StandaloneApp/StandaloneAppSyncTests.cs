@@ -5,6 +5,9 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using DalnoDex.Core.Clients;
 using DalnoDex.Core.Services.Application;
+using DalnoDex.Core.Services.Environment;
+using DalnoDex.FrontEnd.DalreVel.Services;
+using DalnoDex.FrontEnd.DalreVel.Settings;
 using DalnoDex.Tests.Server;
 using Xunit;
 
@@ -24,21 +27,30 @@ namespace DalnoDex.Tests.StandaloneApp
         public async Task SyncDownloadsVerifiesAndInstallsTheListedApps()
         {
             using var server = new TestServer();
-            var paths = new TestPathService(server.ClientDir);
+            // As DalreVel joins them: the base URL from its first argument, its test-stage apps folder.
+            StandaloneTestSettings.BaseUrl = server.BaseUrl;
+            var environment = new WindowsEnvironmentService("DalreVelTest" + Guid.NewGuid().ToString("N"), "BeltaLor");
+            var paths = new StandaloneTestAppPathService(environment);
             var sync = new StandaloneAppDistributionService(
-                new StandaloneAppListClient(server.Client(), server.BaseUrl + "/app/standalone_list_test"),
+                new StandaloneAppListClient(server.Client(), StandaloneTestSettings.StandaloneListUrl),
                 paths,
                 new StandaloneAppDownloadService(paths, StandaloneAppManifestValidator.CreateFromEmbeddedKey));
             long lastDone = 0, lastTotal = -1;
+            try
+            {
+                var app = Assert.Single(await sync.SyncAsync((total, done) => { lastTotal = total; lastDone = done; }));
 
-            var app = Assert.Single(await sync.SyncAsync((total, done) => { lastTotal = total; lastDone = done; }));
-
-            Assert.Equal(lastTotal, lastDone);
-            Assert.Equal(StandaloneAppInstallState.UpToDate, paths.GetInstallState(app));
-            Assert.Equal(File.ReadAllBytes(server.Data("apps", "hello", "1.0.0", "run.cmd")),
-                File.ReadAllBytes(Path.Combine(paths.GetAppVersionFolder("hello", "1.0.0"), "run.cmd")));
-            // Only the version folder stays: no zip or temporary folder.
-            Assert.Single(Directory.GetFileSystemEntries(paths.GetAppFolder("hello")));
+                Assert.Equal(lastTotal, lastDone);
+                Assert.Equal(StandaloneAppInstallState.UpToDate, paths.GetInstallState(app));
+                Assert.Equal(File.ReadAllBytes(server.Data("apps", "hello", "1.0.0", "run.cmd")),
+                    File.ReadAllBytes(Path.Combine(paths.GetAppVersionFolder("hello", "1.0.0"), "run.cmd")));
+                // Only the version folder stays: no zip or temporary folder.
+                Assert.Single(Directory.GetFileSystemEntries(paths.GetAppFolder("hello")));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(environment.GetProductFolder()), true);
+            }
         }
 
         [Fact]
