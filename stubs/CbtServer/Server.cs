@@ -149,7 +149,7 @@ namespace CbtServer
                         break;
                     case "POST /master/get_result":
                     case "POST /master/get_summary":
-                        Reply(response, Pages(form, path == "/master/get_result" ? "summary_key" : "machine_key", () => ResultPages(form["reservation_id"])));
+                        Reply(response, Pages(form, path == "/master/get_result" ? "summary_key" : "machine_key", () => ResultPages(form["reservation_id"], (string)SessionUser(form)["user_id"])));
                         break;
                     case "POST /master/finish_certificate_report":
                     case "POST /master/user_report":
@@ -414,18 +414,20 @@ namespace CbtServer
         }
 
         /// <summary>
-        /// The reservation's menu item (in the menu of the user who sent its last finish notice),
-        /// how many answers of its parts (exams/&lt;path&gt;/&lt;group statement&gt;) that notice got
-        /// right, and how many there are. A choice answer is right when the checked choices are
-        /// those with right_answer 1, an input answer when its text is its right_answer.
+        /// The reservation's menu item (in the menu of the given user, else of the user who sent its
+        /// last finish notice), how many answers of its parts (exams/&lt;path&gt;/&lt;group statement&gt;)
+        /// that notice got right (none without a notice), and how many there are. A choice answer is
+        /// right when the checked choices are those with right_answer 1, an input answer when its
+        /// text is its right_answer.
         /// </summary>
-        private (JsonNode item, int right, int total) Score(string reservationId)
+        private (JsonNode item, int right, int total) Score(string reservationId, string userId = null)
         {
-            var finish = Directory.GetFiles(Resolve("received", "notifications", reservationId), "*-finish.json").Max(StringComparer.Ordinal)
-                ?? throw new FileNotFoundException("no finish notice: " + reservationId);
-            var notice = JsonNode.Parse(File.ReadAllText(finish));
-            var item = ReadJson("menus", (string)notice["user_id"] + ".json")["examination_list"].AsArray().First(i => (string)i["reservation_id"] == reservationId);
-            var given = JsonNode.Parse((string)notice["response"])["user_data_list"].AsArray()
+            var notices = Resolve("received", "notifications", reservationId);
+            var finish = Directory.Exists(notices) ? Directory.GetFiles(notices, "*-finish.json").Max(StringComparer.Ordinal) : null;
+            var notice = finish == null ? null : JsonNode.Parse(File.ReadAllText(finish));
+            userId ??= (string)notice?["user_id"] ?? throw new FileNotFoundException("no finish notice: " + reservationId);
+            var item = ReadJson("menus", userId + ".json")["examination_list"].AsArray().First(i => (string)i["reservation_id"] == reservationId);
+            var given = notice == null ? new Dictionary<string, JsonNode>() : JsonNode.Parse((string)notice["response"])["user_data_list"].AsArray()
                 .SelectMany(userData => userData["total_question_responses"].AsArray().Concat(userData["question_responses"].AsArray()))
                 .SelectMany(question => question["main_statement_user_responses"].AsArray())
                 .DistinctBy(main => (string)main["statement_id"]).ToDictionary(main => (string)main["statement_id"], main => main["answers"]);
@@ -441,9 +443,9 @@ namespace CbtServer
         }
 
         /// <summary>The result (and summary) page: the reservation's name and its right answers out of all.</summary>
-        private string ResultPages(string reservationId)
+        private string ResultPages(string reservationId, string userId)
         {
-            var (item, right, total) = Score(reservationId);
+            var (item, right, total) = Score(reservationId, userId);
             var text = WebUtility.HtmlEncode((string)item["examination_name"] + " " + right + " / " + total);
             var page = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"400\" height=\"200\"><text x=\"20\" y=\"60\" font-size=\"32\">" + text + "</text></svg>";
             return new JsonArray(page).ToJsonString(JsonOptions);

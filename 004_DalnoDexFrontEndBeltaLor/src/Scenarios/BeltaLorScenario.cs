@@ -395,9 +395,9 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         var lorvevikConfirmSubScenario = new LorvevikExaminationSubScenario(this);
                         var res = await lorvevikConfirmSubScenario.StartAsync(Machine, user, menuResponse);
                         Logger.Info("NOMAかすれ確認試験を終了");
-                        // First() throws if the confirmation exam returned no responses; only a
+                        // A confirmation finished at an earlier login returns no responses; only a
                         // ChoicesUserResponse is logged, and other response types are ignored.
-                        var choices = res.UserAggregateData.Responses.First().UserResponses.First() as ChoicesUserResponse;
+                        var choices = res.UserAggregateData.Responses.FirstOrDefault()?.UserResponses.First() as ChoicesUserResponse;
                         if (choices != null)
                         {
                             var checkValue = choices.Choices.FirstOrDefault();

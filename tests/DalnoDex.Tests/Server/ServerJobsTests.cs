@@ -123,7 +123,7 @@ namespace DalnoDex.Tests.Server
             Assert.Equal(2, questions.Count);
             var first = questions[0].MainStatements.Single();
             Assert.Equal("gs1", first.GroupStatementId);
-            Assert.Equal(new[] { "2 + 3 = ?", "R0lGODlhAQABAIAAAP///wAAACH5BAEAAAAALAAAAAABAAEAAAICRAEAOw==" }, first.Statements.Select(s => s.Value));
+            Assert.Equal(new[] { "2 + 3 = ?", "iVBORw0KGgoAAAANSUhEUgAAAHgAAAAoCAYAAAA16j4lAAAAWElEQVR42u3RQREAAAjDsPlXNWegAy6PGmjSdvS3mABYgAVYgAVYgAUYsAALsAALsAALMGABFmABFmABFmABBizAAizAAizAAgxYgAVYgAVYgAUYsADrZguTL+DF8tSiLQAAAABJRU5ErkJggg==" }, first.Statements.Select(s => s.Value));
             Assert.Equal("c1", ((ChoicesAnswer)first.Answers.Single()).RightAnswerId);
             var second = questions[1].MainStatements.Single();
             Assert.Equal(new[] { "snd-s2" }, second.SoundData);
@@ -145,7 +145,7 @@ namespace DalnoDex.Tests.Server
             var questions = await new BulkPartedLoader(null, menu.CommonKey).LoadQuestions(repositories);
 
             Assert.Equal(2, questions.Count);
-            Assert.Equal("R0lGODlhAQABAIAAAP///wAAACH5BAEAAAAALAAAAAABAAEAAAICRAEAOw==", questions[0].MainStatements.Single().Statements.Last().Value);
+            Assert.Equal("iVBORw0KGgoAAAANSUhEUgAAAHgAAAAoCAYAAAA16j4lAAAAWElEQVR42u3RQREAAAjDsPlXNWegAy6PGmjSdvS3mABYgAVYgAVYgAUYsAALsAALsAALMGABFmABFmABFmABBizAAizAAizAAgxYgAVYgAVYgAUYsADrZguTL+DF8tSiLQAAAABJRU5ErkJggg==", questions[0].MainStatements.Single().Statements.Last().Value);
             Assert.Equal(new[] { "snd-s2" }, questions[1].MainStatements.Single().SoundData);
         }
 
