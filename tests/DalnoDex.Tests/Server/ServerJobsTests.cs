@@ -234,7 +234,7 @@ namespace DalnoDex.Tests.Server
             var menu = server.Menu(user);
             var master = new MasterService(TestServer.Mac, user, server.BaseUrl);
 
-            await server.Finish(menu.ExaminationList[0], menu.CommonKey, menu.CommonKey, new ReservationNotificationService(server.BaseUrl, user, TestServer.Mac, "r002", menu.CommonKey), "７", "ねこ");
+            await server.Finish(menu.ExaminationList[0], menu.CommonKey, menu.CommonKey, new ReservationNotificationService(server.BaseUrl, user, TestServer.Mac, "r002", menu.CommonKey), "7", "ねこ");
             var result = master.GetResult("r002", "YOUR_SUMMARY_COMMON_KEY");
             var reset = await master.ResetAsync("r002");
 
