@@ -42,6 +42,8 @@ public partial class ExamMemo : ModalDialogBase
         if (d is ExamMemo instance)
         {
             var logic = e.NewValue as IExaminationLogic;
+            // The text area stores what is typed (and reloads the highlights) through its own Logic.
+            instance.MemoArea.Logic = logic;
             // If Logic or any link in this chain is null, the default TextMemoSetting is used.
             // This includes when Logic is cleared.
             instance.MemoArea.SettingInfo =

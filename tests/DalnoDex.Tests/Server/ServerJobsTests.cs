@@ -126,7 +126,10 @@ namespace DalnoDex.Tests.Server
             Assert.Equal(new[] { "2 + 3 = ?", "iVBORw0KGgoAAAANSUhEUgAAAHgAAAAoCAYAAAA16j4lAAAAWElEQVR42u3RQREAAAjDsPlXNWegAy6PGmjSdvS3mABYgAVYgAVYgAUYsAALsAALsAALMGABFmABFmABFmABBizAAizAAizAAgxYgAVYgAVYgAUYsADrZguTL+DF8tSiLQAAAABJRU5ErkJggg==" }, first.Statements.Select(s => s.Value));
             Assert.Equal("c1", ((ChoicesAnswer)first.Answers.Single()).RightAnswerId);
             var second = questions[1].MainStatements.Single();
-            Assert.Equal(new[] { "snd-s2" }, second.SoundData);
+            Assert.Equal(new[] { Sound(server, "s2") }, second.SoundData);
+            // the listening question's clip is Ogg Vorbis that SoundControl's "L" path decodes
+            using (var clip = new NAudio.Vorbis.VorbisWaveReader(new MemoryStream(Convert.FromBase64String(second.SoundData[0]))))
+                Assert.True(clip.TotalTime > TimeSpan.FromSeconds(1));
             Assert.Equal(2, second.TotalMainStatementIndex);
             Assert.Same(userData.Responses[1], second.MainStatementUserResponse);
             Assert.NotNull(first.Answers.Single().Response);
@@ -146,8 +149,12 @@ namespace DalnoDex.Tests.Server
 
             Assert.Equal(2, questions.Count);
             Assert.Equal("iVBORw0KGgoAAAANSUhEUgAAAHgAAAAoCAYAAAA16j4lAAAAWElEQVR42u3RQREAAAjDsPlXNWegAy6PGmjSdvS3mABYgAVYgAVYgAUYsAALsAALsAALMGABFmABFmABFmABBizAAizAAizAAgxYgAVYgAVYgAUYsADrZguTL+DF8tSiLQAAAABJRU5ErkJggg==", questions[0].MainStatements.Single().Statements.Last().Value);
-            Assert.Equal(new[] { "snd-s2" }, questions[1].MainStatements.Single().SoundData);
+            Assert.Equal(new[] { Sound(server, "s2") }, questions[1].MainStatements.Single().SoundData);
         }
+
+        /// <summary>The base64 clip of the exam data's gs1.sounds for a statement.</summary>
+        private static string Sound(TestServer server, string statementId) =>
+            (string)JObject.Parse(File.ReadAllText(server.Data("exams", "exam1", "gs1.sounds")))[statementId][0];
 
         [Fact]
         public async Task DataSettingServiceReadsThePartsSettingThroughDownloadService()
