@@ -178,7 +178,7 @@ namespace DalnoDex.Core.Domains.Data
                   long bytes = new FileInfo(dataPartedFilePath).Length;
                   // Bytes per millisecond is treated as KB/s, since one byte per millisecond is
                   // 1000 bytes per second. For example, 2,000,000 bytes in 1000 ms logs 2000.
-                  Logger.Info(groupStatementId + ": download speed " + (bytes / sw.ElapsedMilliseconds) + "KB/s");
+                  Logger.Info(groupStatementId + ": download speed " + (bytes / Math.Max(1L, sw.ElapsedMilliseconds)) + "KB/s");
 
                   // data-indexファイルに記載するhashと実際に算出するhashの値が一致しない場合はエラーになるようにした
                   var calculatedValue = ResponseParser.Hash(new FileExaminationRepository(dataPartedFilePath));
@@ -310,7 +310,7 @@ namespace DalnoDex.Core.Domains.Data
               }
               sw.Stop();
               var bytes = new FileInfo(dataPartedFilePath).Length;
-              Logger.Info(groupStatementId + ": download speed " + (bytes / sw.ElapsedMilliseconds) + "KB/s");
+              Logger.Info(groupStatementId + ": download speed " + (bytes / Math.Max(1L, sw.ElapsedMilliseconds)) + "KB/s");
 
               // data-indexファイルに記載するhashと実際に算出するhashの値が一致しない場合はエラーになるようにした
               var calculatedValue = ResponseParser.Hash(new FileExaminationRepository(dataPartedFilePath));
@@ -433,7 +433,7 @@ namespace DalnoDex.Core.Domains.Data
                     DownloadService.DownloadFile(dir + "/" + groupStatementId);
                     sw.Stop();
                     var bytes = new FileInfo(dataPartedFilePath).Length;
-                    Logger.Info(groupStatementId + ": download speed " + (bytes / sw.ElapsedMilliseconds) + "KB/s");
+                    Logger.Info(groupStatementId + ": download speed " + (bytes / Math.Max(1L, sw.ElapsedMilliseconds)) + "KB/s");
                   }
                   else if (dataHash == localDataHash)
                   {
