@@ -206,11 +206,11 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
                 }
                 else
                 {
-                    // The timer is stopped only on this dialog path; the other notification dialog
+                    // The timer is paused only on this dialog path; the other notification dialog
                     // leaves it running.
                     if (Timer != null)
                     {
-                        Timer.Stop();
+                        Timer.Pause();
                     }
 
                     Dialog = ExaminationDialogType.MoveNextFinish;

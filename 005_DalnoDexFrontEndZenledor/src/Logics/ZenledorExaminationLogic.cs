@@ -102,10 +102,10 @@ namespace DalnoDex.FrontEnd.Zenledor.Logics
                 else
                 {
                     
-                    // Stopped before the finish dialog so no time runs while it is open.
+                    // Paused before the finish dialog so no time runs while it is open.
                     if (Timer != null)
                     {
-                        Timer.Stop();
+                        Timer.Pause();
                     }
                     Dialog = ExaminationDialogType.MoveNextFinish;                   
                 }

@@ -134,6 +134,13 @@ namespace DalnoDex.Core.Domains.Logic
                 case ExaminationDialogType.Suspend:
                     RestartFromSuspend();
                     break;
+                case ExaminationDialogType.MoveNextFinish:
+                    // 最終ページに留まるため、解答入力と計時を再開する
+                    // (Pause first so a timer left running is not started twice.)
+                    SetChangeableToCurrentQuestion(true);
+                    Pause();
+                    ReStart();
+                    break;
             }
         }
 
@@ -1000,13 +1007,12 @@ namespace DalnoDex.Core.Domains.Logic
         /// </summary>
         protected virtual void MoveNextGroupStatement()
         {
-            // Both timers stop while the finish confirmation is shown, so the remaining time does
-            // not run down during the dialog.
+            // Both timers pause while the finish confirmation is shown, so the remaining time does
+            // not run down during the dialog; cancelling it restarts them.
             if (Setting.Finish.Notification)
             {
                 // 確認ポップアップを表示
-                Timer?.Stop();
-                _intervalSaveTimer.Stop();
+                Pause();
                 Dialog = ExaminationDialogType.MoveNextFinish;
             }
             else
