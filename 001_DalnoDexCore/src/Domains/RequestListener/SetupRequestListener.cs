@@ -24,7 +24,15 @@ namespace DalnoDex.Core.Domains.RequestListener
         /// </summary>
         public async void Listen()
         {
-            _udpClient = new UdpClient(_localPort);
+            try
+            {
+                _udpClient = new UdpClient(_localPort);
+            }
+            catch (SocketException e)
+            {
+                Logger.Exception(e);
+                return;
+            }
             while (true)
             {
                 try
