@@ -21,12 +21,20 @@ namespace DalnoDex.Core.Domains.RequestListener
         }
 
         /// <summary>
-        /// Async void: errors inside the loop are logged and the loop keeps going, while an error
-        /// from the constructor is not caught here.
+        /// Async void: errors inside the loop are logged and the loop keeps going, while a socket error
+        /// from the constructor is logged and the listener does not start.
         /// </summary>
         public async void Listen()
         {
-            _udpClient = new UdpClient(_localPort);
+            try
+            {
+                _udpClient = new UdpClient(_localPort);
+            }
+            catch (SocketException e)
+            {
+                Logger.Exception(e);
+                return;
+            }
             _cancellationTokenSource = new CancellationTokenSource();
 
             while (true)
