@@ -32,15 +32,15 @@ namespace DalnoDex.Core.Domains.Timer
             {
                 if (_task.Status == TaskStatus.Running || _task.Status == TaskStatus.WaitingToRun)
                 {
-                    // A task that is already running keeps looping until _running goes false,
-                    // because the loop never checks this token.
+                    // The loop checks this token, so a task that is already running ends too.
                     _cancellationToken.Cancel();
                 }
             }
             _running = true;
             _cancellationToken = new CancellationTokenSource();
-            // The token only stops a task that has not started yet.
-            _task = Task.Run(OnTick, _cancellationToken.Token);
+            // The token stops a task that has not started yet and ends the loop of one that has.
+            var token = _cancellationToken.Token;
+            _task = Task.Run(() => OnTick(token), token);
 
         }
 
@@ -49,11 +49,11 @@ namespace DalnoDex.Core.Domains.Timer
             _running = false;
         }
 
-        private void OnTick()
+        private void OnTick(CancellationToken token)
         {
             _stopwatch.Restart();
-            // Stop clears this flag, and that is the only thing that ends the loop.
-            while (_running)
+            // Stop clears this flag, and a later Start cancels the token; either ends the loop.
+            while (_running && !token.IsCancellationRequested)
             {
                 if (_stopwatch.ElapsedMilliseconds >= Interval)
                 {
