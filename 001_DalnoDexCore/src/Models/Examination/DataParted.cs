@@ -88,12 +88,13 @@ namespace DalnoDex.Core.Models.Examination
                             mainStatement.SubStatements.AddRange(subStatementData);
                         }
                     }
-                    // This runs only when image data is present, so without it GroupStatementId is
-                    // not set here.
-                    foreach (var mainStatement in question.MainStatements)
-                    {
-                        mainStatement.GroupStatementId = groupStatementId;
-                    }
+                }
+            }
+            foreach (var question in temp)
+            {
+                foreach (var mainStatement in question.MainStatements)
+                {
+                    mainStatement.GroupStatementId = groupStatementId;
                 }
             }
             // Status, error message and certification come from the top level of the part data.
