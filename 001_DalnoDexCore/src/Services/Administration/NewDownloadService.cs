@@ -46,6 +46,8 @@ namespace DalnoDex.Core.Services.Administration
             });
             var responseMessage = await client.PostAsync(Uri, content);
 
+            responseMessage.EnsureSuccessStatusCode();
+
             Logger.Info("Menu=" + await responseMessage.Content.ReadAsStringAsync());
 
             var filePath = Path.Combine(LocalDir, path);
