@@ -85,7 +85,7 @@ namespace DalnoDex.Core.Services.Application
             {
                 throw new ArgumentException(paramName + " が空です", paramName);
             }
-            if (!SafeNamePattern.IsMatch(value))
+            if (!SafeNamePattern.IsMatch(value) || value == "..")
             {
                 throw new ArgumentException(paramName + " に不正な文字が含まれています: " + value, paramName);
             }
