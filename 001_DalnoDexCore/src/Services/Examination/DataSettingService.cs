@@ -152,8 +152,8 @@ namespace DalnoDex.Core.Services.Examination
 
         public int FetchSubjectType()
         {
-            // Does not call Load and has no wrapping, so it throws NullReferenceException if no
-            // other Fetch has run yet.
+            // Has no wrapping, so a failure to read the value is thrown as is.
+            Load();
             return (int)_data[_skill]["subject_type"];
         }
 
