@@ -102,16 +102,14 @@ namespace DalnoDex.Core.Services.Users
             }
             catch (UnauthorizedAccessException ex)
             {
-                // Access denied is treated as permanent and rethrown. Every other error retries.
+                // Access denied is treated as permanent and rethrown. Every other error is logged and rethrown.
                 throw new CbtException(CbtExceptionType.CantWriteUserData, ex);
             }
             catch (Exception ex)
             {
                 Utils.Logger.Exception(ex);
-                Thread.Sleep(1000);
-                // Retries every second without limit, and recursively, so a failure that never
-                // clears grows the stack.
-                SaveUserData(userData);
+                // The failure is reported to the caller instead of being retried here.
+                throw new CbtException(CbtExceptionType.CantWriteUserData, ex);
             }
 
             // インデックスファイルに記録する
@@ -183,8 +181,7 @@ namespace DalnoDex.Core.Services.Users
             {
                 Utils.Logger.Info(ex.Message);
                 Utils.Logger.Info(ex.StackTrace);
-                Thread.Sleep(1000);
-                SaveUserSetting(userSetting);
+                throw;
             }
         }
 
