@@ -17,7 +17,7 @@ public static class StreamExtensions
             await destination.WriteAsync(buffer, 0, bytesRead, cancellationToken);
             cancellationToken.ThrowIfCancellationRequested();
             totalRead += bytesRead;
-            progress?.Invoke(source.Length, totalRead);
+            progress?.Invoke(source.CanSeek ? source.Length : -1, totalRead);
         }
     }
 }
