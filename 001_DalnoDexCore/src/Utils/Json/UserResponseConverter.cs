@@ -22,6 +22,7 @@ namespace DalnoDex.Core.Utils.Json
             // Loads the whole object first so "type" can be read before the target class is
             // chosen. A missing "type" throws on the int cast.
             var jObject = (JObject)serializer.Deserialize(reader);
+            if (jObject == null) return null;
 
             // ユーザ解答の取得
             var type = (int)jObject["type"];
