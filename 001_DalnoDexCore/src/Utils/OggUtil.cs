@@ -49,6 +49,8 @@ namespace DalnoDex.Core.Utils
             IntPtr cog = Marshal.AllocHGlobal(32);
             IntPtr cp = Marshal.AllocHGlobal(64);
 
+            try
+            {
             using (var reader = new WaveFileReader(infile))
             {
                 // Turns 16-bit samples into floats in the range -1 to 1, which is the form the
@@ -92,6 +94,9 @@ namespace DalnoDex.Core.Utils
                 VorbisInterop.ogg_stream_packetin(cos, header);
                 VorbisInterop.ogg_stream_packetin(cos, header_comm);
                 VorbisInterop.ogg_stream_packetin(cos, header_code);
+                Marshal.FreeHGlobal(header);
+                Marshal.FreeHGlobal(header_comm);
+                Marshal.FreeHGlobal(header_code);
 
                 // Flushing forces the headers onto their own pages, so audio data starts on a
                 // fresh page.
@@ -120,11 +125,11 @@ namespace DalnoDex.Core.Utils
                         // The buffer is an array with one float pointer per channel. With one
                         // channel, only the first entry is used.
                         var buffer = VorbisInterop.vorbis_analysis_buffer(cc, r);
-                        int[] i = new int[1];
+                        IntPtr[] i = new IntPtr[1];
                         Marshal.Copy(buffer, i, 0, 1);
                         for (int j = 0; j < 1; j++)
                         {
-                            IntPtr jj = new IntPtr(i[j]);
+                            IntPtr jj = i[j];
                             Marshal.Copy(floats, 0, jj, r);
                         }
                         Marshal.Copy(buffer, i, 0, 1);
@@ -179,6 +184,17 @@ namespace DalnoDex.Core.Utils
                 VorbisInterop.vorbis_info_clear(cvi);
 
             }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(cvi);
+                Marshal.FreeHGlobal(cc);
+                Marshal.FreeHGlobal(cb);
+                Marshal.FreeHGlobal(cos);
+                Marshal.FreeHGlobal(ccom);
+                Marshal.FreeHGlobal(cog);
+                Marshal.FreeHGlobal(cp);
+            }
         }
 
 
@@ -207,6 +223,8 @@ namespace DalnoDex.Core.Utils
             IntPtr cog = Marshal.AllocHGlobal(32);
             IntPtr cp = Marshal.AllocHGlobal(64);
 
+            try
+            {
             using (var reader = new WaveFileReader(infile))
             {
                 var pcmConverter = new Pcm16BitToSampleProvider(reader);
@@ -241,6 +259,9 @@ namespace DalnoDex.Core.Utils
                     VorbisInterop.ogg_stream_packetin(cos, header);
                     VorbisInterop.ogg_stream_packetin(cos, header_comm);
                     VorbisInterop.ogg_stream_packetin(cos, header_code);
+                    Marshal.FreeHGlobal(header);
+                    Marshal.FreeHGlobal(header_comm);
+                    Marshal.FreeHGlobal(header_code);
 
                     while (VorbisInterop.ogg_stream_flush(cos, cog) != 0)
                     {
@@ -260,11 +281,11 @@ namespace DalnoDex.Core.Utils
                         else
                         {
                             var buffer = VorbisInterop.vorbis_analysis_buffer(cc, r);
-                            int[] i = new int[1];
+                            IntPtr[] i = new IntPtr[1];
                             Marshal.Copy(buffer, i, 0, 1);
                             for (int j = 0; j < 1; j++)
                             {
-                                IntPtr jj = new IntPtr(i[j]);
+                                IntPtr jj = i[j];
                                 Marshal.Copy(floats, 0, jj, r);
                             }
                             Marshal.Copy(buffer, i, 0, 1);
@@ -310,19 +331,30 @@ namespace DalnoDex.Core.Utils
                     VorbisInterop.vorbis_info_clear(cvi);
                 }
             }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(cvi);
+                Marshal.FreeHGlobal(cc);
+                Marshal.FreeHGlobal(cb);
+                Marshal.FreeHGlobal(cos);
+                Marshal.FreeHGlobal(ccom);
+                Marshal.FreeHGlobal(cog);
+                Marshal.FreeHGlobal(cp);
+            }
         }
 
 
         /// <summary>
-        /// Copies one ogg_page to the stream: header bytes first, then body bytes. The field
-        /// offsets 0, 4, 8 and 12 match the struct only when pointers are 4 bytes wide.
+        /// Copies one ogg_page to the stream: header bytes first, then body bytes. Each field
+        /// occupies one pointer-sized slot in the struct.
         /// </summary>
         private static void Write(IntPtr og, Stream stream)
         {
             IntPtr header = Marshal.ReadIntPtr(og);
-            int headerLength = Marshal.ReadInt32(og, 4);
-            IntPtr body = Marshal.ReadIntPtr(og, 8);
-            int bodyLength = Marshal.ReadInt32(og, 12);
+            int headerLength = Marshal.ReadInt32(og, IntPtr.Size);
+            IntPtr body = Marshal.ReadIntPtr(og, 2 * IntPtr.Size);
+            int bodyLength = Marshal.ReadInt32(og, 3 * IntPtr.Size);
 
             var _byte = new byte[headerLength];
             Marshal.Copy(header, _byte, 0, headerLength);
