@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Windows;
+using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 
@@ -7,16 +8,30 @@ namespace DalnoDex.Core.Utils
 {
     public class ScreenUtil
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
+
+        [DllImport("user32.dll")]
+        private static extern int GetSystemMetrics(int nIndex);
+
         public static BitmapSource CopyScreen()
         {
-            // SystemParameters gives sizes in device-independent units, not physical pixels.
-            using (Bitmap bmp = new Bitmap((int) SystemParameters.PrimaryScreenWidth,
-                (int) SystemParameters.PrimaryScreenHeight))
+            // GetSystemMetrics gives sizes in the same pixel units that CopyFromScreen uses.
+            using (Bitmap bmp = new Bitmap(GetSystemMetrics(0),
+                GetSystemMetrics(1)))
             using (Graphics g = Graphics.FromImage(bmp))
             {
                 g.CopyFromScreen(0, 0, 0, 0, bmp.Size);
                 // The bitmap is converted before the using blocks dispose it.
-                return Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), System.IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                System.IntPtr hBitmap = bmp.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, System.IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
             }
         }
     }
