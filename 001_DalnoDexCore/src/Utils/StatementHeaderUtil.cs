@@ -98,7 +98,7 @@ namespace DalnoDex.Core.Utils
             switch (logic.Setting.Exam.MarkMode)
             {
                 case MarkMode.Page:
-                    header = logic.Setting.Text.index.StatementHeader.Single;
+                    header = logic.Setting.Text.index == null ? "" : logic.Setting.Text.index.StatementHeader.Single;
                     header = header.Replace("<Q>", mainStatement.TotalMainStatementIndex.ToString());
                     break;
                 case MarkMode.Statement:
@@ -106,7 +106,7 @@ namespace DalnoDex.Core.Utils
                     var i = logic.Questions.IndexOf(question);
                     if (question.MainStatements.Count > 1)
                     {
-                        header = logic.Setting.Text.index.StatementHeader.Multi;
+                        header = logic.Setting.Text.index == null ? "" : logic.Setting.Text.index.StatementHeader.Multi;
                         header = header.Replace("<Q>", (i + 1).ToString() ?? "");
                         header = header.Replace("<S>", (mainStatement.Order + 1).ToString() ?? "");
                     }
@@ -127,18 +127,18 @@ namespace DalnoDex.Core.Utils
                     var i = logic.Questions.IndexOf(question);
                     if (CommonTypeUtil.IsAbsolute(question.UseCommon))
                     {
-                        header = logic.Setting.Text.index.StatementHeader.Single;
+                        header = logic.Setting.Text.index == null ? "" : logic.Setting.Text.index.StatementHeader.Single;
                         header = header.Replace("<Q>", (i + 1).ToString());
                     }
                     else if (question.MainStatements.Count > 1)
                     {
-                        header = logic.Setting.Text.index.StatementHeader.Multi;
+                        header = logic.Setting.Text.index == null ? "" : logic.Setting.Text.index.StatementHeader.Multi;
                         header = header.Replace("<Q>", (i + 1).ToString() ?? "");
                         header = header.Replace("<S>", (mainStatement.Order + 1).ToString() ?? "");
                     }
                     else
                     {
-                        header = logic.Setting.Text.index.StatementHeader.Single;
+                        header = logic.Setting.Text.index == null ? "" : logic.Setting.Text.index.StatementHeader.Single;
                         header = header.Replace("<Q>", (i + 1).ToString());
                     }
 
