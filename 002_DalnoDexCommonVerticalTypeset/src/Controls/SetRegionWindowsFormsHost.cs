@@ -22,17 +22,32 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
         /// <summary>
         /// スケール
         /// </summary>
-        private Vector Scale { get; set; }
+        private Vector Scale { get; set; } = new Vector(1, 1);
+
+        /// <summary>
+        /// スクロール通知を受け取るルート要素
+        /// </summary>
+        private UIElement scrollRoot;
 
         /// <summary>
         /// コンストラクタ
         /// </summary>
         public SetRegionWindowsFormsHost()
         {
-            // Registered as a class handler, so every ScrollViewer's scroll reaches every host
-            // instance, not only the ScrollViewers that contain this host.
-            EventManager.RegisterClassHandler(typeof(ScrollViewer), ScrollViewer.ScrollChangedEvent,
-               new ScrollChangedEventHandler(OnScrollChanged));
+            // Scroll notifications bubble to this host's root while it is loaded; only the
+            // ScrollViewers that contain this host are then used.
+            Loaded += (s, e) =>
+            {
+                if (scrollRoot != null) scrollRoot.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+                var source = PresentationSource.FromVisual(this);
+                scrollRoot = source == null ? null : source.RootVisual as UIElement;
+                if (scrollRoot != null) scrollRoot.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+            };
+            Unloaded += (s, e) =>
+            {
+                if (scrollRoot != null) scrollRoot.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+                scrollRoot = null;
+            };
 
         }
 
@@ -70,7 +85,8 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             if (p == null) return;
             var rootVisual = p.RootVisual;
             if (rootVisual == null) return;
-            var scrollViewer = (ScrollViewer)sender;
+            var scrollViewer = e.OriginalSource as ScrollViewer;
+            if (scrollViewer == null || !scrollViewer.IsAncestorOf(this)) return;
             // ScrollViewerの表示領域の算出
             var r1 = scrollViewer.TransformToAncestor(rootVisual).TransformBounds(new Rect(new Size(scrollViewer.ViewportWidth, scrollViewer.ViewportHeight)));
 
@@ -101,6 +117,15 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
         private void SetRegion(Rect intersect)
         {
             System.Console.WriteLine("{0},{1},{2},{3}", intersect.X, intersect.Y, intersect.Width, intersect.Height);
+
+            // The clip is in the host's own units; the layout scale and the DPI map it to the
+            // window's pixels.
+            intersect.Scale(Scale.X, Scale.Y);
+            var presentationSource = PresentationSource.FromVisual(this);
+            if (presentationSource != null && presentationSource.CompositionTarget != null)
+            {
+                intersect.Transform(presentationSource.CompositionTarget.TransformToDevice);
+            }
 
             System.Drawing.RectangleF rect = new System.Drawing.RectangleF(
                 (float)intersect.X,
