@@ -157,12 +157,15 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
 
         private void OnTabletBoxOnConfirm(object sender, RoutedEventArgs args)
         {
-            Logic.Pause();
+            // Ink is read back from whichever answer field has focus; a focused field that is
+            // not a tablet Image is left as it is.
+            var image = _verticalTextBoxList[CurrentFocusIndex] as Image;
+            if (image == null)
+            {
+                return;
+            }
 
-            // Ink is read back from whichever answer field has focus, so this cast assumes the
-            // focused field is a tablet Image; a text-box index here would throw
-            // InvalidCastException.
-            var image = (Image) _verticalTextBoxList[CurrentFocusIndex];
+            Logic.Pause();
             var bmp = TabletBox.GetBitmap();
             image.Source = bmp;
 
@@ -268,11 +271,10 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 return;
             }
 
-            // _verticalTextBoxList, _labelList, _answerLabelList and _answers are all indexed by
+            // _verticalTextBoxList, _answerLabelList and _answers are all indexed by
             // CurrentFocusIndex, so the code relies on them having matching entries at each index.
-            // _labelList gains one entry per main statement, even one without answers, while the
-            // others gain one per input answer, so the indices only line up when each statement
-            // has exactly one input answer.
+            // _labelList gains one entry per main statement, even one without answers, so its
+            // label is reached through the Tag of the focused answer label.
             var box = _verticalTextBoxList[CurrentFocusIndex];
             // A tablet Image is not focusable, so focus goes to the button that hosts it, which is
             // its Parent.
@@ -289,7 +291,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             {
                 label.Background = Brushes.Transparent;
             }
-            _labelList[CurrentFocusIndex].Background = (Brush) FindResource("CurrentBrush");
+            ((Label) _answerLabelList[CurrentFocusIndex].Tag).Background = (Brush) FindResource("CurrentBrush");
 
             foreach (var label in _answerLabelList)
             {
@@ -411,6 +413,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             _answers = new List<InputAnswer>();
             _labelList = new List<Label>();
             _answerLabelList = new List<Label>(); // 解答欄ラベル
+            this.hasTableAnswer = false; // 状態リセット
 
             // 描画完了までUIを触らせない
             IsEnabled = false;
@@ -732,10 +735,8 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
         /// </summary>
         private StackPanel CreateAnswersBox(MainStatement mainStatement, int statementIndex)
         {
-            // hasTableAnswer is reset on every call, so after _Render it reflects only the last
-            // statement's answers; tablet fields in earlier statements will not show the pad by
-            // themselves.
-            this.hasTableAnswer = false; // 状態リセット
+            // hasTableAnswer is reset once per render in _Render, so after _Render it reflects
+            // the answers of every statement on the page.
             var answersPanel = new StackPanel();
             answersPanel.Orientation = Orientation.Horizontal;
 
@@ -800,6 +801,8 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
 
                     // 解答欄に紐づくラベルのリストに追加
                     _answerLabelList.Add(indexLabel);
+                    _answers.Add(inputAnswer);
+                    indexLabel.Tag = _labelList[statementIndex - 1];
 
                     // The Ime codes are compared exactly, case included. "t" means tablet, "s"
                     // means the numeric text box, and any other value, null included, gets a
@@ -851,7 +854,6 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                         }
 
                         _verticalTextBoxList.Add(box);
-                        _answers.Add(inputAnswer);
 
                         stopwatch.Stop();
                         Logger.Info(string.Format("Render Tablet Finish={0} ms", stopwatch.ElapsedMilliseconds));
