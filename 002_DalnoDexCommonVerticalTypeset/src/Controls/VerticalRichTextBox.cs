@@ -54,7 +54,8 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 // Reading Handle creates the window if it does not exist yet; ECOOP_OR turns the
                 // vertical style on and ECOOP_XOR toggles it, so turning it off relies on the
                 // style being set before.
-                SendMessage(new HandleRef(this, Handle), EM_SETOPTIONS, value ? ECOOP_OR : ECOOP_XOR, ES_VERTICAL);
+                if (value || _isVertical)
+                    SendMessage(new HandleRef(this, Handle), EM_SETOPTIONS, value ? ECOOP_OR : ECOOP_XOR, ES_VERTICAL);
                 _isVertical = value;
             }
         }
