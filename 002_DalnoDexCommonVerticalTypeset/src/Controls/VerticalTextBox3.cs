@@ -118,9 +118,9 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             {
                 char c = Text[i];
 
-                // The indexer throws KeyNotFoundException for a character the font has no glyph
-                // for.
-                ushort glyphIndex = renderer.GlyphTypeface.CharacterToGlyphMap[c];
+                // A character the font has no glyph for falls back to glyph 0.
+                ushort glyphIndex;
+                renderer.GlyphTypeface.CharacterToGlyphMap.TryGetValue(c, out glyphIndex);
                 // Swaps each glyph for its vertical-writing form.
                 glyphIndex = renderer.VerticalGlyphConverter.Convert(glyphIndex);
                 glyphIndexes = new ushort[1];
@@ -133,7 +133,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 // Half-width glyphs sit lower and are drawn sideways; full-width ones use the
                 // sideways flag so they stand upright after the rotation.
                 Point origin = isHankaku ? new Point(x, FontSize) : new Point(x, FontSize / 2);
-                origin.Y += (this.Height - FontSize) / 2;
+                origin.Y += (this.ActualHeight - FontSize) / 2;
                 origin.X = origin.X + Padding.Left;
                 // Adds a fixed 3-unit nudge to the right on top of the left padding.
                 origin.X += 3;
