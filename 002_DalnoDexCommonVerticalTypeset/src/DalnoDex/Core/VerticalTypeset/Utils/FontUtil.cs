@@ -55,6 +55,9 @@ namespace DalnoDex.Core.VerticalTypeset.Utils
                 catch (NullReferenceException)
                 {
                 }
+                catch (FileFormatException)
+                {
+                }
             }
 
 
