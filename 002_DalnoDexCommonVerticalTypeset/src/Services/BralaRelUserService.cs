@@ -100,11 +100,8 @@ namespace DalnoDex.Common.VerticalTypeset.Services
             {
                 Logger.Info(ex.Message);
                 Logger.Info(ex.StackTrace);
-                Thread.Sleep(1000);
-                // On any IO failure the save retries after one second with no retry limit, so a
-                // persistent error keeps this call from returning.
-                SaveBralaRelUserSetting(userSetting);
-                return;
+                // An IO failure is reported to the caller instead of being retried here.
+                throw;
             }
         }
     }
