@@ -63,8 +63,8 @@ namespace DalnoDex.Common.VerticalTypeset.Utils
         /// </summary>
         public static void RebootIme()
         {
-            // Takes the first process whose name contains "ctf". First throws if there is none.
-            Process ctfmon = Process.GetProcesses().Where(process => process.ProcessName.Contains("ctf")).First();
+            // Takes the first process whose name is "ctfmon". First throws if there is none.
+            Process ctfmon = Process.GetProcesses().Where(process => string.Equals(process.ProcessName, "ctfmon", StringComparison.OrdinalIgnoreCase)).First();
             ctfmon.Kill();
             Process.Start(@"ctfmon.exe");
         }
