@@ -64,10 +64,11 @@ public class AlphabetTextBoxBehavior : Behavior<TextBox>
             }
         }
 
+        var keptBeforeCaret = AssociatedObject.Text.Take(caret).Count(c => reg.IsMatch(c.ToString()));
         AssociatedObject.Text = str;
-        // The caret moves back by the number of characters removed. Example: caret 5 in "ab1cd"
+        // The caret moves back by the number of characters removed before it. Example: caret 5 in "ab1cd"
         // gives "abcd" with the caret at 4.
-        AssociatedObject.CaretIndex = caret - (oldLength - AssociatedObject.Text.Length);
+        AssociatedObject.CaretIndex = keptBeforeCaret;
     }
     
     /// <summary>
