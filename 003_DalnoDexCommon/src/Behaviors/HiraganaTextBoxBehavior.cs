@@ -59,9 +59,10 @@ public class HiraganaTextBoxBehavior : Behavior<TextBox>
             }
         }
 
+        var newCaret = AssociatedObject.Text.Take(caret).Count(c => reg.IsMatch(c.ToString()));
         AssociatedObject.Text = str;
         // Example: caret 4 in "あaいう" gives "あいう" with the caret at 3.
-        AssociatedObject.CaretIndex = caret - (oldLength - AssociatedObject.Text.Length);
+        AssociatedObject.CaretIndex = newCaret;
     }
     
     private void AssociatedObject_PreviewKeyDown(object sender, KeyEventArgs e)
