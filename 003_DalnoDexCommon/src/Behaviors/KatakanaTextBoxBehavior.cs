@@ -51,6 +51,7 @@ public class KatakanaTextBoxBehavior : Behavior<TextBox>
     {
         var caret = AssociatedObject.CaretIndex;
         var oldLength = AssociatedObject.Text.Length;
+        var keptBeforeCaret = AssociatedObject.Text.Take(caret).Count(c => reg.IsMatch(c.ToString()));
 
         // 文字列を１文字ずつ確認して，カタカナのみで構成される新しい文字列を作成する
         var str = "";
@@ -63,9 +64,9 @@ public class KatakanaTextBoxBehavior : Behavior<TextBox>
         }
 
         AssociatedObject.Text = str;
-        // The caret shifts left by the number of characters removed, so it stays next to the same
+        // The caret shifts left by the number of characters removed before it, so it stays next to the same
         // kept text.
-        AssociatedObject.CaretIndex = caret - (oldLength - AssociatedObject.Text.Length);
+        AssociatedObject.CaretIndex = keptBeforeCaret;
     }
 
     private void AssociatedObject_PreviewKeyDown(object sender, KeyEventArgs e)
