@@ -179,8 +179,8 @@ public class NumberAndCommaTextBoxBehavior : Behavior<TextBox>
             return;
         }
 
-        // A pasted minus sign must come first, and the box must not already contain one. Other
-        // characters are not filtered here.
+        // A pasted minus sign must come first, and the box must not already contain one. Apart
+        // from commas and surrounding spaces, only digits are accepted.
         if (pasted.Contains("-"))
         {
             // 最初の文字じゃない、もしくは既に符合反転の記号が入力済みの場合は無視
@@ -190,6 +190,13 @@ public class NumberAndCommaTextBoxBehavior : Behavior<TextBox>
                 e.Handled = true;
                 return;
             }
+        }
+
+        if (!reg.IsMatch(pasted.Replace(",", "").Trim()))
+        {
+            e.CancelCommand();
+            e.Handled = true;
+            return;
         }
 
         // Commas inside the pasted text are not counted, because reformatting re-adds them.
