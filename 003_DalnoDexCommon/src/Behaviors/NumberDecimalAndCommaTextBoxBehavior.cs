@@ -241,7 +241,7 @@ public class NumberDecimalAndCommaTextBoxBehavior : Behavior<TextBox>
 
             // Text like "-" or "" before the point does not parse and is left unchanged.
             split[0] = long.TryParse(split[0], out number)
-                ? number.ToString("N0", CultureInfo.InvariantCulture)
+                ? (number == 0 && split[0].StartsWith("-") ? "-" : "") + number.ToString("N0", CultureInfo.InvariantCulture)
                 : split[0];
 
             return String.Join(".", split);
@@ -253,7 +253,8 @@ public class NumberDecimalAndCommaTextBoxBehavior : Behavior<TextBox>
             return text;
         }
 
-        return number.ToString("N0", CultureInfo.InvariantCulture);
+        // "-0" keeps its sign so that a negative fraction such as "-0.5" can be typed.
+        return (number == 0 && text.StartsWith("-") ? "-" : "") + number.ToString("N0", CultureInfo.InvariantCulture);
     }
 
     /// <summary>
