@@ -402,6 +402,7 @@ namespace DalnoDex.Common.Controls
                     if (value >= 10000000000m || value <= -100000000000m)
                     {
                         this.DisplayString.Value = string.Format("{0:E}", value);
+                        return;
                     }
 
                     // Sign, point and separators are not counted; anything past 10 digits is cut
@@ -419,6 +420,7 @@ namespace DalnoDex.Common.Controls
             this.ClearCommand.Subscribe(x =>
             {
                 ClearDisplay();
+                this.DisplayString.Value = "0";
                 ClearHistory();
                 this.Total.Value = null;
                 this.TotalString.Value = null;
@@ -486,6 +488,12 @@ namespace DalnoDex.Common.Controls
                 // Computed in double, so the result has double precision rather than decimal
                 // precision.
                 Double result = Math.Sqrt((double)value);
+                if (Double.IsNaN(result))
+                {
+                    this.DisplayString.Value = "ERROR";
+                    this.State = State.Error;
+                    return;
+                }
                 Display.Value = (result).ToString() ;
             });
         }
