@@ -27,6 +27,7 @@ namespace DalnoDex.Common.Controls
             content.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
             this.MinWidth = content.DesiredSize.Width + this.ActualWidth;
             this.SelectedIndex = _selected;
+            this.Loaded -= this.OnLoaded;
         }
     }
 }
