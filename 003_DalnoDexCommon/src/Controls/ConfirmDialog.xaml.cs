@@ -70,8 +70,7 @@ namespace DalnoDex.Common.Controls
             else CancelButton.Visibility = Visibility.Collapsed;
 
             // width を OK, Cancel ボタンの広さを設定する
-            double.TryParse(dialog.button_width, out var width);
-            if (width >= 0)
+            if (double.TryParse(dialog.button_width, out var width) && width >= 0)
             {
                 OkButton.Width = width;
                 CancelButton.Width = width;
