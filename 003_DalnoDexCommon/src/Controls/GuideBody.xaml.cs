@@ -89,6 +89,11 @@ namespace DalnoDex.Common.Controls
 
 		private IDisposable _subscribe;
 
+		/// <summary>
+		/// Removes the current body's video handlers from the shared VideoService.
+		/// </summary>
+		private Action _detachVideo;
+
 		public GuideBody()
 		{
 			InitializeComponent();
@@ -114,6 +119,8 @@ namespace DalnoDex.Common.Controls
 
 		public void UpdateGuide()
 		{
+			this._detachVideo?.Invoke();
+			this._detachVideo = null;
 			this.BodyStackPanel.Children.Clear();
 			this.UpdateTitle();
 
@@ -295,6 +302,12 @@ namespace DalnoDex.Common.Controls
 						bar.Width = 400;
 					};
 					VideoService.Current.MediaEnded += ended;
+					// A rebuild drops the bar, so both handlers are detached then too.
+					this._detachVideo += () =>
+					{
+						VideoService.Current.Elapsed -= action;
+						VideoService.Current.MediaEnded -= ended;
+					};
 
 					VideoService.Current.MediaElement = m;
 				}
