@@ -54,6 +54,7 @@ namespace DalnoDex.Common.Controls
                 this.AnsweredButtonText.Text = "解答ずみ";
                 this.CurrentButtonText.Text = "解答中";
                 this.MarkedButtonText.Text = "チェックしたもの";
+                Update();
             };
             // The index is rebuilt every time visibility changes, so it reflects the state at the
             // moment it is shown.
