@@ -810,14 +810,14 @@ namespace DalnoDex.Common.Controls
         }
 
         /// <summary>
-        /// Logs the error, then retries from the start.
+        /// Logs the error, then stops at the start.
         /// </summary>
         private void MediaElement_OnMediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
             Logger.Failed("MediaElement_OnMediaFailed");
             Logger.Exception(e.ErrorException);
             MediaElementPosition = TimeSpan.Zero;
-            MediaElement.Play();
+            Stop();
         }
 
     }
