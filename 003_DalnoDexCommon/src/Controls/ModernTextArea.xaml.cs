@@ -161,7 +161,17 @@ namespace DalnoDex.Common.Controls
             GetTextBox.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
             this.IsVisibleChanged -= OnIsVisibleChanged;
             this.Unloaded -= OnUnloaded;
+            this.Loaded += OnReloaded;
             ClearAllAdorners();
+        }
+        private void OnReloaded(object sender, RoutedEventArgs e)
+        {
+            this.Loaded -= OnReloaded;
+            GetTextBox.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(OnScrollChanged));
+            this.IsVisibleChanged += OnIsVisibleChanged;
+            this.Unloaded += OnUnloaded;
+            _adornerLayer = null;
+            UpdateHighlightAdorner(0);
         }
         /// <summary>
         /// 検索ボックスのテキスト変更イベント
