@@ -226,6 +226,9 @@ namespace DalnoDex.Common.Controls
             }
 
             _cancellationTokenSource = new CancellationTokenSource();
+            // Taken now, so a later step of this chain keeps this question's token after a Source
+            // or Setting change has replaced the field.
+            var token = _cancellationTokenSource.Token;
 
             // 試験音声を含まない問題はスルー
             if (!question.MainStatements.Select(m => !string.IsNullOrEmpty(m.AudioControl)).Any(x => x))
@@ -243,12 +246,18 @@ namespace DalnoDex.Common.Controls
                 .Aggregate(task, (current, mainStatement) => current
                     .ContinueWith(_ =>
                     {
-                        // This continuation runs only if the previous step ran to completion.
-                        // After a fault, later statements are skipped.
-                        OperateMainStatement(mainStatement, _cancellationTokenSource.Token);
+                        // The fault step before this always runs to completion, so each statement
+                        // follows the last. After a fault the token is cancelled and the later
+                        // statements return at once.
+                        OperateMainStatement(mainStatement, token);
                     }, TaskContinuationOptions.OnlyOnRanToCompletion)
                     .ContinueWith(x =>
                     {
+                        if (!x.IsFaulted)
+                        {
+                            return;
+                        }
+
                         // On a fault, cancelling the shared token stops any running loop and also
                         // prevents the final Completed continuation from running.
                         _cancellationTokenSource.Cancel();
@@ -257,7 +266,7 @@ namespace DalnoDex.Common.Controls
 
                         var voiceControlErrorEventArgs = new RoutedEventArgs(ErrorEvent, x.Exception);
                         Dispatcher.BeginInvoke((Action) (() => RaiseEvent(voiceControlErrorEventArgs)));
-                    }, TaskContinuationOptions.OnlyOnFaulted)
+                    })
                 );
             // This continuation is tied to the token, so Completed is raised only when nothing
             // cancelled the token. That covers a Source or Setting change, an unload, or a fault.
@@ -723,6 +732,16 @@ namespace DalnoDex.Common.Controls
                 }
 
                 Thread.Sleep(100);
+                if (token.IsCancellationRequested)
+                {
+                    _waveIn?.Dispose();
+                    _waveIn = null;
+                    lock (waveFileLock)
+                    {
+                        waveFile?.Dispose();
+                    }
+                }
+
                 token.ThrowIfCancellationRequested();
             } while (_tickTimer.IsEnabled);
 
