@@ -82,12 +82,12 @@ namespace DalnoDex.Common.Helpers
                 return;
             }
 
-            // Each pass of the loop tests the sender, not the instance. The result is the sender's
-            // own vertical state, and an empty list gives true.
+            // Each pass of the loop tests one instance. The result is true only when every viewer
+            // can still scroll down, and an empty list gives true.
             var value = true;
             foreach (var instance in _instanceList)
             {
-                value &= scroll.VerticalOffset < scroll.ScrollableHeight;
+                value &= instance.VerticalOffset < instance.ScrollableHeight;
             }
             GetScrollable = value;
             Logger.Info($"ScrollHelper3: {scroll.VerticalOffset} / {scroll.ScrollableHeight} / {scroll.ViewportHeight} : {GetScrollable}");
