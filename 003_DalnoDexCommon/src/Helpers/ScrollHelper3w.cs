@@ -82,12 +82,12 @@ namespace DalnoDex.Common.Helpers
                 return;
             }
 
-            // Each pass of the loop tests the sender, not the instance. The result is the sender's
-            // own state, and an empty list gives true.
+            // Each pass of the loop tests the instance. The result is the state of the whole
+            // group, and an empty list gives true.
             var value = true;
             foreach (var instance in _instanceList)
             {
-                value &= scroll.HorizontalOffset < scroll.ScrollableWidth;
+                value &= instance.HorizontalOffset < instance.ScrollableWidth;
             }
             GetScrollable = value;
             Logger.Info($"ScrollHelper3w: {scroll.HorizontalOffset} / {scroll.ScrollableWidth} / {scroll.ViewportWidth} : {GetScrollable}");
