@@ -59,12 +59,11 @@ public class ServerClientableScenarioBase : ViewModelScenarioBase
         var vm = new ListenMessageViewModel();
         CurrentContent = vm;
         vm.Title.Value = "Getting Started 1: Config Setup";
+        var setupListener = new SetupRequestListener(ServerSettings.Default.UdpPort);
         vm.ShortCutEvent += () =>
         {
-            tcs.SetResult(false);
+            if (tcs.TrySetResult(false)) setupListener.Close();
         };
-
-        var setupListener = new SetupRequestListener(ServerSettings.Default.UdpPort);
         setupListener.DiscoveryEvent +=  async setupRequest =>
         {
             try
