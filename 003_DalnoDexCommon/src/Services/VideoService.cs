@@ -49,6 +49,7 @@ public class VideoService
         set
         {
             _mediaElement = value;
+            if (_mediaElement == null) return;
             _mediaElement.Volume = _volume;
             _mediaElement.LoadedBehavior = MediaState.Manual;
             _mediaElement.MediaEnded += (sender, args) =>
