@@ -15,7 +15,7 @@ namespace DalnoDex.Common.Utils
             string? dir = Path.GetDirectoryName(path);
 
             // A bare file name has an empty directory, and CreateDirectory would throw on it.
-            if (dir != null)
+            if (!string.IsNullOrEmpty(dir))
             {
                 if (!Directory.Exists(dir))
                 {
