@@ -44,7 +44,7 @@ namespace DalnoDex.Common.ViewModels
                 // システム設定ファイルから必要な情報を抽出
                 this.Setting = setting;
                 // ユーザー設定はシステム設定の値を優先する
-                // システム設定でのFontSizeIndexは1～5の数値
+                // システム設定でのFontSizeIndexは0～4の数値
                 userSetting.FontSizeIndex = setting.Exam.FontSizeIndex;
                 // ユーザ設定はシステム設定の値を初期設定とする
                 this.FontSizeSliderValue.Value = userSetting.FontSizeIndex + 1;
