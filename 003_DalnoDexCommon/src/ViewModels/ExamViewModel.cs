@@ -344,7 +344,7 @@ namespace DalnoDex.Common.ViewModels
             var height = bi.PixelHeight;
             var stride = width * 4;
             var pixels = new byte[height * stride];
-            bi.CopyPixels(pixels, stride, 0);
+            new FormatConvertedBitmap(bi, PixelFormats.Pbgra32, null, 0).CopyPixels(pixels, stride, 0);
             return BitmapSource.Create(width, height, 96, 96, PixelFormats.Pbgra32, null, pixels, stride);
         }
 
