@@ -36,6 +36,7 @@ namespace DalnoDex.Common.ViewModels
                     svgDocument.Draw(bitmap);
                     var stream = new MemoryStream();
                     bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                    stream.Position = 0;
                     var bitmapImage = new BitmapImage();
                     bitmapImage.BeginInit();
                     // The stream is left open because the image reads it through StreamSource.
