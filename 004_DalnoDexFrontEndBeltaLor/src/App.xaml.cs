@@ -102,6 +102,9 @@ namespace DalnoDex.FrontEnd.BeltaLor
             if (isAnotherInstanceOpen == false)
             {
                 MessageBox.Show(BeltaLor.Properties.Resources.App_DuplicateStartup);
+                App._mutex.Close();
+                App._mutex = null;
+                Shutdown();
                 // Returning without calling base.OnStartup means the Startup event, and so
                 // Application_Startup, never runs in the second copy.
                 return;
@@ -112,6 +115,11 @@ namespace DalnoDex.FrontEnd.BeltaLor
 
         protected override void OnExit(ExitEventArgs e)
         {
+            if (App._mutex == null)
+            {
+                base.OnExit(e);
+                return;
+            }
             Logger.Info("終了時処理を実施");
             // Released before any restart below so the new process can acquire the mutex.
             App._mutex.ReleaseMutex();
