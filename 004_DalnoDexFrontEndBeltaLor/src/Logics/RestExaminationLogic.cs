@@ -73,18 +73,19 @@ namespace DalnoDex.FrontEnd.BeltaLor.Logics
             get
             {
                 var m1MinusFlag = "";
+                var remain = RemainTime;
 
-                if (RemainTime < 0)
+                if (remain < 0)
                 {
-                    // This getter writes RemainTime back as a positive value, so reading it
-                    // changes state after the time runs out.
-                    RemainTime = Math.Abs(RemainTime);
+                    // The positive value is kept in a local copy, so reading this getter
+                    // does not change state after the time runs out.
+                    remain = Math.Abs(remain);
                     m1MinusFlag = "-";
                 }
 
                 // For 125 seconds left this gives 2 minutes and 05 seconds.
-                var rs = RemainTime % 60;
-                var rm = (RemainTime - rs) / 60;
+                var rs = remain % 60;
+                var rm = (remain - rs) / 60;
                 var elapseS = TotalLimitTime - RemainTime;
                 var es = elapseS % 60;
                 var em = (elapseS - es) / 60;
