@@ -407,7 +407,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                     }
 
                     // ローカルに保存された中断回数の反映
-                    foreach (var examination in menuResponse.ExaminationList.Skip(2))
+                    foreach (var examination in menuResponse.ExaminationList)
                     {
                         var examinationData = LocalClient.User(user.UserId, Machine.MacAddress).Response(examination).Load();
                         if (examinationData != null)
