@@ -53,6 +53,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
             if (resultMsgCheckVer == MessageBoxResult.No)
             {
                 this.Shutdown();
+                return;
             }
             var url = AesUtil.Decrypt(checkVersionResponse.Url, "YOUR_UPDATE_URL_KEY");
             await UpdateAsync(url,checkVersionResponse.Filename);
@@ -105,6 +106,17 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                 catch (Win32Exception ex)
                 {
                     Logger.Exception(ex);
+                    throw;
+                }
+            }).ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    result.TrySetException(t.Exception.InnerExceptions);
+                }
+                else
+                {
+                    result.TrySetResult(true);
                 }
             });
             return result.Task;
