@@ -29,7 +29,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
 
             token.Register(() =>
             {
-                result.SetCanceled();
+                result.TrySetCanceled();
             });
 
             var examSection = new List<TestSection>
