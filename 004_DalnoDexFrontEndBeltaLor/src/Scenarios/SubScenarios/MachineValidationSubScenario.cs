@@ -99,7 +99,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                 clientCheckViewModel.StatusColorBrush.Value = Brushes.Red;
                 rst = false;
             }
-            else if (hasWarning)
+            else if (hasWarning && diskChecker.Result && networkChecker.Result)
             {
                 StatusMessage = StatusMessage + T("ClientCheckView_Message_Result_Warning_Guide");
                 clientCheckViewModel.HasWarning.Value = hasWarning;
