@@ -89,8 +89,11 @@ namespace DalnoDex.FrontEnd.BeltaLor.ViewModels
                 return;
             }
             var response = await ExamDataCheckVersionEvent(item);
-            // First() throws when the response has no files.
-            var file = response.Files.First();
+            // Nothing is downloaded when the response has no files.
+            var file = response.Files.FirstOrDefault();
+            if (file == null) {
+                return;
+            }
             // Only ExamDataCheckVersionEvent is checked for null, so this handler must also be
             // attached before a download is started.
             var downloadResponse = await ExamDataDownloadEvent(item, file);
