@@ -18,12 +18,13 @@ namespace DalnoDex.FrontEnd.BeltaLor.Views.SubViews
             InitializeComponent();
             // The OS calculator manager reports whether the calculator is alive, and the toggle
             // button mirrors that report.
-            Common.Utils.OsCalculatorManager.Current.Elapsed += OnCurrentOnElapsed;
+            Loaded += (s, e) => Common.Utils.OsCalculatorManager.Current.Elapsed += OnCurrentOnElapsed;
+            Unloaded += (s, e) => Common.Utils.OsCalculatorManager.Current.Elapsed -= OnCurrentOnElapsed;
         }
 
         /// <summary>
-        /// The unsubscribe happens only in the finalizer, so the handler stays attached while the
-        /// manager still references this view.
+        /// The handler is attached while the view is loaded and detached when it is unloaded;
+        /// the finalizer detaches it as well.
         /// </summary>
         ~ExamView()
         {
