@@ -60,7 +60,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
             var obj = CoreJsonConverter.DeserializeObject<CheckVersionResponse>(result);
 
-            var bool_needUpdate = (String.Compare(AppVersion, obj.Version, StringComparison.Ordinal) < 0);
+            var bool_needUpdate = (System.Version.Parse(AppVersion) < System.Version.Parse(obj.Version));
 
             Logger.Info("LocalVersion =" + AppVersion);
             Logger.Info("RemoteVersion=" + obj.Version);
@@ -74,6 +74,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
             if (MessageBox.Show("We found a newer version of the application. Update is required.", "Information", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.No)
             {
                 Shutdown();
+                return;
             }
 
             // update
@@ -84,6 +85,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
             {
                 content = new FormUrlEncodedContent(dictionary);
                 var updateResponse = await client.PostAsync($"{baseUrl}/app/update", content);
+                updateResponse.EnsureSuccessStatusCode();
 
                 using (var memoryStream = await updateResponse.Content.ReadAsStreamAsync())
                 {
