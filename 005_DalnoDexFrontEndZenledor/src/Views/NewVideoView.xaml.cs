@@ -13,6 +13,8 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
     /// </summary>
     public partial class NewVideoView : UserControl
     {
+        private DispatcherTimer _timer;
+
         public NewVideoView()
         {
             InitializeComponent();
@@ -25,6 +27,11 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
                 // MediaElement uses LoadedBehavior="Manual", so playback starts only through these
                 // explicit Play and Pause calls.
                 MediaElement.Play();
+                _timer?.Start();
+            };
+            this.Unloaded += (sender, args) =>
+            {
+                _timer?.Stop();
             };
         }
 
@@ -71,8 +78,9 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
             {
                 TimelineSlider.Maximum = MediaElement.NaturalDuration.TimeSpan.TotalMilliseconds;
 
-                // A new timer is created each time media opens and is never stopped, so every open
-                // adds another ticking timer.
+                // A new timer is created each time media opens; the previous one is stopped first,
+                // and the timer stops while the view is unloaded.
+                _timer?.Stop();
                 var timer = new DispatcherTimer
                 {
                     Interval = TimeSpan.FromSeconds(0.1)
@@ -81,6 +89,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
                 {
                     TimelineSlider.Value = MediaElement.Position.TotalMilliseconds;
                 };
+                _timer = timer;
                 timer.Start();
             }
             catch
