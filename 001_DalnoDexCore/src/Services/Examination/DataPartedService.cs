@@ -129,12 +129,14 @@ namespace DalnoDex.Core.Services.Examination
                             main.SubStatements.AddRange(subStatements);
                         }
                     }
-                    // GroupStatementId is set to the repository name, not the group id, and only
-                    // when an images entry exists.
-                    foreach (var main in question.MainStatements)
-                    {
-                        main.GroupStatementId = _repository.Name;
-                    }
+                }
+            }
+            foreach (var question in questions)
+            {
+                // GroupStatementId is set to the repository name, not the group id.
+                foreach (var main in question.MainStatements)
+                {
+                    main.GroupStatementId = _repository.Name;
                 }
             }
             sw.Stop();
