@@ -84,9 +84,7 @@ namespace DalnoDex.Core.Clients
             catch (System.IO.IOException e)
             {
                 Logger.Exception(e);
-                Logger.Info("Retry, waiting 1000ms");
-                System.Threading.Thread.Sleep(1000);
-                Add(type, path, hash);
+                throw new CbtException(CbtExceptionType.CantUpdateUserIndex, e);
             }
             catch (Exception e)
             {

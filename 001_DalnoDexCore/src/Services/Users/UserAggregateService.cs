@@ -264,12 +264,10 @@ namespace DalnoDex.Core.Services.Users
             }
             catch (IOException ioex)
             {
-                // IO errors, such as a file locked by another process, retry every second without
-                // limit. The hash argument is dropped on retry.
+                // IO errors, such as a file locked by another process, are reported to the caller
+                // instead of being retried here.
                 Logger.Exception(ioex);
-                Logger.Info("Retry, waiting 1000ms");
-                Thread.Sleep(1000);
-                AddUserIndex(path, type);
+                throw new CbtException(CbtExceptionType.CantUpdateUserIndex, ioex);
             }
             catch (Exception ex)
             {
@@ -311,10 +309,8 @@ namespace DalnoDex.Core.Services.Users
             catch (IOException ex)
             {
                 Logger.Exception(ex);
-                Logger.Info("Retry, waiting 1000ms");
-                Thread.Sleep(1000);
-                // Retries after one second with no limit while the IOException persists.
-                SaveUserSetting(userSetting);
+                // An IO failure is reported to the caller instead of being retried here.
+                throw;
             }
         }
 
