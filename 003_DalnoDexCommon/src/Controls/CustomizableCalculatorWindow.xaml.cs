@@ -81,14 +81,20 @@ namespace DalnoDex.Common.Controls
         private void SetLocation()
         {
             var screen = Screen.FromHandle(new WindowInteropHelper(this).Handle);
-            if (Left < screen.WorkingArea.Left)
-                Left = screen.WorkingArea.Left;
-            if (Top < screen.WorkingArea.Top)
-                Top = screen.WorkingArea.Top;
-            if (Left + Width > screen.WorkingArea.Right)
-                Left = screen.WorkingArea.Right - Width;
-            if (Top + Height > screen.WorkingArea.Bottom)
-                Top = screen.WorkingArea.Bottom - Height;
+            var source = PresentationSource.FromVisual(this);
+            var m = source?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
+            var areaLeft = screen.WorkingArea.Left * m.M11;
+            var areaTop = screen.WorkingArea.Top * m.M22;
+            var areaRight = screen.WorkingArea.Right * m.M11;
+            var areaBottom = screen.WorkingArea.Bottom * m.M22;
+            if (Left < areaLeft)
+                Left = areaLeft;
+            if (Top < areaTop)
+                Top = areaTop;
+            if (Left + Width > areaRight)
+                Left = areaRight - Width;
+            if (Top + Height > areaBottom)
+                Top = areaBottom - Height;
         }
     }
 }
