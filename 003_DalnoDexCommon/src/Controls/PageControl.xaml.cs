@@ -134,6 +134,11 @@ public partial class PageControl : UserControl
 
     #region Render
     /// <summary>
+    /// Removes the current page's video handlers from the shared VideoService.
+    /// </summary>
+    private Action _detachVideo;
+
+    /// <summary>
     /// Rebuilds all three stacks from scratch; it does nothing until Logic is set, and with no
     /// Source it shows only the right-hand panel.
     /// </summary>
@@ -148,6 +153,8 @@ public partial class PageControl : UserControl
 
         // Cleared before anything is added, so a repeated Render never leaves inputs from the
         // previous question.
+        _detachVideo?.Invoke();
+        _detachVideo = null;
         contextStack.Children.Clear();
         commonStack.Children.Clear();
         mainStack.Children.Clear();
@@ -787,6 +794,12 @@ public partial class PageControl : UserControl
                     bar.Width = 400;
                 };
                 VideoService.Current.MediaEnded += mediaEnded;
+                // A rebuild drops the bar, so both handlers are detached then too.
+                _detachVideo += () =>
+                {
+                    VideoService.Current.Elapsed -= action;
+                    VideoService.Current.MediaEnded -= mediaEnded;
+                };
 
                 // The service holds a single MediaElement, so with several video statements the
                 // last one built is the one it drives, while every progress bar subscribes to the

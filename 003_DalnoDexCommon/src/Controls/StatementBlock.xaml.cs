@@ -40,6 +40,8 @@ namespace DalnoDex.Common.Controls
             var block = (StatementBlock)dependencyObject;
             // Clear first so that a rebuild replaces the old content instead of adding to it. A
             // null list leaves the control empty.
+            block._detachVideo?.Invoke();
+            block._detachVideo = null;
             block.StackPanel.Children.Clear();
 
             if (block.Statements != null)
@@ -48,6 +50,11 @@ namespace DalnoDex.Common.Controls
             }
         }
 
+
+        /// <summary>
+        /// Removes the current panel's video handlers from the shared VideoService.
+        /// </summary>
+        private Action _detachVideo;
 
         public StatementBlock()
         {
@@ -205,6 +212,12 @@ namespace DalnoDex.Common.Controls
                         bar.Width = 400;
                     };
                     VideoService.Current.MediaEnded += onMediaEnded;
+                    // A rebuild drops the bar, so both handlers are detached then too.
+                    _detachVideo += () =>
+                    {
+                        VideoService.Current.Elapsed -= action;
+                        VideoService.Current.MediaEnded -= onMediaEnded;
+                    };
                     VideoService.Current.MediaElement = player;
                 }
                 else
