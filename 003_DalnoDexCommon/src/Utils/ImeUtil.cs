@@ -52,7 +52,7 @@ namespace DalnoDex.Common.Utils
         /// </summary>
         public static void RebootIme()
         {
-            var ctfmon = Process.GetProcesses().FirstOrDefault(process => process.ProcessName.Contains("ctf"));
+            var ctfmon = Process.GetProcesses().FirstOrDefault(process => string.Equals(process.ProcessName, "ctfmon", StringComparison.OrdinalIgnoreCase));
             ctfmon?.Kill();
             Process.Start(@"ctfmon.exe");
         }
