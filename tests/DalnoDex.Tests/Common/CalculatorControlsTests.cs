@@ -39,6 +39,7 @@ namespace DalnoDex.Tests.Common
             Assert.Equal("ERROR", vm.DisplayString.Value);
 
             vm.ClearCommand.Execute();
+            Assert.Equal("0", vm.DisplayString.Value);
             vm.NumberCommand.Execute("7");
             Assert.Equal("7", vm.DisplayString.Value);
         }
@@ -48,6 +49,21 @@ namespace DalnoDex.Tests.Common
         {
             Assert.Equal("1,234,567.5", Press("1234567.5").DisplayString.Value);
             Assert.Equal("0.333333333", Press("1 / 3 =").DisplayString.Value);
+        }
+
+        [Fact]
+        public void LargeResultKeepsItsWholeExponent()
+        {
+            Assert.EndsWith("E+011", Press("9999999999 * 10 =").DisplayString.Value);
+        }
+
+        [Fact]
+        public void RootOfNegativeShowsError()
+        {
+            var vm = Press("4");
+            vm.NegativeCommand.Execute();
+            vm.RootCommand.Execute();
+            Assert.Equal("ERROR", vm.DisplayString.Value);
         }
     }
 }

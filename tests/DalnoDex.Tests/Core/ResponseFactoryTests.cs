@@ -44,5 +44,11 @@ namespace DalnoDex.Tests.Core
             Assert.Equal(choices.Choices.Select(x => x.Id), resumedChoices.Choices.Select(x => x.Id));
             Assert.Equal("text", ((InputUserResponse)again[0].MainStatements[1].Answers[0].Response).Value);
         }
+
+        [Fact]
+        public void PartWithoutImagesGivesEveryMainStatementTheGroupId()
+        {
+            Assert.All(Load()[0].MainStatements, x => Assert.Equal("g1", x.GroupStatementId));
+        }
     }
 }

@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
+using DalnoDex.Core.Models;
 using DalnoDex.Core.Models.UserData;
+using DalnoDex.Core.Models.UserResponse;
+using DalnoDex.Core.Services.Environment;
 using DalnoDex.Core.Services.Users;
 using DalnoDex.Core.Utils;
 using DalnoDex.Core.Utils.Json;
@@ -26,6 +32,40 @@ namespace DalnoDex.Tests.Core
             var read = CoreJsonConverter.DeserializeObject<UserAggregateData>(new Reader("key").Read(path));
             Assert.Equal(42, read.UserDataList[0].RemainTime);
             Directory.Delete(Path.GetDirectoryName(path), true);
+        }
+
+        /// <summary>
+        /// A settings file that can never be written (a folder stands at its path) makes the save
+        /// fail instead of retrying forever.
+        /// </summary>
+        [Fact]
+        public async Task UserSettingThatCannotBeWrittenFailsInsteadOfRetryingForever()
+        {
+            var env = new WindowsEnvironmentService("CoreTest" + Guid.NewGuid().ToString("N"), "Core") { BaseUrl = "http://127.0.0.1:1/api" };
+            try
+            {
+                Directory.CreateDirectory(env.GetUserSettingPath("u1", "mac"));
+
+                var save = Task.Run(() => new UserService(env, "u1", "mac").SaveUserSetting(new UserSetting()));
+
+                Assert.Same(save, await Task.WhenAny(save, Task.Delay(10000)));
+                await Assert.ThrowsAsync<IOException>(() => save);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(env.GetProductFolder()), true);
+            }
+        }
+
+        /// <summary>
+        /// A null entry in a saved answer list is read back as null (ResponseFactory then creates
+        /// the missing response) instead of failing the whole read.
+        /// </summary>
+        [Fact]
+        public void NullAnswerInSavedResponsesIsReadBackAsNull()
+        {
+            var read = CoreJsonConverter.DeserializeObject<List<IUserResponse>>("[null]");
+            Assert.Null(Assert.Single(read));
         }
     }
 }
