@@ -416,14 +416,14 @@ namespace DalnoDex.Core.Domains.Logic
             {
                 // For example, TotalLimitTime 600 and RemainTime 125 give RM=2, RS=05, and 475
                 // seconds elapsed, so EM=7 and ES=55.
-                var reset  = RemainTime % 60;
-                var remain = (RemainTime - reset) / 60;
+                var remainSecond  = RemainTime % 60;
+                var remain = (RemainTime - remainSecond) / 60;
                 var elapsedSeconds  = TotalLimitTime - RemainTime;
                 var elapsedSecond = elapsedSeconds % 60;
                 var elapsed  = (elapsedSeconds - elapsedSecond) / 60;
                 return Setting.Text.label.time
                     .Replace("<RM>", remain.ToString())
-                    .Replace("<RS>", reset.ToString("D2"))
+                    .Replace("<RS>", remainSecond.ToString("D2"))
                     .Replace("<EM>", elapsed.ToString())
                     .Replace("<ES>", elapsedSecond.ToString("D2"))
                     ;
@@ -616,7 +616,7 @@ namespace DalnoDex.Core.Domains.Logic
                 }
                 else if (CurrentQuestion.IsExplanation)
                 {
-                    if (Setting.Display.VisibleExplanationNextButton != 0)
+                    if (Setting.Display.VisibleExplanationNextButton != Visibility.Visible)
                     {
                         return Visibility.Hidden;
                     }
