@@ -13,7 +13,7 @@ namespace DalnoDex.Core.Domains.Timer
     {
         private bool _running;
         private Task _task;
-        private CancellationTokenSource _cancellationToken;
+        private CancellationTokenSource _cancellationTokenSource;
         private Stopwatch _stopwatch;
 
         public double Interval { get; set; }
@@ -33,13 +33,13 @@ namespace DalnoDex.Core.Domains.Timer
                 if (_task.Status == TaskStatus.Running || _task.Status == TaskStatus.WaitingToRun)
                 {
                     // The loop checks this token, so a task that is already running ends too.
-                    _cancellationToken.Cancel();
+                    _cancellationTokenSource.Cancel();
                 }
             }
             _running = true;
-            _cancellationToken = new CancellationTokenSource();
+            _cancellationTokenSource = new CancellationTokenSource();
             // The token stops a task that has not started yet and ends the loop of one that has.
-            var token = _cancellationToken.Token;
+            var token = _cancellationTokenSource.Token;
             _task = Task.Run(() => OnTick(token), token);
 
         }

@@ -22,7 +22,7 @@ namespace DalnoDex.Core.Models.Examination
         public static DataParted Create(IDataResponse dataResponse, string groupStatementId)
         {
             dynamic jObject = JObject.Parse(dataResponse.Data);
-            List<Question> temp;
+            List<Question> questions;
 
             if (dataResponse.Sounds is not null)
             {
@@ -54,13 +54,13 @@ namespace DalnoDex.Core.Models.Examination
             // Serialized only after the sound ids are merged in, so the deserialized questions
             // carry them.
             var data = jObject["questions"].ToString();
-            temp = CoreJsonConverter.DeserializeObject<List<Question>>(data);
+            questions = CoreJsonConverter.DeserializeObject<List<Question>>(data);
 
             if (dataResponse.Images is not null)
             {
                 dynamic imageJsons = JObject.Parse(dataResponse.Images);
 
-                foreach (var question in temp)
+                foreach (var question in questions)
                 {
                     // Common image statements are keyed by the first main statement's id. First()
                     // throws if a question has no main statements.
@@ -90,7 +90,7 @@ namespace DalnoDex.Core.Models.Examination
                     }
                 }
             }
-            foreach (var question in temp)
+            foreach (var question in questions)
             {
                 foreach (var mainStatement in question.MainStatements)
                 {
@@ -100,7 +100,7 @@ namespace DalnoDex.Core.Models.Examination
             // Status, error message and certification come from the top level of the part data.
             // Questions is then replaced with the list that holds the merged images.
             DataParted parted = CoreJsonConverter.DeserializeObject<DataParted>(jObject.ToString());
-            parted.Questions = temp;
+            parted.Questions = questions;
             return parted;
         }
     }

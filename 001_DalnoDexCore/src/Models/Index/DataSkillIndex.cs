@@ -25,11 +25,11 @@ namespace DalnoDex.Core.Models.Index {
                 _itemDictionary = new Dictionary<string, ItemIndex>();
                 _groupStatementIdByStatementId = new Dictionary<string, string>();
                 foreach (var pair in _groupStatements) {
-                    foreach (var category in pair.Value.Items) {
+                    foreach (var itemIndex in pair.Value.Items) {
                         // A StatementId appearing in several groups is not rejected; the last
                         // group enumerated wins in both tables.
-                        _itemDictionary[category.StatementId] = category;
-                        _groupStatementIdByStatementId[category.StatementId] = pair.Key;
+                        _itemDictionary[itemIndex.StatementId] = itemIndex;
+                        _groupStatementIdByStatementId[itemIndex.StatementId] = pair.Key;
                     }
                 }
             }

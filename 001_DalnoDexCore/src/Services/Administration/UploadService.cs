@@ -37,11 +37,11 @@ namespace DalnoDex.Core.Services.Administration
             Encoding encoding = Encoding.GetEncoding("utf-8");
             // The boundary is the tick count as text, e.g. "123456"; parts are separated by
             // "\r\n--123456\r\n".
-            string ticket = System.Environment.TickCount.ToString();
-            string boundarystr = "\r\n--" + ticket + "\r\n";
+            string boundary = System.Environment.TickCount.ToString();
+            string boundarystr = "\r\n--" + boundary + "\r\n";
             // The closing delimiter adds "--", "\r\n--123456--\r\n", which marks the end of the
             // body.
-            byte[] boundarybytes = encoding.GetBytes("\r\n--" + ticket + "--\r\n");
+            byte[] boundarybytes = encoding.GetBytes("\r\n--" + boundary + "--\r\n");
             NameValueCollection nvc = new NameValueCollection
             {
                 ["type"] = type,
@@ -51,7 +51,7 @@ namespace DalnoDex.Core.Services.Administration
             };
             HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(_baseUrl + "/client/upload");
             wr.Method = "POST";
-            wr.ContentType = "multipart/form-data; boundary=" + ticket;
+            wr.ContentType = "multipart/form-data; boundary=" + boundary;
             MemoryStream mem = new MemoryStream();
             // Field order follows insertion: type, user_id, file, mac_address.
             if (nvc.Count > 0)
@@ -148,9 +148,9 @@ namespace DalnoDex.Core.Services.Administration
         {
             Logger.Info($"UploadSound, type={type}, file={file}(.ogg)");
             Encoding encoding = Encoding.GetEncoding("utf-8");
-            string ticket = System.Environment.TickCount.ToString();
-            string boundarystr = "\r\n--" + ticket + "\r\n";
-            byte[] boundarybytes = encoding.GetBytes("\r\n--" + ticket + "--\r\n");
+            string boundary = System.Environment.TickCount.ToString();
+            string boundarystr = "\r\n--" + boundary + "\r\n";
+            byte[] boundarybytes = encoding.GetBytes("\r\n--" + boundary + "--\r\n");
 
             NameValueCollection nvc = new NameValueCollection
             {
@@ -162,7 +162,7 @@ namespace DalnoDex.Core.Services.Administration
 
             HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(_baseUrl + "/client/upload");
             wr.Method = "POST";
-            wr.ContentType = "multipart/form-data; boundary=" + ticket;
+            wr.ContentType = "multipart/form-data; boundary=" + boundary;
             MemoryStream mem = new MemoryStream();
             if (nvc.Count > 0)
             {

@@ -7,7 +7,7 @@ namespace DalnoDex.Core.Services.Users
     {
         void SaveUserData(UserData userData);
 
-        void AddUserIndex(string path, string sounds, string hash = null);
+        void AddUserIndex(string path, string type, string hash = null);
 
         UserSetting LoadUserSetting();
 

@@ -15,7 +15,7 @@ namespace DalnoDex.Core.Services.Users
         {
         }
 
-        public void AddUserIndex(string path, string sounds, string hash = null)
+        public void AddUserIndex(string path, string type, string hash = null)
         {
         }
 

@@ -242,17 +242,17 @@ namespace DalnoDex.Core.Services.Users
 
                 var filename = Path.GetFileName(path);
 
-                var after = (JArray)index[type];
+                var entries = (JArray)index[type];
 
                 // Files are deduplicated by name only. Paths in different folders with the same
                 // filename count as one entry.
-                if (after.All(item => (string)item["file"] != filename))
+                if (entries.All(item => (string)item["file"] != filename))
                 {
                     var info = new JObject {
                         ["file"] = filename,
                     };
 
-                    after.Add(info);
+                    entries.Add(info);
 
                     // The index is written only when a new entry is added. An existing entry
                     // leaves the file untouched.
@@ -322,20 +322,20 @@ namespace DalnoDex.Core.Services.Users
             try
             {
                 var path = EnvironmentService.GetUserListPath();
-                var infomations = new List<string>();
+                var userIdList = new List<string>();
 
                 if (FileUtil.Exists(path))
                 {
                     // The list file is a JSON array of user id strings.
-                    infomations = JArray.Parse(FileUtil.ReadAllText(path)).Values<string>().ToList();
+                    userIdList = JArray.Parse(FileUtil.ReadAllText(path)).Values<string>().ToList();
                 }
 
                 // Writes only when the user id is new, so repeat saves leave the file alone.
-                if (!infomations.Contains(_userId))
+                if (!userIdList.Contains(_userId))
                 {
-                    infomations.Add(_userId);
+                    userIdList.Add(_userId);
 
-                    FileUtil.WriteAllText(path, JArray.FromObject(infomations).ToString());
+                    FileUtil.WriteAllText(path, JArray.FromObject(userIdList).ToString());
                 }
             }
             catch (Exception ex)

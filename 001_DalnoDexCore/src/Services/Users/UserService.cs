@@ -233,9 +233,9 @@ namespace DalnoDex.Core.Services.Users
                 
                 var filename = Path.GetFileName(path);
                 
-                var after = (JArray) index[type];
+                var entries = (JArray) index[type];
 
-                foreach (var item in after)
+                foreach (var item in entries)
                 {
                     if ((string) item["file"] == filename)
                     {
@@ -257,7 +257,7 @@ namespace DalnoDex.Core.Services.Users
                     byte[] hash = sha1.ComputeHash(Utils.FileUtil.ReadAllBytes(path));
                     info["hash"] = BitConverter.ToString(hash).Replace("-", string.Empty);
 
-                    after.Add(info);
+                    entries.Add(info);
                 }
 
                 // The index is always rewritten, even when only a hash changed.
@@ -276,22 +276,22 @@ namespace DalnoDex.Core.Services.Users
         public void AddUserList()
         {
             var path = _environmentService.GetUserListPath();
-            var infomations = new List<string>();
+            var userIdList = new List<string>();
 
             if (File.Exists(path))
             {
-                infomations = JArray.Parse(Utils.FileUtil.ReadAllText(path)).Values<string>().ToList();
+                userIdList = JArray.Parse(Utils.FileUtil.ReadAllText(path)).Values<string>().ToList();
             }
 
-            if (!infomations.Contains(_userId))
+            if (!userIdList.Contains(_userId))
             {
-                infomations.Add(_userId);
+                userIdList.Add(_userId);
             }
             
             try
             {
                 // Write errors are ignored. The list may miss this user until the next save.
-                Utils.FileUtil.WriteAllText(path, JArray.FromObject(infomations).ToString());
+                Utils.FileUtil.WriteAllText(path, JArray.FromObject(userIdList).ToString());
             }
             catch (Exception)
             {

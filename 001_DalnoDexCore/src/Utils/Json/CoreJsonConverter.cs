@@ -77,14 +77,14 @@ namespace DalnoDex.Core.Utils.Json
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             JObject child = (JObject)serializer.Deserialize(reader);
-            int choiceTypeCode = int.TryParse((string)child["type"], out choiceTypeCode) ? choiceTypeCode : -1;
-            if (1 <= choiceTypeCode && choiceTypeCode <= 3)
+            int answerTypeCode = int.TryParse((string)child["type"], out answerTypeCode) ? answerTypeCode : -1;
+            if (1 <= answerTypeCode && answerTypeCode <= 3)
                 return child.ToObject(typeof(ChoicesAnswer), serializer);
 
-            if (4 <= choiceTypeCode && choiceTypeCode <= 5)
+            if (4 <= answerTypeCode && answerTypeCode <= 5)
                 return child.ToObject(typeof(InputAnswer), serializer);
 
-            if (6 <= choiceTypeCode && choiceTypeCode <= 6)
+            if (6 <= answerTypeCode && answerTypeCode <= 6)
                 return child.ToObject(typeof(SoundAnswer), serializer);
 
             return null;
