@@ -54,14 +54,14 @@ namespace DalnoDex.Core.Services.Examination
             var sw = new Stopwatch();
             sw.Start();
 
-            dynamic comJsonStr = ResponseParser.ParseResponse(_repository, _commonKey);
-            dynamic jsonObj = JObject.Parse((string)comJsonStr["data"]);
+            dynamic responseRoot = ResponseParser.ParseResponse(_repository, _commonKey);
+            dynamic jsonObj = JObject.Parse((string)responseRoot["data"]);
             List<Question> questions;
             dynamic soundObj;
             // サウンドデータを取得する
-            if (comJsonStr["sounds"] != null)
+            if (responseRoot["sounds"] != null)
             {
-                soundObj = JsonConvert.DeserializeObject((string)comJsonStr["sounds"]);
+                soundObj = JsonConvert.DeserializeObject((string)responseRoot["sounds"]);
                 // A sounds payload that parses to an array is dropped, since lookups below need
                 // keys by statement id.
                 if (soundObj == null || soundObj.Type == JTokenType.Array)
@@ -83,8 +83,7 @@ namespace DalnoDex.Core.Services.Examination
                             }
                             foreach (var sound in sounds)
                             {
-                                var s = (string)sound;
-                                main["sound_data"].Add(s);
+                                main["sound_data"].Add((string)sound);
                             }
                         }
                     }
@@ -93,23 +92,23 @@ namespace DalnoDex.Core.Services.Examination
 
             // Sounds are merged into the raw JSON before typed deserialization, so the Question
             // model sees them as ordinary statement data.
-            var querJsonStr = jsonObj["questions"].ToString();
+            var questionsJson = jsonObj["questions"].ToString();
 
-            questions = Utils.Json.CoreJsonConverter.DeserializeObject<List<Question>>(querJsonStr);
+            questions = Utils.Json.CoreJsonConverter.DeserializeObject<List<Question>>(questionsJson);
             // 画像データを取得する
-            if (comJsonStr["images"] != null)
+            if (responseRoot["images"] != null)
             {
-                dynamic imgObj = JObject.Parse((string)comJsonStr["images"]);
+                dynamic imgObj = JObject.Parse((string)responseRoot["images"]);
                 foreach (var question in questions)
                 {
                     // First main statement's id keys the common statements for the whole question;
                     // a question with no main statements throws here, wrapped as
                     // CantReadDataParted.
-                    var groupId = question.MainStatements.First().StatementId;
+                    var mainStatementId = question.MainStatements.First().StatementId;
                     // 共通文章を取得
-                    if (imgObj != null && imgObj.common_statements_data != null && ((JToken)imgObj.common_statements_data).Type == JTokenType.Object && imgObj.common_statements_data[groupId] != null)
+                    if (imgObj != null && imgObj.common_statements_data != null && ((JToken)imgObj.common_statements_data).Type == JTokenType.Object && imgObj.common_statements_data[mainStatementId] != null)
                     {
-                        List<Statement> common = ExaminationParser.ParseList<Statement, dynamic>(imgObj.common_statements_data[groupId]);
+                        List<Statement> common = ExaminationParser.ParseList<Statement, dynamic>(imgObj.common_statements_data[mainStatementId]);
                         // Parsed statements are appended, never replacing those already
                         // deserialized.
                         question.CommonStatements.AddRange(common);

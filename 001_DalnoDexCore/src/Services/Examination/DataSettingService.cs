@@ -115,18 +115,17 @@ namespace DalnoDex.Core.Services.Examination
                 // Two levels of keys above each list of objects, for example
                 // {"P":{"Q":[{"item_group_id":"y"}]}} gives P => Q => ["y"].
                 var outerDict = CoreJsonConverter.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, string>>>>>(_data[_skill]["ft_item_groups"].ToString());
-                var second = new FtItemGroupList();
+                var ftItemGroupList = new FtItemGroupList();
                 foreach (var outerPair in outerDict)
                 {
                     var inner = new Dictionary<string, List<string>>();
                     foreach (var innerPair in outerPair.Value)
                     {
-                        var list = innerPair.Value.Select(x => x["item_group_id"]).ToList();
-                        inner[innerPair.Key] = list;
+                        inner[innerPair.Key] = innerPair.Value.Select(x => x["item_group_id"]).ToList();
                     }
-                    second[outerPair.Key] = inner;
+                    ftItemGroupList[outerPair.Key] = inner;
                 }
-                return second;
+                return ftItemGroupList;
             }
             catch (Exception ex)
             {
@@ -141,8 +140,7 @@ namespace DalnoDex.Core.Services.Examination
                 Load();
                 // Reads the same ft_item_groups node as FetchFtItemGroups, but as a flat key to
                 // string list, so a given JSON fits only one of the two shapes.
-                var result = CoreJsonConverter.DeserializeObject<Dictionary<string, List<string>>>(_data[_skill]["ft_item_groups"].ToString());
-                return result;
+                return CoreJsonConverter.DeserializeObject<Dictionary<string, List<string>>>(_data[_skill]["ft_item_groups"].ToString());
             }
             catch (Exception ex)
             {
