@@ -110,8 +110,7 @@ namespace DalnoDex.Core.Clients
             CreateContent(parameters);
 
             var content = new FormUrlEncodedContent(parameters);
-            var requestUrl = url;
-            var response = await HttpClientService.Instance.PostAsync(requestUrl, content);
+            var response = await HttpClientService.Instance.PostAsync(url, content);
             var responseContent = await response.Content.ReadAsStringAsync();
 
             if (typeof(T).Name == "DataResponse")

@@ -27,7 +27,7 @@ namespace DalnoDex.Core.Utils
             try
             {
                 var responseRoot = JObject.Parse(repository.Load());
-                return Utils.HashUtil.Sha1Digest("KMD" + ((JToken)responseRoot["data"])?.ToString() + ((JToken)responseRoot["sounds"])?.ToString() + ((JToken)responseRoot["images"])?.ToString() + "STD");
+                return Utils.HashUtil.Sha1Digest("KMD" + responseRoot["data"]?.ToString() + responseRoot["sounds"]?.ToString() + responseRoot["images"]?.ToString() + "STD");
             } catch (Exception)
             {
                 return null;
@@ -40,7 +40,7 @@ namespace DalnoDex.Core.Utils
 
             if (responseRoot["hash"] != null)
             {
-                string hash = Utils.HashUtil.Sha1Digest("KMD" + ((JToken)responseRoot["data"])?.ToString() + ((JToken)responseRoot["sounds"])?.ToString() + ((JToken)responseRoot["images"])?.ToString() + "STD");
+                string hash = Utils.HashUtil.Sha1Digest("KMD" + responseRoot["data"]?.ToString() + responseRoot["sounds"]?.ToString() + responseRoot["images"]?.ToString() + "STD");
                 string responseHash = (string)responseRoot["hash"];
 
                 if (hash != responseHash){

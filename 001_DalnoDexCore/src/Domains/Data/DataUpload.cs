@@ -267,13 +267,10 @@ namespace DalnoDex.Core.Domains.Data
                     {
                         foreach (JToken jSound in indexObject["sounds"])
                         {
-                            string path;
                             var fileName = (string)jSound["file"];
                             string userFilePath = _environmentService.GetUserFilePath(userId, fileName);
 
-                            path = userFilePath;
-
-                            if (HasSuccess(path) == false)
+                            if (HasSuccess(userFilePath) == false)
                             {
                                 await upload.UploadSoundAsync(fileName);
                                 CreateSuccess(userFilePath);

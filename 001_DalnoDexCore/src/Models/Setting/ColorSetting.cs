@@ -161,7 +161,7 @@ namespace DalnoDex.Core.Models.Setting
         {
             // Accepts the formats WPF's ColorConverter understands, such as named colours and hex;
             // for example "#ff0000" gives A 255, R 255, G 0, B 0.
-            return (Color)ColorConverter.ConvertFromString((string)value);
+            return (Color)ColorConverter.ConvertFromString(value);
         }
         /// <summary>
         /// 反転

@@ -51,7 +51,7 @@ namespace DalnoDex.Core.Models.Setting
         /// </summary>
         public ZoomImageSettingOption ZoomImageSettingOption => new ZoomImageSettingOption((int)ZoomImageSetting);
 
-        public int ZoomImageScaleBarWidth => (int)ZoomImageScaleBarType;
+        public int ZoomImageScaleBarWidth => ZoomImageScaleBarType;
         public int ZoomImageScaleBarType;
         public int ZoomImagePenRatio;
 
