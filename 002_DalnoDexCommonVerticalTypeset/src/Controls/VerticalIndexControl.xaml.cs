@@ -54,7 +54,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
 
         public object CurrentQuestion
         {
-            get { return (object) GetValue(CurrentQuestionProperty); }
+            get { return GetValue(CurrentQuestionProperty); }
             set { SetValue(CurrentQuestionProperty, value); }
         }
 
@@ -147,17 +147,17 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             for (var i = 0; number > 0; i++, number /= 10)
             {
                 var shiIndex = i % 4;
-                var surgeNum = (int) (number % 10);
+                var digit = (int) (number % 10);
                 // At each fourth digit, the myriad unit is added only when that four-digit group
                 // is non-zero, so 100000000 gives 一億, not 一億万.
                 if (shiIndex == 0 && number % 10000 > 0)
                     result = manArray[i / 4] + result;
                 // For 十, 百 and 千, a digit of 1 is written as the unit alone; a zero digit adds
                 // nothing.
-                if (shiIndex != 0 && surgeNum == 1)
+                if (shiIndex != 0 && digit == 1)
                     result = shiArray[shiIndex] + result;
-                else if (surgeNum != 0)
-                    result = suujiArray[surgeNum] + shiArray[shiIndex] + result;
+                else if (digit != 0)
+                    result = suujiArray[digit] + shiArray[shiIndex] + result;
             }
 
             return result;

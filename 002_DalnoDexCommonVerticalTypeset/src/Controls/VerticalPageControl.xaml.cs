@@ -439,11 +439,11 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             }
 
             // コンテキスト情報
-            if (question.UseContext == (int)UseContextType.Context)
+            if (question.UseContext == UseContextType.Context)
             {
                 this.SplitterColumn.Width = new GridLength(0);
             }
-            else if (question.UseContext == (int)UseContextType.Statement)
+            else if (question.UseContext == UseContextType.Statement)
             {
                 this.SplitterColumn.Width = default(GridLength);
             }
@@ -489,13 +489,13 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             for (var i = 0; i < question.MainStatements.Count - 1; i++)
             {
                 // 間を開ける
-                var rowDefinition = new ColumnDefinition();
-                rowDefinition.Width = new GridLength(10);
-                MainStatementGrid.ColumnDefinitions.Add(rowDefinition);
+                var columnDefinition = new ColumnDefinition();
+                columnDefinition.Width = new GridLength(10);
+                MainStatementGrid.ColumnDefinitions.Add(columnDefinition);
 
-                rowDefinition = new ColumnDefinition();
-                rowDefinition.Width = new GridLength(1, GridUnitType.Auto);
-                MainStatementGrid.ColumnDefinitions.Add(rowDefinition);
+                columnDefinition = new ColumnDefinition();
+                columnDefinition.Width = new GridLength(1, GridUnitType.Auto);
+                MainStatementGrid.ColumnDefinitions.Add(columnDefinition);
             }
 
             if (Logic.IsNextable)
@@ -752,11 +752,11 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 answersPanel.Children.Add(answerPanel);
 
                 // A Direction other than Vertical or Horizontal aborts the whole render.
-                if (answer.Direction == (int)AnswerDirectionType.Vertical)
+                if (answer.Direction == AnswerDirectionType.Vertical)
                 {
                     answerPanel.Orientation = Orientation.Vertical;
                 }
-                else if (answer.Direction == (int)AnswerDirectionType.Horizontal)
+                else if (answer.Direction == AnswerDirectionType.Horizontal)
                 {
                     answerPanel.Orientation = Orientation.Horizontal;
                 }
@@ -764,7 +764,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                     throw new NotImplementedException();
                 }
 
-                if (answer.Type == (int) AnswerType.Input)
+                if (answer.Type == AnswerType.Input)
                 {
                     var inputAnswer = (InputAnswer) answer;
 
@@ -1059,7 +1059,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
             {
                 // Image values can be a Base64 string or raw bytes; any other type fails this
                 // cast.
-                b = (byte[]) Convert.FromBase64String((string) value);
+                b = Convert.FromBase64String((string) value);
             }
             else
             {

@@ -69,14 +69,14 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 text = Regex.Replace(text, "(\n|\r\n)", "<br/>");
 
                 // タグの前処理
-                var tt = XDocument.Parse("<ROOT>" + text + "</ROOT>");
-                if (tt.Root != null)
+                var xDocument = XDocument.Parse("<ROOT>" + text + "</ROOT>");
+                if (xDocument.Root != null)
                 {
-                    var tnod = tt.Root.FirstNode;
+                    var tnod = xDocument.Root.FirstNode;
                     PreProcessNode(tnod);
 
                     // タグを解析する
-                    tnod = tt.Root.FirstNode;
+                    tnod = xDocument.Root.FirstNode;
                     ParseNode(tnod);
 
                     // アラインメント調整
@@ -148,9 +148,9 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
 
                 if (node.NodeType == XmlNodeType.Element)
                 {
-                    double x2 = 0;
-                    double y2 = 0;
-                    double y3 = 0;
+                    double divX = 0;
+                    double divY = 0;
+                    double boxY = 0;
 
                     var elm = (XElement)node;
                     if (elm.Name == "h")
@@ -183,8 +183,8 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                     }
                     if (elm.Name == "div")
                     {
-                        x2 = _x;
-                        y2 = _y;
+                        divX = _x;
+                        divY = _y;
                         _yIndent += EmSize;
                     }
                     if (elm.Name == "br")
@@ -193,7 +193,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                     }
                     if (elm.Name == "box")
                     {
-                        y3 = _y;
+                        boxY = _y;
                     }
                     if (elm.Name == "circle")
                     {
@@ -330,11 +330,11 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                     {
                         var size = elm.Attribute("size");
                         double tickness = double.Parse(elm.Attribute("thickness") != null ? elm.Attribute("thickness").Value : "2");
-                        var x3 = _x;
+                        var divEndX = _x;
                         var divBorder = new Border();
-                        divBorder.SetValue(Canvas.TopProperty, y2 + EmSize / 2 - tickness / 2);
-                        divBorder.SetValue(Canvas.LeftProperty, x3 + EmSize / 2);
-                        divBorder.Width = x2 - x3;
+                        divBorder.SetValue(Canvas.TopProperty, divY + EmSize / 2 - tickness / 2);
+                        divBorder.SetValue(Canvas.LeftProperty, divEndX + EmSize / 2);
+                        divBorder.Width = divX - divEndX;
                         divBorder.Height = int.Parse(size.Value) * EmSize;
                         divBorder.BorderBrush = new SolidColorBrush(Colors.Black);
                         divBorder.BorderThickness = new Thickness(tickness);
@@ -347,10 +347,10 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                         double tickness2 = 2;
 
                         var divBorder = new Border();
-                        divBorder.SetValue(Canvas.TopProperty, y3 + EmSize / 8 - tickness2 / 2);
+                        divBorder.SetValue(Canvas.TopProperty, boxY + EmSize / 8 - tickness2 / 2);
                         divBorder.SetValue(Canvas.LeftProperty, _x - LineSpace / 4);
                         divBorder.Width = EmSize + LineSpace / 2 + tickness2 / 2;
-                        divBorder.Height = _y - y3 - EmSize / 8;
+                        divBorder.Height = _y - boxY - EmSize / 8;
                         divBorder.BorderBrush = new SolidColorBrush(Colors.Black);
                         divBorder.BorderThickness = new Thickness(tickness2);
                         _canvas.Children.Add(divBorder);

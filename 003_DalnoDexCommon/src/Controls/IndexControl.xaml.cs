@@ -130,7 +130,7 @@ namespace DalnoDex.Common.Controls
                 ItemsControl.ItemsSource = Logic.Questions.Select((x, i) =>
                 {
                     var data = new IndexItem("", i);
-                    var kvs = x.MainStatements.Where(y => y.Answers != null && y.Answers.Count > 0)
+                    var statementItems = x.MainStatements.Where(y => y.Answers != null && y.Answers.Count > 0)
                         .Select<MainStatement, StatementItem>((y, j) =>
                         {
                             var item = new MainStatementItem(StatementHeaderUtil.CreateIndexString(Logic, x, y), j, data, x, y)
@@ -153,11 +153,11 @@ namespace DalnoDex.Common.Controls
                     {
                         // This Add assumes that IndexItem initialises StatementItems. The other
                         // branch replaces the list instead.
-                        data.StatementItems.Add(kvs.First());
+                        data.StatementItems.Add(statementItems.First());
                     }
                     else
                     {
-                        data.StatementItems = kvs.ToList();
+                        data.StatementItems = statementItems.ToList();
                     }
                     return data;
                 });

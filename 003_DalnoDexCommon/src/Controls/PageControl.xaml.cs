@@ -821,15 +821,15 @@ public partial class PageControl : UserControl
     /// </summary>
     private Image CreateImage(dynamic value)
     {
-        byte[] base64;
+        byte[] bytes;
         if (value is string)
         {
-            base64 = Convert.FromBase64String(Convert.ToString(value));
+            bytes = Convert.FromBase64String(Convert.ToString(value));
         }
         else
         {
             // CSVロード時はImageデータは既に変換されているのでそのまま使用
-            base64 = value;
+            bytes = value;
         }
 
         BitmapImage bitmapImage;
@@ -838,7 +838,7 @@ public partial class PageControl : UserControl
         bitmapImage.BeginInit();
         // No CacheOption is set, so the stream must stay open for the bitmap; the MemoryStream is
         // therefore not disposed.
-        bitmapImage.StreamSource = new MemoryStream(base64);
+        bitmapImage.StreamSource = new MemoryStream(bytes);
         bitmapImage.EndInit();
 
         // Frozen when possible so the bitmap can be shared and no change tracking is needed.

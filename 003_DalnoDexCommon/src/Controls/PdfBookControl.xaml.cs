@@ -124,11 +124,11 @@ namespace DalnoDex.Common.Controls
                 // scaled by the new-to-old ratio, then the cursor's viewport position is
                 // subtracted. Example: canvas x 300 at 100→120 % with viewport x 200 gives
                 // 300×1.2−200 = 160.
-                Point ways = args.GetPosition(ImageCanvas);
-                Point e = args.GetPosition(ScrollViewer);
+                Point canvasPosition = args.GetPosition(ImageCanvas);
+                Point viewportPosition = args.GetPosition(ScrollViewer);
 
-                this.ScrollViewer.ScrollToHorizontalOffset((ways.X) * UserScale / prevScale - e.X);
-                this.ScrollViewer.ScrollToVerticalOffset((ways.Y) * UserScale / prevScale - e.Y);
+                this.ScrollViewer.ScrollToHorizontalOffset((canvasPosition.X) * UserScale / prevScale - viewportPosition.X);
+                this.ScrollViewer.ScrollToVerticalOffset((canvasPosition.Y) * UserScale / prevScale - viewportPosition.Y);
 
                 args.Handled = true;
                 Render();
@@ -147,9 +147,9 @@ namespace DalnoDex.Common.Controls
             int imageIndex = _pageIndex;    // ユーザーがめくるたびにページが変わるため、タイミングによっては実際はそうではないページを
                                             // ImageSourceに設定してしまう事があるため、固定する。
             double scale = _resolutionScale * UserScale / 100.0f;
-            System.Drawing.SizeF originalSizeS4 = PdfDocument(imageIndex).PageSizes[LocalPage(imageIndex)];
+            System.Drawing.SizeF originalSizeA4 = PdfDocument(imageIndex).PageSizes[LocalPage(imageIndex)];
 
-            System.Drawing.Image backgroundPdfImage = PdfDocument(imageIndex).Render(LocalPage(imageIndex), (int)(originalSizeS4.Width * scale), (int)(originalSizeS4.Height * scale), (int)(96.0f * scale), (int)(96.0f * scale), false);
+            System.Drawing.Image backgroundPdfImage = PdfDocument(imageIndex).Render(LocalPage(imageIndex), (int)(originalSizeA4.Width * scale), (int)(originalSizeA4.Height * scale), (int)(96.0f * scale), (int)(96.0f * scale), false);
 
             BitmapSource bitmapSource = BitmapHelper.ToBitmapSource(backgroundPdfImage);
 
@@ -161,8 +161,8 @@ namespace DalnoDex.Common.Controls
             // Image and ink share one transform, so strokes stay lined up with the page content at
             // any zoom.
             ScaleTransform transform = new ScaleTransform(UserScale / 100, UserScale / 100);
-            Image.Width = (double)originalSizeS4.Width;
-            Image.Height = (double)originalSizeS4.Height;
+            Image.Width = (double)originalSizeA4.Width;
+            Image.Height = (double)originalSizeA4.Height;
 
             if (IsDisableImageScaling)
             {
@@ -180,8 +180,8 @@ namespace DalnoDex.Common.Controls
 
             // The canvas size is set explicitly so the ScrollViewer's extent matches the scaled
             // page.
-            ImageCanvas.Width = originalSizeS4.Width * UserScale / 100;
-            ImageCanvas.Height = originalSizeS4.Height * UserScale / 100;
+            ImageCanvas.Width = originalSizeA4.Width * UserScale / 100;
+            ImageCanvas.Height = originalSizeA4.Height * UserScale / 100;
 
             if (IsDisableImageScaling)
             {

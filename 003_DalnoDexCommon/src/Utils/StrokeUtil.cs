@@ -79,8 +79,7 @@ namespace DalnoDex.Common.Utils
 
             using (var ms = new MemoryStream(data))
             {
-                var strokes = new StrokeCollection(ms);
-                return strokes;
+                return new StrokeCollection(ms);
             }
         }
     }

@@ -32,7 +32,7 @@ namespace DalnoDex.Common.ViewModels
                     var svgDocument = SvgDocument.FromSvg<SvgDocument>(svg);
                     // Renders at twice the SVG's size for a sharper image. A 400 by 300 document
                     // gives an 800 by 600 bitmap.
-                    var bitmap = new System.Drawing.Bitmap((int)(float)(float)svgDocument.Width * 2, (int)(float)(float)svgDocument.Height * 2, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    var bitmap = new System.Drawing.Bitmap((int)(float)svgDocument.Width * 2, (int)(float)svgDocument.Height * 2, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     svgDocument.Draw(bitmap);
                     var stream = new MemoryStream();
                     bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
@@ -103,15 +103,15 @@ namespace DalnoDex.Common.ViewModels
 
                     // The page is sized to the printable area's origin plus its extent, which is
                     // the far edge of the imageable region.
-                    FixedPage page2 = new FixedPage()
+                    FixedPage page = new FixedPage()
                     {
                         Width = area.ExtentWidth + area.OriginWidth,
                         Height = area.ExtentHeight + area.OriginHeight
                     };
 
-                    page2.Children.Add(img);
+                    page.Children.Add(img);
                     PageContent pageContent = new PageContent();
-                    pageContent.Child = page2;
+                    pageContent.Child = page;
                     document.Pages.Add(pageContent);
                 }
 
