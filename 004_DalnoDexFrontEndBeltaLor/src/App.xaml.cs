@@ -88,18 +88,18 @@ namespace DalnoDex.FrontEnd.BeltaLor
             string mutexName = "Global\\BeltaLor";
             App._mutex = new System.Threading.Mutex(false, mutexName);
 
-            bool isAnotherInstanceOpen = false;
+            bool hasHandle = false;
             try
             {
                 // 多重起動チェック
-                isAnotherInstanceOpen = _mutex.WaitOne(0, false);
+                hasHandle = _mutex.WaitOne(0, false);
             }
             catch (System.Threading.AbandonedMutexException abandonedException)
             {
                 // An abandoned mutex is still acquired by this wait, so startup continues.
-                isAnotherInstanceOpen = true;
+                hasHandle = true;
             }
-            if (isAnotherInstanceOpen == false)
+            if (hasHandle == false)
             {
                 MessageBox.Show(BeltaLor.Properties.Resources.App_DuplicateStartup);
                 App._mutex.Close();

@@ -146,10 +146,10 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
             // 事前マスタ登録
             Logger.Info("Startup");
 
-            var autoMasterRegSubScenario = new MachineValidationSubScenario(this);
+            var machineValidationSubScenario = new MachineValidationSubScenario(this);
             // Shutdown is called when validation fails, but this method does not return after it;
             // the code below still runs unless Shutdown ends the process.
-            if (!(await autoMasterRegSubScenario.ShowMachineValidation(BaseUrl)))
+            if (!(await machineValidationSubScenario.ShowMachineValidation(BaseUrl)))
             {
                 Shutdown();
             }
@@ -362,12 +362,12 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                     CursorUtil.Clear();
 
                     // 試験メニューの再取得
-                    var MenuService = new MenuService(RemoteClient, user);
+                    var menuService = new MenuService(RemoteClient, user);
 
                     MenuResponse menuResponse;
                     try
                     {
-                        menuResponse = await MenuService.GetMenuAsync();
+                        menuResponse = await menuService.GetMenuAsync();
                     }
                     catch (Exception ex)
                     {
@@ -450,11 +450,11 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         isConnectiveExamination = false;
 
                         // 試験メニュー表示
-                        var etm = new ExaminationMenuSubScenario(this);
+                        var examinationMenuSubScenario = new ExaminationMenuSubScenario(this);
 
                         try
                         {
-                            var selectedExamination = await etm.ShowExaminationMenuAsync(user, menuResponse, result, Machine.MacAddress, CancellationToken.None);
+                            var selectedExamination = await examinationMenuSubScenario.ShowExaminationMenuAsync(user, menuResponse, result, Machine.MacAddress, CancellationToken.None);
                             // [Summary] shows the exam's summary report and returns to the menu.
                             if (selectedExamination.SelectedAction == SelectedAction.Summary)
                             {
@@ -503,8 +503,8 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         {
                             try
                             {
-                                var ishSubScenario = new ShowResultSubScenario(this);
-                                await ishSubScenario.ShowResult(user, selectedExaminationItem);
+                                var showResultSubScenario = new ShowResultSubScenario(this);
+                                await showResultSubScenario.ShowResult(user, selectedExaminationItem);
                                 break;
                             }
                             catch (Exception ex)
@@ -543,8 +543,8 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         try
                         {
                             // 静的試験開始
-                            var setv = new StaticExaminationSubScenario(this);
-                            (examUserAggregateService, settings) = await setv.StartAsync(Machine, user, menuResponse, selectedExaminationItem, receiveExaminationNotificationService, result);
+                            var staticExaminationSubScenario = new StaticExaminationSubScenario(this);
+                            (examUserAggregateService, settings) = await staticExaminationSubScenario.StartAsync(Machine, user, menuResponse, selectedExaminationItem, receiveExaminationNotificationService, result);
                             break;
                         }
                         catch (HttpRequestException)
@@ -628,8 +628,8 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                             // 今回の設定に試験終了画面表示対象の試験なら、出す
                             if (settings.Exam.IsFinishShowable)
                             {
-                                var fsss = new ShowFinishSubScenario(this);
-                                await fsss.ShowFinish(user, settings, examUserAggregateService, reservationRating);
+                                var showFinishSubScenario = new ShowFinishSubScenario(this);
+                                await showFinishSubScenario.ShowFinish(user, settings, examUserAggregateService, reservationRating);
                             }
                             break;
                         }
@@ -654,8 +654,8 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios
                         {
                             try
                             {
-                                var ishSubScenario = new ShowResultSubScenario(this);
-                                await ishSubScenario.ShowResult(user, selectedExaminationItem);
+                                var showResultSubScenario = new ShowResultSubScenario(this);
+                                await showResultSubScenario.ShowResult(user, selectedExaminationItem);
                                 break;
                             }
                             catch (Exception ex)

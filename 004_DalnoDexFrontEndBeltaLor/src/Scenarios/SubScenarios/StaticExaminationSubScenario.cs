@@ -298,8 +298,7 @@ namespace DalnoDex.FrontEnd.BeltaLor.Scenarios.SubScenarios
                 userService.SaveUserData(userData);
                 OnProgressExamination(reservationNotificationService, userService);
 
-                var date = DateTime.Now;
-                userService.UserAggregateData.SuspendedAtList.Add(date);
+                userService.UserAggregateData.SuspendedAtList.Add(DateTime.Now);
             };
 
             // Wスキル時はタイマーごとに追加で保存する
