@@ -568,8 +568,8 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
 
             // Shows minutes and zero-padded seconds, so 65 becomes "1:05". Only the Minutes
             // component is shown, so a value of an hour or more would lose its hours.
-            var frtempoSpan = new TimeSpan(0, 0, 0, remainTime);
-            vm.RemainTime.Value = $"{frtempoSpan.Minutes}:{frtempoSpan.Seconds:D2}";
+            var remainTimeSpan = new TimeSpan(0, 0, 0, remainTime);
+            vm.RemainTime.Value = $"{remainTimeSpan.Minutes}:{remainTimeSpan.Seconds:D2}";
 
             var timer = new DispatcherTimer()
             {
@@ -586,8 +586,8 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
                     taskCompletionSource.TrySetResult(0);
                 }
 
-                frtempoSpan = new TimeSpan(0, 0, 0, remainTime);
-                vm.RemainTime.Value = $"{frtempoSpan.Minutes}:{frtempoSpan.Seconds:D2}";
+                remainTimeSpan = new TimeSpan(0, 0, 0, remainTime);
+                vm.RemainTime.Value = $"{remainTimeSpan.Minutes}:{remainTimeSpan.Seconds:D2}";
             };
             timer.Start();
 
@@ -607,8 +607,8 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
                 taskCompletionSource.TrySetResult(true);
             };
 
-            var frtempoSpan = new TimeSpan(0, 0, 0, remainTime);
-            vm.RemainTime.Value = $"{frtempoSpan.Minutes}:{frtempoSpan.Seconds:D2}";
+            var remainTimeSpan = new TimeSpan(0, 0, 0, remainTime);
+            vm.RemainTime.Value = $"{remainTimeSpan.Minutes}:{remainTimeSpan.Seconds:D2}";
 
             var timer = new DispatcherTimer()
             {
@@ -623,8 +623,8 @@ namespace DalnoDex.FrontEnd.Zenledor.Scenarios
                     taskCompletionSource.TrySetResult(true);
                 }
 
-                frtempoSpan = new TimeSpan(0, 0, 0, remainTime);
-                vm.RemainTime.Value = $"{frtempoSpan.Minutes}:{frtempoSpan.Seconds:D2}";
+                remainTimeSpan = new TimeSpan(0, 0, 0, remainTime);
+                vm.RemainTime.Value = $"{remainTimeSpan.Minutes}:{remainTimeSpan.Seconds:D2}";
             };
 
             timer.Start();

@@ -21,12 +21,12 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
 
         private void LoadConsent()
         {
-            string memo = Properties.Resources.漢検受検規約;
+            string rules = Properties.Resources.漢検受検規約;
             // CharacterMax caps each line at 50 characters; the empty SolidColorBrush gives a
             // transparent background so the page shows through.
-            var peg = new HorizontalTextBlock()
+            var textBlock = new HorizontalTextBlock()
             {
-                Text = memo,
+                Text = rules,
                 Padding = new Thickness(10),
                 Focusable = false,
                 Background = new SolidColorBrush(),
@@ -34,7 +34,7 @@ namespace DalnoDex.FrontEnd.Zenledor.Views
                 CharacterMax = 50,
                 Margin = new Thickness(0, 10, 0, 10),
             };
-            ScrollViewer.Content = peg;
+            ScrollViewer.Content = textBlock;
         }
 
         private void ConsentButton_OnClick(object sender, RoutedEventArgs e)
