@@ -91,10 +91,8 @@ namespace DalnoDex.FrontEnd.DalreVel.Scenarios
             await SyncStandaloneAppsAsync();
 
             // スタンドアロンアプリランディングサブシナリオへ移行する
-            var standaloneAppLandingViewModel = new StandaloneTestLandingSubScenario(this, _standaloneApps);
-            var task = standaloneAppLandingViewModel.ShowLandingAsync();
-
-            await task;
+            var landingSubScenario = new StandaloneTestLandingSubScenario(this, _standaloneApps);
+            await landingSubScenario.ShowLandingAsync();
         }
 
         /// <summary>
