@@ -19,7 +19,7 @@ namespace DalnoDex.Tests.Zenledor
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "DalnoDex.sln"))) dir = dir.Parent;
-            var json = File.ReadAllText(Path.Combine(dir.FullName, "002_DalnoDexCommonVerticalTypeset", "src", "Resources", "Text_bralarel.json"));
+            var json = File.ReadAllText(Path.Combine(dir.FullName, "DalnoDex.Common.VerticalTypeset", "src", "Resources", "Text_bralarel.json"));
 
             var setting = new Setting(JToken.Parse(@"{""exam"":{""mode"":0,""time"":600,""mark_mode"":0,""auto_next"":0,""font_size"":16},""finish"":{},""text"":{""button"":{""move_next"":""next""}}}"), json);
 
