@@ -49,12 +49,12 @@ namespace DalnoDex.Common.Controls
             {
                 Width = _width * CalculatorScaleService.Current.Scale;
                 Height = _height * CalculatorScaleService.Current.Scale;
-                SetLocation();
+                SetLocation(this);
             };
 
             LocationChanged += (s, _e) =>
             {
-                SetLocation();
+                SetLocation(this);
             };
         }
 
@@ -62,23 +62,23 @@ namespace DalnoDex.Common.Controls
         /// Keeps the window inside the working area of its screen; right and bottom win when the
         /// window is larger than that area.
         /// </summary>
-        private void SetLocation()
+        internal static void SetLocation(Window window)
         {
-            var screen = Screen.FromHandle(new WindowInteropHelper(this).Handle);
-            var source = PresentationSource.FromVisual(this);
+            var screen = Screen.FromHandle(new WindowInteropHelper(window).Handle);
+            var source = PresentationSource.FromVisual(window);
             var m = source?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
             var areaLeft = screen.WorkingArea.Left * m.M11;
             var areaTop = screen.WorkingArea.Top * m.M22;
             var areaRight = screen.WorkingArea.Right * m.M11;
             var areaBottom = screen.WorkingArea.Bottom * m.M22;
-            if (Left < areaLeft)
-                Left = areaLeft;
-            if (Top < areaTop)
-                Top = areaTop;
-            if (Left + Width > areaRight)
-                Left = areaRight - Width;
-            if (Top + Height > areaBottom)
-                Top = areaBottom - Height;
+            if (window.Left < areaLeft)
+                window.Left = areaLeft;
+            if (window.Top < areaTop)
+                window.Top = areaTop;
+            if (window.Left + window.Width > areaRight)
+                window.Left = areaRight - window.Width;
+            if (window.Top + window.Height > areaBottom)
+                window.Top = areaBottom - window.Height;
         }
     }
 }

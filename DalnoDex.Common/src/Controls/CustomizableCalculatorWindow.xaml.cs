@@ -3,7 +3,6 @@ using DalnoDex.Core.Models.Setting;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
-using System.Windows.Forms;
 using System.Windows.Interop;
 
 namespace DalnoDex.Common.Controls
@@ -65,36 +64,13 @@ namespace DalnoDex.Common.Controls
             {
                 Width = _width * CalculatorScaleService.Current.Scale;
                 Height = _height * CalculatorScaleService.Current.Scale;
-                SetLocation();
+                CalculatorWindow.SetLocation(this);
             };
 
             this.LocationChanged += (s, _e) =>
             {
-                SetLocation();
+                CalculatorWindow.SetLocation(this);
             };
-        }
-
-        /// <summary>
-        /// Clamps the window into the working area of the screen holding most of it. Right and
-        /// bottom are checked last, so a window larger than the area ends aligned to those edges.
-        /// </summary>
-        private void SetLocation()
-        {
-            var screen = Screen.FromHandle(new WindowInteropHelper(this).Handle);
-            var source = PresentationSource.FromVisual(this);
-            var m = source?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
-            var areaLeft = screen.WorkingArea.Left * m.M11;
-            var areaTop = screen.WorkingArea.Top * m.M22;
-            var areaRight = screen.WorkingArea.Right * m.M11;
-            var areaBottom = screen.WorkingArea.Bottom * m.M22;
-            if (Left < areaLeft)
-                Left = areaLeft;
-            if (Top < areaTop)
-                Top = areaTop;
-            if (Left + Width > areaRight)
-                Left = areaRight - Width;
-            if (Top + Height > areaBottom)
-                Top = areaBottom - Height;
         }
     }
 }
