@@ -57,6 +57,8 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
         {
             if (string.IsNullOrEmpty(text))
             {
+                _canvas.Children.Clear();
+                _canvas.Width = _canvas.Height = 0;
                 return;
             }
 
@@ -218,6 +220,10 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                         }
 
                         var height = EmSize;
+                        if (element.Attribute("height") != null)
+                        {
+                            double.TryParse(element.Attribute("height").Value, out height);
+                        }
                         var bitmap = _bitmapImageDictionary[element.Attribute("src").Value];
                         if (element.Attribute("width") != null && element.Attribute("height") == null)
                         {
@@ -272,8 +278,8 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
 
                         var border = new Border();
                         border.SetValue(Canvas.TopProperty, divY + EmSize / 2 - borderThickness / 2);
-                        border.SetValue(Canvas.LeftProperty, x + EmSize / 2);
-                        border.Width = divX - x + borderThickness;
+                        border.SetValue(Canvas.LeftProperty, Math.Min(divX, x) + EmSize / 2);
+                        border.Width = Math.Abs(x - divX) + borderThickness;
                         border.Height = int.Parse(attr.Value) * EmSize;
                         border.BorderBrush = new SolidColorBrush(Colors.Black);
                         border.BorderThickness = new Thickness(borderThickness);
@@ -299,7 +305,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 }
                 else if (node.NodeType == XmlNodeType.Text)
                 {
-                    var text = node.ToString();
+                    var text = ((XText)node).Value;
                     if (option.IsRuby)
                     {
                         option.RubyCount = text.Length;

@@ -247,6 +247,10 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                         {
                             double.TryParse(elm.Attribute("width").Value, out w);
                         }
+                        if (elm.Attribute("height") != null)
+                        {
+                            double.TryParse(elm.Attribute("height").Value, out h);
+                        }
 
                         var sourceImage = _bitmapImageDictionary[elm.Attribute("src").Value];
 
@@ -287,6 +291,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                         line.Y2 = _y + EmSize / 2;
                         line.Stroke = new SolidColorBrush(Colors.Black);
                         line.StrokeThickness = 1;
+                        line.SetValue(Canvas.LeftProperty, 0.0);
 
                         _y += EmSize;
 
@@ -359,7 +364,7 @@ namespace DalnoDex.Common.VerticalTypeset.Controls
                 else if (node.NodeType == XmlNodeType.Text)
                 {
 
-                    var chrs = node.ToString();
+                    var chrs = ((XText)node).Value;
 
                     if (option.IsRuby)
                     {

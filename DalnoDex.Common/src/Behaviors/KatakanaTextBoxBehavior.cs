@@ -32,10 +32,10 @@ public class KatakanaTextBoxBehavior : Behavior<TextBox>
     }
 
     /// <summary>
-    /// The range runs by code point from ァ to ン. Characters outside it, such as the long vowel mark
-    /// ー, fail the match.
+    /// The range runs by code point from ァ to ン, plus the long vowel mark ー; other characters fail
+    /// the match.
     /// </summary>
-    private readonly Regex reg = new Regex(@"^[ァ-ン]*$");
+    private readonly Regex reg = new Regex(@"^[ァ-ンー]*$");
 
     private void AssociatedObject_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {

@@ -57,13 +57,13 @@ namespace DalnoDex.Core.Clients
                 switch (type)
                 {
                     case DalnoDex.Core.Models.UserData.UserIndexType.Responses:
-                        entries = userIndex.Responses ?? new List<DalnoDex.Core.Models.UserData.UserIndexEntry>();
+                        entries = userIndex.Responses ??= new List<DalnoDex.Core.Models.UserData.UserIndexEntry>();
                         break;
                     case DalnoDex.Core.Models.UserData.UserIndexType.Sounds:
-                        entries = userIndex.Sounds ?? new List<DalnoDex.Core.Models.UserData.UserIndexEntry>();
+                        entries = userIndex.Sounds ??= new List<DalnoDex.Core.Models.UserData.UserIndexEntry>();
                         break;
                     case DalnoDex.Core.Models.UserData.UserIndexType.Logs:
-                        entries = userIndex.Logs ?? new List<DalnoDex.Core.Models.UserData.UserIndexEntry>();
+                        entries = userIndex.Logs ??= new List<DalnoDex.Core.Models.UserData.UserIndexEntry>();
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(type));

@@ -89,7 +89,7 @@ namespace DalnoDex.Core.Utils
 
                 var length = fileStream.Length;
 
-                if (length >= iv.Length * 2)
+                if (length >= iv.Length * 3)
                 {
                     fileStream.Position = length - iv.Length * 2;
                     fileStream.Read(beforeIv, 0, beforeIv.Length);
@@ -386,7 +386,7 @@ namespace DalnoDex.Core.Utils
         }
     }
 
-    public class AesWriter
+    public class AesWriter : IDisposable
     {
         private readonly CryptoStream _cryptoStream;
         private readonly Stream _stream;
@@ -404,7 +404,7 @@ namespace DalnoDex.Core.Utils
             aes.Mode = CipherMode.CBC;
 
             // 共通鍵方式では暗号化と復号で同じパディングを使う必要がある 
-            aes.Padding = PaddingMode.None;
+            aes.Padding = PaddingMode.PKCS7;
 
             byte[] key, iv;
 
@@ -431,7 +431,7 @@ namespace DalnoDex.Core.Utils
             _cryptoStream.Flush();
         }
 
-        ~AesWriter()
+        public void Dispose()
         {
             _cryptoStream.FlushFinalBlock();
             _cryptoStream.Close();

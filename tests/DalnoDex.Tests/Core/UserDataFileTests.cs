@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using DalnoDex.Core.Clients;
 using DalnoDex.Core.Models;
+using DalnoDex.Core.Models.Menu;
 using DalnoDex.Core.Models.UserData;
 using DalnoDex.Core.Models.UserResponse;
 using DalnoDex.Core.Services.Environment;
@@ -32,6 +34,27 @@ namespace DalnoDex.Tests.Core
             var read = CoreJsonConverter.DeserializeObject<UserAggregateData>(new Reader("key").Read(path));
             Assert.Equal(42, read.UserDataList[0].RemainTime);
             Directory.Delete(Path.GetDirectoryName(path), true);
+        }
+
+        /// <summary>
+        /// Saving the answers of a user whose index has no list yet records the file in the index.
+        /// </summary>
+        [Fact]
+        public void SavedResponseIsRecordedInAFreshUserIndex()
+        {
+            var env = new WindowsEnvironmentService("CoreTest" + Guid.NewGuid().ToString("N"), "Core") { BaseUrl = "http://127.0.0.1:1/api" };
+            try
+            {
+                var user = new LocalCbtClient(env, "key").User("u1", "mac");
+                user.Response(new ExaminationListItem { ReservationId = "r1", Skill = "R" }).Save(new UserAggregateData { UserId = "u1", UserDataList = new() });
+
+                var entry = Assert.Single(user.UserIndex().Load().Responses);
+                Assert.Equal(Path.GetFileName(env.GetUserResponsePath("u1", "R", "mac", "r1")), entry.File);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(env.GetProductFolder()), true);
+            }
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace DalnoDex.Core.Services.Examination
             }
             foreach (var question in questions)
             {
-                // GroupStatementId is set to the repository name, not the group id.
+                // The repository is named for the group statement id that ends its path.
                 foreach (var main in question.MainStatements)
                 {
                     main.GroupStatementId = _repository.Name;
